@@ -1,0 +1,7 @@
+namespace SYMENIA.VSIX.PermissiveParser.Events
+{
+    /// <summary>
+    /// Raised by the structure file cache when a file is deleted.
+    /// </summary>
+    public delegate void FileDeletedEventHandler(object sender, FileDeletedEventArgs args);
+}

@@ -1,0 +1,47 @@
+using System;
+using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.Shell;
+using SYMENIA.VSIX.Contracts;
+using SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels.Users;
+
+namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers.Users
+{
+    class RemoveUserMenuCommand : BaseModuleMenuCommand<ModuleExplorerUserPredicateViewModel>
+    {
+
+        public RemoveUserMenuCommand(IServiceProvider container, IVSIXService vsixService) : base(container,
+            vsixService)
+        {
+        }
+
+        protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
+
+        protected override int CmdId => 289;
+
+        protected override void DoMenuCommand(object sender, EventArgs args)
+        {
+            // Must run on the UI thread because it shows a modal message box.
+            ThreadHelper.ThrowIfNotOnUIThread(nameof(DoMenuCommand));
+
+            var selectedModule = _model.SelectedItem as ModuleExplorerUserPredicateViewModel;
+
+            if (selectedModule == null)
+                return;
+
+            // The entry is shown as "Domain\Pattern", the same form as in the module file.
+            var attachResult = _vsixService
+                .YesNoQuestionMessageBox(Resources.AreYouSureYouWantToDelete, new[] { $"{selectedModule.Domain}\\{selectedModule.Pattern}" });
+
+            // Any answer other than Yes, including closing the box, leaves the module unchanged.
+            if(attachResult != VSConstants.MessageBoxResult.IDYES)
+                return;
+
+            // Remove before saving, so the saved module no longer holds the entry.
+            selectedModule.OwnerModule.RemoveUser.Execute(_model.SelectedItem);
+
+            var module = selectedModule.OwnerModule;
+
+            SaveModule(module);
+        }
+    }
+}

@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Extensions.Logging;
+using Sitecore.DevEx.Serialization.Client.Comparison;
+using Sitecore.DevEx.Serialization.Models;
+
+namespace Sitecore.DevEx.Serialization.Client.Configuration
+{
+  /// <summary>
+  /// Orders modules so each appears after every module its References match, expanding wildcard
+  /// references into concrete namespaces along the way.
+  /// </summary>
+  public class ModuleDependencyResolver
+  {
+    private const int _maxIterations = 20000;
+    private readonly ILogger<ModuleDependencyResolver> _logger;
+
+    public ModuleDependencyResolver(ILogger<ModuleDependencyResolver> logger)
+    {
+      _logger = logger ?? throw new ArgumentNullException(nameof(logger));
+    }
+
+    public virtual IEnumerable<SerializationModuleConfiguration> OrderByDependenciesAndResolveWildcards(SerializationModuleConfigurationCollection configurations)
+    {
+      configurations.ThrowIfNull(nameof(configurations));
+
+      // Resolving runs for every module before sorting starts, so each module's References are
+      // rewritten to concrete namespaces up front.
+      Queue<ConfigItem> queue = new Queue<ConfigItem>(configurations.Select(config => ResolveDependencies(config, configurations)));
+      HashSet<string> added = [];
+      List<SerializationModuleConfiguration> sortedConfigs = [];
+
+      int i = 0;
+      // A module whose dependencies are not yet placed goes back to the end of the queue. A loop
+      // therefore never empties the queue, and the iteration cap is what ends it.
+      while (queue.Count > 0 && i < _maxIterations)
+      {
+        i++;
+
+        var configItem = queue.Dequeue();
+        // Dependencies are matched by namespace through the case-sensitive HashSet, and a module
+        // that references itself can never be placed. A module with no dependencies is placed on
+        // first sight.
+        if (configItem.Dependencies.All(dep => added.Contains(dep.Namespace)))
+        {
+          sortedConfigs.Add(configItem.Config);
+          added.Add(configItem.Config.Namespace);
+        }
+        else
+        {
+          queue.Enqueue(configItem);
+        }
+      }
+
+      // Hitting the cap is treated as a loop even if the last pass emptied the queue. A large
+      // enough acyclic set can also exhaust 20000 turns.
+      if (i == _maxIterations)
+      {
+        throw new ModuleDependencyException("There is a dependency loop in your module dependencies. Unresolved modules: " + string.Join(", ", queue.Select(x => x.Config.Namespace)));
+      }
+
+      return sortedConfigs;
+    }
+
+    private ConfigItem ResolveDependencies(SerializationModuleConfiguration moduleConfiguration, SerializationModuleConfigurationCollection allModuleConfigurations)
+    {
+      List<SerializationModuleConfiguration> dependencies = new List<SerializationModuleConfiguration>();
+      // Tracks references that matched nothing. It ignores case while the matching itself is
+      // case-sensitive, so a reference differing only in case is still removed when it matches.
+      HashSet<string> previousReferences = new HashSet<string>(moduleConfiguration.References, StringComparer.OrdinalIgnoreCase);
+
+      foreach (SerializationModuleConfiguration dependency in allModuleConfigurations)
+      {
+        foreach (string reference in moduleConfiguration.References)
+        {
+          // Namespace matching is case-sensitive here, although the collection treats namespaces
+          // as case-insensitive when detecting duplicates.
+          if (WildcardUtility.IsWildcardMatch(dependency.Namespace, reference, ignoreCase: false))
+          {
+            if (!dependencies.Contains(dependency))
+            {
+              dependencies.Add(dependency);
+            }
+            previousReferences.Remove(reference);
+          }
+        }
+      }
+
+      // Overwrites References on the shared configuration object with the matched namespaces.
+      // Unmatched patterns are dropped, and a second pass sees only concrete names.
+      moduleConfiguration.References = [.. dependencies.Select(dep => dep.Namespace)];
+      if(previousReferences.Count > 0)
+      {
+        _logger.LogWarning("[" + moduleConfiguration.Namespace + "]: References expression(s) " + string.Join(", ", previousReferences) + " did not match any modules part of this operation.");
+      }
+
+      return new ConfigItem(moduleConfiguration, dependencies);
+    }
+
+    private class ConfigItem
+    {
+      public ConfigItem(SerializationModuleConfiguration config, IReadOnlyList<SerializationModuleConfiguration> dependencies)
+      {
+        Config = config;
+        Dependencies = dependencies;
+      }
+
+      public SerializationModuleConfiguration Config { get; }
+
+      public IReadOnlyList<SerializationModuleConfiguration> Dependencies { get; }
+    }
+  }
+}

@@ -1,0 +1,9 @@
+namespace Sitecore.DevEx.Configuration.Models
+{
+  public class FieldFilter
+  {
+    public string FieldId { get; set; }
+
+    public string Description { get; set; }
+  }
+}

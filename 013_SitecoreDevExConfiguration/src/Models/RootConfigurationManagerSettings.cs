@@ -1,0 +1,7 @@
+namespace Sitecore.DevEx.Configuration.Models
+{
+  public class RootConfigurationManagerSettings
+  {
+    public bool UseCache { get; set; }
+  }
+}
