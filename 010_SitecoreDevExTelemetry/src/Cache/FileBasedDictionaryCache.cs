@@ -14,7 +14,7 @@ namespace Sitecore.DevEx.Telemetry.Cache
         /// <summary>
         /// A relative path, so the cache is kept per working directory.
         /// </summary>
-        private const string _cacheFileLocation = @".\.sitecore\.cache";
+        private static readonly string _cacheFileLocation = Path.Combine(".sitecore", ".cache");
 
         private readonly IFileManager _fileManager;
         private readonly string _cacheFilePath = Path.Combine(_cacheFileLocation, _cacheFileName);

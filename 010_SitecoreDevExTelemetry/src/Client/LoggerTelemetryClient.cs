@@ -57,8 +57,8 @@ namespace Sitecore.DevEx.Telemetry.Client
                 { "exceptionMessage", exceptionMessage },
             };
 
-            // The additionalData argument is not passed on; only the operation name and message
-            // are logged.
+            foreach (var entry in additionalData ?? new Dictionary<string, object>()) data[entry.Key] = entry.Value;
+
             return Track("exception", data, cancellationToken);
         }
     }

@@ -89,7 +89,8 @@ namespace Sitecore.DevEx.Telemetry.Client
                 { "exceptionMessage", exceptionMessage },
             };
 
-            // As with the logger client, additionalData is not forwarded.
+            foreach (var entry in additionalData ?? new Dictionary<string, object>()) data[entry.Key] = entry.Value;
+
             return await Track("exception", data, cancellationToken);
         }
 

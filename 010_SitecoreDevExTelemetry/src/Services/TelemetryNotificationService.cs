@@ -21,7 +21,7 @@ namespace Sitecore.DevEx.Telemetry.Services
             _dictionaryCache.TryGetValue(_telemetryOptInMessageShowedKey, out var isNotificationMessageDisplayed);
             // Any stored value that parses as a boolean, even "false", counts as already shown;
             // only a missing or unparsable value shows the notice.
-            _ = bool.TryParse(isNotificationMessageDisplayed, out var isParsed);
+            var isParsed = bool.TryParse(isNotificationMessageDisplayed, out _);
 
             if (!isParsed)
             {
