@@ -30,8 +30,9 @@ namespace Sitecore.DevEx.Configuration
     {
       var installations = new List<Task<PackageInfo>>();
 
-      // The package directory must already exist, or GetDirectories throws. Folder names are
-      // compared case-insensitively to match how they are created.
+      // A fresh project has no package cache yet. Folder names are compared case-insensitively to
+      // match how they are created.
+      Directory.CreateDirectory(nuGetPackageDirectory);
       var existingPackages = new HashSet<string>(
         Directory.GetDirectories(nuGetPackageDirectory).Select(Path.GetFileName),
         StringComparer.OrdinalIgnoreCase

@@ -164,7 +164,7 @@ namespace Sitecore.DevEx.Configuration.Authentication
             client.Policy.ValidateEndpoints = false;
             client.Policy.ValidateIssuerName = false;
             // HTTPS is required unless Insecure is explicitly true; a null value counts as secure.
-            client.SetRequireHttps(_endpointConfiguration.Insecure == false);
+            client.SetRequireHttps(_endpointConfiguration.Insecure != true);
 
             _logger.LogTrace($"Discovering token endpoint for authority {EndpointConfiguration.Authority}...");
             try

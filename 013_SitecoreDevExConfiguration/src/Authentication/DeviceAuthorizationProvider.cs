@@ -160,11 +160,11 @@ namespace Sitecore.DevEx.Configuration.Authentication
         /// Virtual so that tests can replace discovery. The host checks run before every discovery
         /// lookup.
         /// </summary>
-        protected virtual async Task<DiscoveryResponse> GetDiscoveryCacheAsync()
+        protected virtual async Task<DiscoveryDocumentResponse> GetDiscoveryCacheAsync()
         {
             UriHostValidationService.Validate(_endpointConfiguration.Host.ToString(), "Host");
             UriHostValidationService.Validate(_endpointConfiguration.Authority.ToString(), "Authority");
-            DiscoveryResponse discoveryResponse = await _cache.GetAsync();
+            DiscoveryDocumentResponse discoveryResponse = await _cache.GetAsync();
 
             if (discoveryResponse.IsError)
             {

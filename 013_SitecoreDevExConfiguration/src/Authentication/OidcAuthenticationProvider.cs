@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
+using IdentityModel.Client;
 using Microsoft.Extensions.Logging;
 using Sitecore.DevEx.Configuration.Services;
 

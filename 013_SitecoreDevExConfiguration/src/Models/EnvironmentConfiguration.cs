@@ -187,8 +187,7 @@ namespace Sitecore.DevEx.Configuration.Models
         }
         else
         {
-          // Setting null here throws, because .Value is read on a null nullable.
-          _expiresIn = value.Value;
+          _expiresIn = value;
         }
       }
     }
@@ -206,7 +205,7 @@ namespace Sitecore.DevEx.Configuration.Models
         }
         else
         {
-          _lastUpdated = value.Value;
+          _lastUpdated = value;
         }
       }
     }

@@ -18,6 +18,17 @@ namespace Sitecore.DevEx.Configuration.Models
     {
     }
 
+    /// <summary>
+    /// Parses a "name@version" spec; a spec without '@' leaves Version empty. A version holding any
+    /// of * ( ) [ ] , is a NuGet range, for example "1.*" or "[1.0,2.0)".
+    /// </summary>
+    public PackageInfo(string packageSpec)
+    {
+      PackageSpec = packageSpec ?? throw new ArgumentNullException(nameof(packageSpec));
+      ResolveNameAndVersionBySpec();
+      IsWildcardVersion = Version.IndexOfAny(_wildcardSymbols.ToCharArray()) >= 0;
+    }
+
     public string Path { get; set; }
 
     public string Name { get; set; }

@@ -110,7 +110,8 @@ namespace Sitecore.DevEx.Configuration.NugetApiClient
       }
 
       SourcePackageDependencyInfo packageToInstall = null;
-      using SourceCacheContext cacheContext = _sourceCacheContext;
+      // The context is shared by every resolve in the process, so it is not disposed here.
+      SourceCacheContext cacheContext = _sourceCacheContext;
       foreach (SourceRepository sourceRepository in _repositories)
       {
         DependencyInfoResource dependencyInfoResource = await sourceRepository.GetResourceAsync<DependencyInfoResource>();

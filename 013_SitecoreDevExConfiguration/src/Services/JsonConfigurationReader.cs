@@ -27,7 +27,7 @@ namespace Sitecore.DevEx.Configuration.Services
 
         public IEnumerable<PluginInfo> GetPluginsFromSitecoreJson(string configPath)
         {
-            var plugins = LoadPluginsFromSitecoreJson(configPath).ToList().Select(pluginSpec => new PluginInfo(pluginSpec, isFromPluginCommand: true)).ToList();
+            var plugins = LoadPluginsFromSitecoreJson(configPath).ToList().Select(pluginSpec => new PluginInfo(pluginSpec, isVersionRequired: true)).ToList();
 
 
             return _pluginValidator.EnsureValidPlugins(plugins);

@@ -24,7 +24,7 @@ namespace Sitecore.DevEx.Configuration.Authentication.Clients
     /// <summary>
     /// TokenEndpoint is copied even on error, so check IsError before using it.
     /// </summary>
-    public DiscoveryResult(DiscoveryResponse discoveryResponse)
+    public DiscoveryResult(DiscoveryDocumentResponse discoveryResponse)
     {
       this.IsError = discoveryResponse.IsError;
       this.Exception = discoveryResponse.Exception;
