@@ -11,6 +11,7 @@ using Microsoft.Extensions.Http;
 using Sitecore.DevEx.Core.Client.GraphQl.Middleware;
 using Sitecore.DevEx.Core.Client.GraphQl.Processors;
 using Sitecore.DevEx.Core.Client.GraphQl.Interfaces;
+using Sitecore.DevEx.Core.Client.GraphQl.Scopes;
 using System;
 using Newtonsoft.Json;
 
@@ -26,6 +27,7 @@ namespace Sitecore.DevEx.Core.Client
     public static IServiceCollection AddSitecoreApiClient(this IServiceCollection serviceCollection)
     {
       serviceCollection.TryAddTransient<ISitecoreApiClient, SitecoreApiClient>();
+      serviceCollection.TryAddTransient<IScopesApiClient, ScopesApiClient>();
       SetSerialization(serviceCollection);
 
       // The user agent carries this assembly's name and version, so the server sees which client
@@ -33,7 +35,7 @@ namespace Sitecore.DevEx.Core.Client
       var clientAssembly = typeof(ContainerExtensions).Assembly.GetName();
       var userAgent = new ProductInfoHeaderValue(clientAssembly.Name, clientAssembly.Version.ToString());
 
-      serviceCollection.AddHttpClient("Sitecore.Serialization", client =>
+      serviceCollection.AddHttpClient(SitecoreApiClient.HttpClientName, client =>
         {
           // Five minutes instead of the default 100 seconds, so long-running queries are not cut
           // off.
@@ -41,7 +43,8 @@ namespace Sitecore.DevEx.Core.Client
           client.DefaultRequestHeaders.UserAgent.Add(userAgent);
         })
        .ConfigurePrimaryHttpMessageHandler(config => new CompressionAwareHttpClientHandler()); ;
-      // Replaces the handler builder for every named client the factory creates.
+      // Replaces the handler builder for every named client the factory creates; only the client
+      // above gets the response middleware.
       serviceCollection.AddTransient<HttpMessageHandlerBuilder, MiddlewareHttpMessageHandlerBuilder>();
 
       serviceCollection.AddTransient<IProcessable<Task<HttpResponseMessage>>, CliVersionResponseGuardProcessor>();

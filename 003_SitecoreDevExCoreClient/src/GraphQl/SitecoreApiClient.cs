@@ -21,6 +21,12 @@ namespace Sitecore.DevEx.Core.Client.GraphQl
 {
   public class SitecoreApiClient : ISitecoreApiClient
   {
+    /// <summary>
+    /// The named HttpClient this client sends through; ContainerExtensions.AddSitecoreApiClient
+    /// configures it.
+    /// </summary>
+    public const string HttpClientName = "Sitecore.Serialization";
+
     private readonly IHttpClientFactory _httpClientFactory;
     private readonly ILogger _logger;
     private readonly ISerializer<JsonSerializerSettings, JsonConverter> _serializer;
@@ -110,7 +116,7 @@ namespace Sitecore.DevEx.Core.Client.GraphQl
 
       // Each call gets a fresh client from the factory, so header changes from the middleware
       // apply only to this client.
-      var httpClient = _httpClientFactory.CreateClient("Sitecore.Serialization");
+      var httpClient = _httpClientFactory.CreateClient(HttpClientName);
       _httpMiddleware.Process(httpClient);
 
       // The endpoint wraps the send with authentication; the callback returns a synthetic 200

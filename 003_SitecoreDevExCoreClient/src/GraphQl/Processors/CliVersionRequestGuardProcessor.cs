@@ -26,7 +26,7 @@ namespace Sitecore.DevEx.Core.Client.GraphQl.Processors
     public void Process(HttpClient args)
     {
       // The request header is always sent; the version header is added only when comparing is on.
-      var isVersionComparingEnabled = _configurationStorage.Settings.VersionComparingEnabled;
+      var isVersionComparingEnabled = _configurationStorage.Settings.VersionComparisonEnabled;
 
       if (_logger.IsEnabled(LogLevel.Trace))
       {

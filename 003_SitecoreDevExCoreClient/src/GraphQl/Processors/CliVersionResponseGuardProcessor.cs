@@ -38,7 +38,7 @@ namespace Sitecore.DevEx.Core.Client.GraphQl.Processors
     public void Process(Task<HttpResponseMessage> args)
     {
       // With comparing disabled, every response passes unchecked.
-      var isVersionComparingEnabled = _configurationStorage.Settings.VersionComparingEnabled;
+      var isVersionComparingEnabled = _configurationStorage.Settings.VersionComparisonEnabled;
 
       if (_logger.IsEnabled(LogLevel.Trace))
       {

@@ -1,13 +1,13 @@
 using System.Net;
 using System.Net.Http;
 
-namespace SYMENIA.VSIX
+namespace Sitecore.DevEx
 {
     /// <summary>
     /// Decompresses gzip and deflate bodies and never follows redirects or sends or stores cookies,
     /// so each response is seen as the server sent it.
     /// </summary>
-    internal class CompressionAwareHttpClientHandler : HttpClientHandler
+    public class CompressionAwareHttpClientHandler : HttpClientHandler
     {
         public CompressionAwareHttpClientHandler()
         {
