@@ -89,9 +89,8 @@ namespace SYMENIA.PermissiveParser
                     // We need to read through the properties, until we reach the end of the array...
                     while (reader.Read() && reader.TokenType != JsonToken.EndArray)
                     {
-                        // An element that is an object starts with StartObject, not a property
-                        // name, so it is handed to the "#value" handler instead of being walked
-                        // property by property.
+                        // An element that is an object or array is skipped with its children;
+                        // only plain values reach the "#value" handler.
                         PermissiveJSONParser.ProcessToken(reader, childConfigProcessor);
                     }
                 }
@@ -103,13 +102,17 @@ namespace SYMENIA.PermissiveParser
         // Internal...
         public void ProcessIfPossible(JsonTextReader reader, string propertyName)
         {
+            // A plain value is already the current token; containers never reach a "#value" handler.
+            bool isValue = propertyName == VALUE_CONST;
+            bool isContainer = reader.TokenType == JsonToken.StartObject || reader.TokenType == JsonToken.StartArray;
+
             // Try to find the registered reader for the specified property name...
-            if (this._processors.TryGetValue(propertyName.ToLowerInvariant(), out var processor))
+            if (!(isValue && isContainer) && this._processors.TryGetValue(propertyName.ToLowerInvariant(), out var processor))
             {
                 // But, we still need to "read" the first token, to actually have the value...
                 // Note: The reader will be at the end of this; for example, if the config is processing
                 // a "start object", it will end when the "end object" token is reached.
-                if (propertyName == VALUE_CONST || reader.Read())
+                if (isValue || reader.Read())
                 {
                     processor(reader);
                     return;
@@ -118,8 +121,12 @@ namespace SYMENIA.PermissiveParser
             else
             {
                 // We need to skip this token and any children it may have...
-                // The next token should now either be a "column" or the start of an object/array...
-                reader.Read();
+                // After a property name, the next token is its value or the start of an object/array;
+                // a plain value is already the current token, so nothing after it is consumed.
+                if (!isValue)
+                {
+                    reader.Read();
+                }
 
                 // Only objects are counted in this loop, so arrays nested inside them are passed
                 // over along with everything else.

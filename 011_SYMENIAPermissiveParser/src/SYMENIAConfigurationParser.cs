@@ -117,7 +117,7 @@ namespace SYMENIA.PermissiveParser
                         )
                     )
                     .Files
-                    .Select(f => Path.Combine(globRoot, f.Path.Replace("/", "\\")))
+                    .Select(f => Path.Combine(globRoot, f.Path.Replace('/', Path.DirectorySeparatorChar)))
                     .ToArray();
         }
     }
