@@ -22,6 +22,8 @@ namespace Sitecore.DevEx.Client
             serviceCollection.TryAddSingleton<IExternalPackageResolver, ExternalPackageResolver>();
             serviceCollection.TryAddSingleton<IFileProvider, PhysicalFileProvider>();
             serviceCollection.TryAddSingleton<IReferenceEnvironmentService, ReferenceEnvironmentService>();
+            serviceCollection.TryAddSingleton<IAssemblyService, AssemblyService>();
+            serviceCollection.TryAddTransient<ISystemInfoService, SystemInfoService>();
             return serviceCollection.AddDevExConfigurationSchemas();
         }
 

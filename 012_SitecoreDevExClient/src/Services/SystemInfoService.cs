@@ -1,12 +1,12 @@
 using Sitecore.DevEx.Client.Models;
-using Sitecore.DevEx.Core.Cli.Client.GraphQl;
+using Sitecore.DevEx.Core.Client.GraphQl;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Sitecore.DevEx.Core.Cli.Client.GraphQl.Exceptions;
-using Sitecore.DevEx.Core.Cli.Client.GraphQl.Scopes;
-using Sitecore.DevEx.Core.Cli.Client.GraphQl.Scopes.Models;
+using Sitecore.DevEx.Core.Client.GraphQl.Exceptions;
+using Sitecore.DevEx.Core.Client.GraphQl.Scopes;
+using Sitecore.DevEx.Core.Client.GraphQl.Scopes.Models;
 using EnvironmentConfig = Sitecore.DevEx.Configuration.Models.EnvironmentConfiguration;
 
 namespace Sitecore.DevEx.Client.Services

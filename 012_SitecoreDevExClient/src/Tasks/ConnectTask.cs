@@ -42,7 +42,7 @@ namespace Sitecore.DevEx.Client.Tasks
             // new connection was made.
             if (await _referenceIEnvironmentService.ConnectToEnvironment(options))
             {
-                _logger.LogInformation($"Environment '{options.EnvironmentName}' has been updated", ConsoleColor.Yellow);
+                _logger.LogConsoleInformation($"Environment '{options.EnvironmentName}' has been updated", ConsoleColor.Yellow);
             }
             else
             {

@@ -4,7 +4,7 @@ using Sitecore.DevEx.Client.Models;
 using Sitecore.DevEx.Client.Services;
 using Sitecore.DevEx.Configuration;
 using Sitecore.DevEx.Configuration.Models;
-using Sitecore.DevEx.Core.Cli.Client.GraphQl.Exceptions;
+using Sitecore.DevEx.Core.Client.GraphQl.Exceptions;
 using Sitecore.DevEx.Telemetry.Client.Abstractions;
 using System.Collections.Generic;
 using System.Linq;
