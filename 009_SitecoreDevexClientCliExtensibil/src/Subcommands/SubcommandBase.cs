@@ -36,9 +36,7 @@ namespace Sitecore.Devex.Client.Cli.Extensibility.Subcommands
     {
       _container = container ?? throw new ArgumentNullException(nameof(container));
       _loggingConfiguration = container.GetRequiredService<ILoggingConfiguration>();
-      // The logger's category uses the type arguments in swapped order, which yields a different
-      // closed generic type from this class.
-      _logger = container.GetRequiredService<ILogger<SubcommandBase<TArgs, TTask>>>();
+      _logger = container.GetRequiredService<ILogger<SubcommandBase<TTask, TArgs>>>();
       _telemetryClient = container.GetRequiredService<ITelemetryClient>();
       ConfigurationManager = container.GetRequiredService<IRootConfigurationManager>();
 
@@ -141,8 +139,7 @@ namespace Sitecore.Devex.Client.Cli.Extensibility.Subcommands
           case OperationCanceledException _:
           {
             logger.LogConsole(LogLevel.Warning, "Execution was cancelled. This occurs when the task is killed or requests timeout.");
-            // This prints the outer exception, not the current inner one.
-            logger.LogConsoleVerbose(exception.Message + Environment.NewLine + exception.StackTrace, ConsoleColor.DarkGray);
+            logger.LogConsoleVerbose(exception1.Message + Environment.NewLine + exception1.StackTrace, ConsoleColor.DarkGray);
 
             break;
           }
