@@ -104,9 +104,7 @@ namespace Sitecore.DevEx.Configuration
     public async Task<IDictionary<string, EnvironmentConfiguration>> ReadEndpointsConfiguration(
       string currentDirectory)
     {
-      // Returns null when no sitecore.json is found in this folder or any parent, and
-      // GetUserConfigFileInfo then fails on the null path.
-      string rootConfigurationFile = FilesystemConfigurationManager.ResolveRootConfigurationFile("sitecore.json", new DirectoryInfo(currentDirectory));
+      string rootConfigurationFile = FilesystemConfigurationManager.FindRootConfigurationFile(currentDirectory);
       FileInfo userConfigFileInfo = FilesystemConfigurationManager.GetUserConfigFileInfo(rootConfigurationFile);
       // With no user file, an empty dictionary is returned rather than null.
       if (!userConfigFileInfo.Exists)
@@ -128,27 +126,24 @@ namespace Sitecore.DevEx.Configuration
     {
       if (string.IsNullOrWhiteSpace(configurationToSave.PhysicalPath))
         throw new InvalidOperationException("Unable to save root configuration as its physical path was not set.");
-      FileInfo fileInfo = new FileInfo(configurationToSave.PhysicalPath);
-      // FileMode.Create truncates sitecore.json before anything is written, so a failed validation
-      // or serialization leaves it empty.
-      using (FileStream configFileStream = new FileStream(fileInfo.FullName, FileMode.Create, FileAccess.Write))
-      {
-        // The user file is written only when Environments is non-null; otherwise an existing
-        // user.json is left untouched.
-        if (configurationToSave.Environments != null)
-        {
-          FileInfo userConfigFileInfo = FilesystemConfigurationManager.GetUserConfigFileInfo(configurationToSave.PhysicalPath);
-          DirectoryInfo directory = userConfigFileInfo.Directory;
-          if (directory != null && !directory.Exists)
-            directory.Create();
-          using (FileStream userFileStream = new FileStream(userConfigFileInfo.FullName, FileMode.Create, FileAccess.Write))
-          {
-            await this.SaveRootConfiguration(configurationToSave, (Stream) configFileStream, (Stream) userFileStream);
-            return;
-          }
-        }
-        await this.SaveRootConfiguration(configurationToSave, (Stream) configFileStream, (Stream) null);
-      }
+      // Validated and written to memory first, so a failed validation or serialization leaves the
+      // files as they were.
+      MemoryStream rootContent = new MemoryStream();
+      // The user file is written only when Environments is non-null; otherwise an existing
+      // user.json is left untouched.
+      MemoryStream userContent = configurationToSave.Environments != null ? new MemoryStream() : null;
+      await this.SaveRootConfiguration(configurationToSave, (Stream) rootContent, (Stream) userContent);
+      await FilesystemConfigurationManager.WriteFile(new FileInfo(configurationToSave.PhysicalPath), rootContent.ToArray());
+      if (userContent != null)
+        await FilesystemConfigurationManager.WriteFile(FilesystemConfigurationManager.GetUserConfigFileInfo(configurationToSave.PhysicalPath), userContent.ToArray());
+    }
+
+    private static async Task WriteFile(FileInfo file, byte[] content)
+    {
+      if (file.Directory != null && !file.Directory.Exists)
+        file.Directory.Create();
+      using (FileStream stream = new FileStream(file.FullName, FileMode.Create, FileAccess.Write))
+        await stream.WriteAsync(content, 0, content.Length);
     }
 
     public async Task SaveRootConfiguration(
@@ -156,8 +151,7 @@ namespace Sitecore.DevEx.Configuration
       Stream outputStream,
       Stream userConfigOutputStream)
     {
-      // Validation runs before any write to the streams, but the file overload has already
-      // truncated the files by then.
+      // Validation runs before any write to the streams.
       configurationToSave.Validate();
       JsonSerializerSettings serializerSettings = this.CreateSerializerSettings(configurationToSave.PhysicalPath);
       RootConfigurationFile rootConfigurationFile = RootConfigurationFile.ReadFrom(configurationToSave);
@@ -179,7 +173,7 @@ namespace Sitecore.DevEx.Configuration
         endpoint.Value.Name = endpoint.Key;
         endpoint.Value.Validate();
       }
-      string rootConfigurationPath = FilesystemConfigurationManager.ResolveRootConfigurationFile("sitecore.json", new DirectoryInfo(currentDirectory));
+      string rootConfigurationPath = FilesystemConfigurationManager.FindRootConfigurationFile(currentDirectory);
       FileInfo userFileInfo = FilesystemConfigurationManager.GetUserConfigFileInfo(rootConfigurationPath);
       UserConfiguration configurationToSave;
       if (userFileInfo.Exists)
@@ -192,20 +186,10 @@ namespace Sitecore.DevEx.Configuration
       // Only Endpoints is replaced; other values already in user.json are read and written back.
       configurationToSave.Endpoints = endpoints;
       JsonSerializerSettings serializerSettings = this.CreateSerializerSettings(rootConfigurationPath);
-      DirectoryInfo userDirectory = userFileInfo.Directory;
-      if (userDirectory != null && !userDirectory.Exists)
-        userDirectory.Create();
-      // The user file is rewritten in full, not appended to.
-      FileStream userFileStream = new FileStream(userFileInfo.FullName, FileMode.Create, FileAccess.Write);
-      try
-      {
-        await FilesystemConfigurationManager.SaveConfiguration<UserConfiguration>(userFileStream, configurationToSave, serializerSettings);
-      }
-      finally
-      {
-        if (userFileStream != null)
-          userFileStream.Dispose();
-      }
+      // The user file is rewritten in full, not appended to, once the content is serialized.
+      MemoryStream userContent = new MemoryStream();
+      await FilesystemConfigurationManager.SaveConfiguration<UserConfiguration>(userContent, configurationToSave, serializerSettings);
+      await FilesystemConfigurationManager.WriteFile(userFileInfo, userContent.ToArray());
     }
 
     public Task<RootConfiguration> ResolveRootConfiguration(
@@ -219,10 +203,13 @@ namespace Sitecore.DevEx.Configuration
       string currentDirectory,
       bool useCache)
     {
-      string rootConfigurationFile = FilesystemConfigurationManager.ResolveRootConfigurationFile("sitecore.json", new DirectoryInfo(currentDirectory));
-      if (rootConfigurationFile == null)
-        throw new InvalidConfigurationException("Couldn't resolve a root configuration file (sitecore.json) in the current or any parent directory. Looks like the command may have been executed outside a Sitecore project?");
-      return this.GetRootConfiguration(rootConfigurationFile, useCache);
+      return this.GetRootConfiguration(FilesystemConfigurationManager.FindRootConfigurationFile(currentDirectory), useCache);
+    }
+
+    private static string FindRootConfigurationFile(string currentDirectory)
+    {
+      return FilesystemConfigurationManager.ResolveRootConfigurationFile("sitecore.json", new DirectoryInfo(currentDirectory))
+        ?? throw new InvalidConfigurationException("Couldn't resolve a root configuration file (sitecore.json) in the current or any parent directory. Looks like the command may have been executed outside a Sitecore project?");
     }
 
     private async Task<RootConfiguration> GetRootConfiguration(
