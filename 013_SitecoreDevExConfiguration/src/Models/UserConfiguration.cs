@@ -18,9 +18,8 @@ namespace Sitecore.DevEx.Configuration.Models
 
         public IDictionary<string, EnvironmentConfiguration> Endpoints
         {
-            // A null assignment is replaced by a fresh dictionary, and that replacement compares
-            // keys case-sensitively.
-            get => _endpoints ??= new Dictionary<string, EnvironmentConfiguration>();
+            // A null assignment is replaced by a fresh dictionary that also ignores case.
+            get => _endpoints ??= new Dictionary<string, EnvironmentConfiguration>(StringComparer.OrdinalIgnoreCase);
             set => _endpoints = value;
         }
         public string DefaultEndpoint { get; set; }
