@@ -146,14 +146,10 @@ namespace Sitecore.JalvaZa.SYMENIA.Controls
       this.SetIncludeMode(mode);
     }
 
-    private void CheckBoxList_SelectedIndexChanged(object sender, EventArgs e)
+    private void CheckBoxList_ItemCheck(object sender, ItemCheckEventArgs e)
     {
-      // With CheckOnClick every click that changes the selection toggles the check, so IsChecked
-      // is flipped here to follow it.
-      if (this.checkBoxList.SelectedValue is SyncListItem item)
-      {
-        item.IsChecked = !item.IsChecked;
-      }
+      // IsChecked follows the check box itself, whether it changes by click, keyboard or code.
+      _currentItems.ElementAt(e.Index).IsChecked = e.NewValue == CheckState.Checked;
 
       this.SelectedItemsChanged?.Invoke(_currentItems.Where(i => i.IsChecked).ToList());
     }
@@ -221,7 +217,7 @@ namespace Sitecore.JalvaZa.SYMENIA.Controls
       this.checkBoxList.Name = "checkBoxList";
       this.checkBoxList.Size = new Size(322, 139);
       this.checkBoxList.TabIndex = 3;
-      this.checkBoxList.SelectedIndexChanged += CheckBoxList_SelectedIndexChanged;
+      this.checkBoxList.ItemCheck += CheckBoxList_ItemCheck;
 
       this.radioExclude.AutoSize = true;
       this.radioExclude.Location = new Point(5, 61);
