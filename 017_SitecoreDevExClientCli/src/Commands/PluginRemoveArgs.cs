@@ -1,0 +1,15 @@
+using RootArgsImpl = Sitecore.Devex.Client.Cli.Extensibility.Subcommands.IVerbosityArgs;
+using TaskOptions = Sitecore.Devex.Client.Cli.Extensibility.Tasks.RemovePluginTaskOptions;
+
+namespace Sitecore.DevEx.Client.Cli.Commands
+{
+    /// <summary>
+    /// RemovePluginTask options plus the Verbose and Trace flags read through IVerbosityArgs.
+    /// </summary>
+    public class PluginRemoveArgs : TaskOptions, RootArgsImpl
+    {
+        public bool Verbose { get; set; }
+
+        public bool Trace { get; set; }
+    }
+}
