@@ -16,7 +16,7 @@ namespace Sitecore.DevEx.Client.Cli
     /// <summary>
     /// Installs the plugins sitecore.json lists into .sitecore/package-cache/nuget/&lt;Id&gt;.&lt;Version&gt;/
     /// (a cached one is not fetched again) and loads every DLL of the package's lib/netstandard2.0/.
-    /// An assembly the program itself has (or another plugin loaded) is taken from there, not
+    /// An assembly the program itself has is taken from the program, and one already loaded is not
     /// loaded again. A plugin that cannot be installed or loaded, or has no public
     /// <see cref="ISitecoreCliExtension"/>, is recorded as failed.
     /// </summary>
@@ -75,18 +75,18 @@ namespace Sitecore.DevEx.Client.Cli
         }
 
         /// <summary>
-        /// Returns the plugin's own assembly once loaded, or null when the program already has one of
-        /// that name (the program's copy is used).
+        /// Returns the plugin's own assembly, loaded once per name, or null when the program has one
+        /// of that name (the program's copy is used).
         /// </summary>
         private static Assembly LoadAssembly(string path)
         {
             var name = AssemblyName.GetAssemblyName(path).Name;
-            if (HostAssemblies.Contains(name) || FindLoaded(name) != null)
+            if (HostAssemblies.Contains(name))
             {
                 return null;
             }
 
-            return AssemblyLoadContext.Default.LoadFromAssemblyPath(path);
+            return FindLoaded(name) ?? AssemblyLoadContext.Default.LoadFromAssemblyPath(path);
         }
 
         private static Assembly FindLoaded(string name) =>
