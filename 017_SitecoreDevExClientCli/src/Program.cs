@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.CommandLine;
 using System.IO;
 using System.Linq;
@@ -6,6 +7,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Sitecore.Devex.Client.Cli.Extensibility;
 using Sitecore.Devex.Client.Cli.Extensibility.Services;
 using Sitecore.DevEx.Client.Cli.Commands;
 using Sitecore.DevEx.Client.Logging;
@@ -45,7 +47,7 @@ namespace Sitecore.DevEx.Client.Cli
             var startServices = services.BuildServiceProvider();
             var logger = startServices.GetRequiredService<ILoggerFactory>().CreateLogger(typeof(Program).Namespace);
             var reader = startServices.GetRequiredService<IJsonConfigurationReader>();
-            System.Collections.Generic.List<(string Spec, Sitecore.Devex.Client.Cli.Extensibility.ISitecoreCliExtension Extension)> plugins;
+            List<(string Spec, ISitecoreCliExtension Extension)> plugins;
             try
             {
                 plugins = await PluginLoader.LoadAsync(args, reader, startServices.GetRequiredService<IExternalPackageResolver>(), failedPlugins, logger);
@@ -79,7 +81,7 @@ namespace Sitecore.DevEx.Client.Cli
             storage.CliAssemblyVersion = container.GetRequiredService<IAssemblyService>().GetAssemblyVersion(typeof(Program));
             if (rootConfiguration != null && storage.Settings.TelemetryEnabled)
             {
-                container.GetRequiredService<ITelemetryNotificationService>().TelemetryEnabledNotification(m => logger.LogConsoleInformation(m, ConsoleColor.DarkGray));
+                container.GetRequiredService<ITelemetryNotificationService>().TelemetryEnabledNotification(m => logger.LogConsoleInformation(m));
             }
 
             var root = new RootCommand("Manages a content server's items, roles and plugins from a project folder")
