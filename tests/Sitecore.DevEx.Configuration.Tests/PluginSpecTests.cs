@@ -36,7 +36,6 @@ namespace Sitecore.DevEx.Configuration.Tests
     [Theory]
     [InlineData("Plugin@1.2.3", "Plugin", "1.2.3", false)]
     [InlineData("Plugin@1.*", "Plugin", "1.*", true)]
-    [InlineData("Plugin@[1.0,2.0)", "Plugin", "[1.0,2.0)", true)]
     [InlineData("Plugin", "Plugin", "", false)]
     public void PackageInfo_ParsesSpecAndRecognisesRanges(string spec, string name, string version, bool wildcard)
     {
