@@ -66,12 +66,17 @@ namespace Sitecore.DevEx.Client.Cli
                 }
                 catch (Exception ex)
                 {
-                    logger.LogDebug($"Plugin {plugin.NugetPackageSpec} failed to load: {ex.Message}");
-                    failedPlugins.AddFailedPlugin(plugin.NugetPackageSpec);
+                    RecordFailure(failedPlugins, logger, plugin.NugetPackageSpec, ex);
                 }
             }
 
             return extensions;
+        }
+
+        public static void RecordFailure(IFailedPluginService failedPlugins, ILogger logger, string spec, Exception ex)
+        {
+            logger.LogDebug($"Plugin {spec} failed to load: {ex.Message}");
+            failedPlugins.AddFailedPlugin(spec);
         }
 
         /// <summary>

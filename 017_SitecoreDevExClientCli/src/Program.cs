@@ -68,8 +68,7 @@ namespace Sitecore.DevEx.Client.Cli
                 }
                 catch (Exception ex)
                 {
-                    logger.LogDebug($"Plugin {plugin.Spec} failed to load: {ex.Message}");
-                    failedPlugins.AddFailedPlugin(plugin.Spec);
+                    PluginLoader.RecordFailure(failedPlugins, logger, plugin.Spec, ex);
                     plugins.Remove(plugin);
                 }
             }
@@ -116,8 +115,7 @@ namespace Sitecore.DevEx.Client.Cli
                 }
                 catch (Exception ex)
                 {
-                    logger.LogDebug($"Plugin {plugin.Spec} failed to load: {ex.Message}");
-                    failedPlugins.AddFailedPlugin(plugin.Spec);
+                    PluginLoader.RecordFailure(failedPlugins, logger, plugin.Spec, ex);
                 }
             }
 
