@@ -32,10 +32,9 @@ namespace Sitecore.DevEx.Client.Cli
         }
 
         public static async Task<List<(string Spec, ISitecoreCliExtension Extension)>> LoadAsync(
-            string[] args, IJsonConfigurationReader reader, IExternalPackageResolver resolver, IFailedPluginService failedPlugins, ILogger logger)
+            string configPath, IJsonConfigurationReader reader, IExternalPackageResolver resolver, IFailedPluginService failedPlugins, ILogger logger)
         {
             var extensions = new List<(string, ISitecoreCliExtension)>();
-            var configPath = reader.DetermineConfigPath(args);
             if (configPath == null)
             {
                 return extensions;

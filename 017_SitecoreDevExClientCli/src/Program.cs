@@ -47,10 +47,11 @@ namespace Sitecore.DevEx.Client.Cli
             var startServices = services.BuildServiceProvider();
             var logger = startServices.GetRequiredService<ILoggerFactory>().CreateLogger(typeof(Program).Namespace);
             var reader = startServices.GetRequiredService<IJsonConfigurationReader>();
+            var configPath = reader.DetermineConfigPath(args);
             List<(string Spec, ISitecoreCliExtension Extension)> plugins;
             try
             {
-                plugins = await PluginLoader.LoadAsync(args, reader, startServices.GetRequiredService<IExternalPackageResolver>(), failedPlugins, logger);
+                plugins = await PluginLoader.LoadAsync(configPath, reader, startServices.GetRequiredService<IExternalPackageResolver>(), failedPlugins, logger);
             }
             catch (DuplicatedPackageException)
             {
@@ -74,7 +75,6 @@ namespace Sitecore.DevEx.Client.Cli
             }
 
             var container = services.BuildServiceProvider();
-            var configPath = reader.DetermineConfigPath(args);
             var rootConfiguration = configPath == null ? null : await container.GetRequiredService<IRootConfigurationManager>().ResolveRootConfiguration(Path.GetDirectoryName(configPath));
             storage.Settings = rootConfiguration?.Settings ?? new Settings();
             storage.CliAssemblyVersion = container.GetRequiredService<IAssemblyService>().GetAssemblyVersion(typeof(Program));
