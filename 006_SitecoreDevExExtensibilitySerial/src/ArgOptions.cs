@@ -130,7 +130,7 @@ namespace Sitecore.DevEx.Extensibility.Serialization
         internal static readonly System.CommandLine.Option Path = new(
             new string[]
                 { "--path", "-p" },
-                "Item path to explain", typeof(string), null, System.CommandLine.ArgumentArity.ExactlyOne);
+                "Item path to explain") { Argument = new System.CommandLine.Argument<string> { Arity = System.CommandLine.ArgumentArity.ExactlyOne } };
 
         /// <summary>
         /// Shares "-d" with DestinationEndpointName, so the two cannot be attached to one command.
@@ -152,17 +152,11 @@ namespace Sitecore.DevEx.Extensibility.Serialization
         /// </summary>
         internal static readonly System.CommandLine.Option SourceEndpointName = new(
             new string[] { "--source", "-s" },
-            "Named Sitecore endpoint to use as a source for comparison.",
-            typeof(string),
-            null,
-            System.CommandLine.ArgumentArity.ExactlyOne);
+            "Named Sitecore endpoint to use as a source for comparison.") { Argument = new System.CommandLine.Argument<string> { Arity = System.CommandLine.ArgumentArity.ExactlyOne } };
 
         internal static readonly System.CommandLine.Option DestinationEndpointName = new(
             new string[] { "--destination", "-d" },
-            "Named Sitecore endpoint to use as a destination for comparison.",
-            typeof(string),
-            null,
-            System.CommandLine.ArgumentArity.ExactlyOne);
+            "Named Sitecore endpoint to use as a destination for comparison.") { Argument = new System.CommandLine.Argument<string> { Arity = System.CommandLine.ArgumentArity.ExactlyOne } };
 
         /// <summary>
         /// Same "--path"/"-p" aliases as Path and Publish; diff uses this variant, which has no

@@ -50,7 +50,7 @@ namespace Sitecore.DevEx.Extensibility.Serialization
                .AddSingleton<ValidateCommand>()
                .AddSingleton<PackageCreateCommand>()
                .AddSingleton<PackageInstallCommand>()
-               .AddSingleton<TreeSyncOperationExecutor>();
+               .AddSingleton<Tasks.TreeSyncOperationExecutor>();
         }
 
         /// <summary>

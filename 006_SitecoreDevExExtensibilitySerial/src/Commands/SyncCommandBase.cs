@@ -57,8 +57,8 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Commands
                 // and pull failures are reported separately.
                 await this.HandleTelemetryException(
                     config: args.Config, 
-                    command: args.Direction.ToString(), 
-                    errorMessage: exception.Message);
+                    operationName: args.Direction.ToString(), 
+                    exceptionMessage: exception.Message);
 
                 // Rethrows after reporting so the caller still sees the failure; the return of 0
                 // is reached only on success.

@@ -50,8 +50,8 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Commands
                 // Uses the runtime type name, so a subclass reports under its own name.
                 await this.HandleTelemetryException(
                     config: args.Config,
-                    command: this.GetType().Name,
-                    errorMessage: exception.Message);
+                    operationName: this.GetType().Name,
+                    exceptionMessage: exception.Message);
 
                 // Rethrow keeps the original stack trace; telemetry must finish first because it
                 // is awaited before this line.

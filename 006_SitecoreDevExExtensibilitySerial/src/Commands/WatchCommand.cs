@@ -51,8 +51,8 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Commands
             {
                 await this.HandleTelemetryException(
                     config: args.Config,
-                    command: this.GetType().Name,
-                    errorMessage: exception.Message);
+                    operationName: this.GetType().Name,
+                    exceptionMessage: exception.Message);
 
                 // Sounds only on failure, after telemetry, so a long unattended watch that dies is
                 // noticed.

@@ -81,7 +81,7 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
                 treeSpec.GetAllowedPushOperationsForItem(path, bufferingLogger);
 
                 bufferingLogger.Flush();
-                _logger.LogConsoleInformation($"Path {path.ToPathString()} of {options.Database} database is included!", foreground: ConsoleColor.Green);
+                _logger.LogConsoleInformation($"Path {path.ToPathString()} of {options.Database} database is included!", foregroundColor: ConsoleColor.Green);
               }
 
               var physicalPath = pathProvider.GetPhysicalPathForItemPath(path, _serializationFormatter.Extension);
@@ -124,7 +124,7 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
         await _telemetryClient.Track("ExplainCommand", null);
       }
 
-      _logger.LogConsoleInformation($"Path {path.ToPathString()} of {options.Database} database is not included in any module configuration.", foreground: ConsoleColor.Red);
+      _logger.LogConsoleInformation($"Path {path.ToPathString()} of {options.Database} database is not included in any module configuration.", foregroundColor: ConsoleColor.Red);
     }
 
     /// <summary>

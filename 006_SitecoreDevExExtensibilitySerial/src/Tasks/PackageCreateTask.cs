@@ -131,9 +131,7 @@ using Sitecore.DevEx.Telemetry.Client.Abstractions;
         await package.FinishWritingItemData();
 
         this._logger.LogConsoleVerbose(string.Empty);
-        // If no nodes were processed, this double division yields Infinity or NaN rather than
-        // throwing.
-        this._logger.LogConsoleVerbose($"Created package of {treeSyncOperations.Count} trees in {outerStopwatch.ElapsedMilliseconds}ms ({nodesProcessed} items; {(double)outerStopwatch.ElapsedMilliseconds / nodesProcessed:F1}ms/node)");
+        this._logger.LogConsoleVerbose($"Created package of {treeSyncOperations.Count} trees in {outerStopwatch.ElapsedMilliseconds}ms ({nodesProcessed} items; {(double)outerStopwatch.ElapsedMilliseconds / Math.Max(1, nodesProcessed):F1}ms/node)");
         if (rootConfiguration.Settings.TelemetryEnabled)
         {
           // Counts are sent as strings, and the send honours the command's cancellation token.

@@ -127,10 +127,8 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
                 }
 
                 _logger.LogConsoleVerbose(string.Empty);
-                // When no nodes were processed this divides by zero as a double and prints a
-                // non-number instead of throwing. For example, 1200ms over 400 items prints
-                // 3.0ms/node.
-                _logger.LogConsoleVerbose($"Installed {treeSyncOperations.Count} trees in {outerStopwatch.ElapsedMilliseconds}ms ({nodesProcessed} items; {(double)outerStopwatch.ElapsedMilliseconds / nodesProcessed:F1}ms/node)");
+                // For example, 1200ms over 400 items prints 3.0ms/node.
+                _logger.LogConsoleVerbose($"Installed {treeSyncOperations.Count} trees in {outerStopwatch.ElapsedMilliseconds}ms ({nodesProcessed} items; {(double)outerStopwatch.ElapsedMilliseconds / Math.Max(1, nodesProcessed):F1}ms/node)");
 
                 // Roles are synced even in what-if mode, unlike SyncTask, which skips roles when
                 // what-if is set.

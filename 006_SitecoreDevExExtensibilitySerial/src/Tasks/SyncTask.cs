@@ -115,9 +115,7 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
             outerStopwatch.Stop();
 
             _logger.LogConsoleVerbose(string.Empty);
-            // When the count is zero this prints a non-number instead of throwing, because the
-            // division is done in doubles.
-            _logger.LogConsoleVerbose($"Synced {treeSyncOperations.Count} trees in {outerStopwatch.ElapsedMilliseconds}ms ({nodesProcessed} items; {(double)outerStopwatch.ElapsedMilliseconds / nodesProcessed:F1}ms/node)");
+            _logger.LogConsoleVerbose($"Synced {treeSyncOperations.Count} trees in {outerStopwatch.ElapsedMilliseconds}ms ({nodesProcessed} items; {(double)outerStopwatch.ElapsedMilliseconds / Math.Max(1, nodesProcessed):F1}ms/node)");
   
             var rolesCount = 0;
 

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using Sitecore.DevEx.Client.Logging;
+using Sitecore.DevEx.Configuration.Models;
 using Sitecore.DevEx.Serialization.Client;
 using Sitecore.DevEx.Serialization.Client.Datasources.Filesystem.Configuration;
 using Sitecore.DevEx.Serialization.Client.Datasources.Filesystem.Query;
@@ -27,6 +28,25 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
         }           
 
         /// <summary>
+        /// As below; a command that fails is logged and the rest still run when continueOnItemFailure
+        /// is set.
+        /// </summary>
+        public virtual async Task<(long totalOperationsCount, long commandCount, List<string> processedItemsIds)> ExecuteTreeSyncOperation(TreeSyncOperation operation, bool whatIf, bool performValidation, bool continueOnItemFailure, SyncDirection direction, CancellationToken cancellationToken)
+        {
+            operation.ContinueOnItemFailure = continueOnItemFailure;
+            return await ExecuteTreeSyncOperation(operation, whatIf, performValidation, direction, cancellationToken).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Compares two environments (no validation, no filesystem); with isWhatIf false the
+        /// differences are applied to the destination. Reports and previews are not made.
+        /// </summary>
+        public virtual Task<(long nodeCount, long commandCount, List<string> processedItemsIds)> ExecuteTreeSyncOperation(TreeSyncOperation operation, bool isWhatIf, bool generateTargetReport, bool isPreview, CancellationToken cancellationToken)
+        {
+            return ExecuteTreeSyncOperation(operation, isWhatIf, false, SyncDirection.Push, cancellationToken);
+        }
+
+        /// <summary>
         /// Returns the total nodes evaluated, the number of discovered commands and one ID per
         /// discovered command, including on a dry run.
         /// </summary>
@@ -46,9 +66,9 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
                 var prefetchedNodeCount = await operation.Initialize(cancellationToken);
                 var prefetchTime = stopwatch.ElapsedMilliseconds;
                 _logger.LogConsoleVerbose($"Prefetched {prefetchedNodeCount} nodes.", ConsoleColor.Green);
-                // Divides by the prefetched count as a double, so zero nodes yields infinity or
-                // NaN rather than throwing; for example 500ms over 200 nodes prints 2.5ms/node.
-                _logger.LogConsoleVerbose($"> {prefetchTime}ms ({prefetchTime / (double)prefetchedNodeCount:F1}ms/node)", ConsoleColor.Gray);
+                // For example 500ms over 200 nodes prints 2.5ms/node; Math.Max keeps zero nodes from
+                // dividing by zero.
+                _logger.LogConsoleVerbose($"> {prefetchTime}ms ({prefetchTime / (double)Math.Max(1, prefetchedNodeCount):F1}ms/node)", ConsoleColor.Gray);
                 _logger.LogConsoleVerbose(string.Empty);
                 
                 // Validate operation filesystems if any
@@ -117,9 +137,7 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
                 var isExecutingCommands = !whatIf && executionQueue.Count > 0;
 
                 _logger.LogConsoleInformation($"Discovered {commandCount} changes after evaluating {nodeCount} total items.", ConsoleColor.Green);
-                // Unlike the later per-node figures, this one is not guarded by Math.Max, so zero
-                // nodes gives a non-finite value.
-                _logger.LogConsoleVerbose($"> {processingTime}ms ({processingTime / (double)nodeCount:F1}ms/node).", ConsoleColor.Gray);
+                _logger.LogConsoleVerbose($"> {processingTime}ms ({processingTime / (double)Math.Max(1, nodeCount):F1}ms/node).", ConsoleColor.Gray);
 
                 // Put a blank line between sets of finding/executing logs
                 _logger.LogInformation(string.Empty);

@@ -28,7 +28,7 @@ namespace Sitecore.DevEx.Serialization.Client.Configuration
       // Resolving runs for every module before sorting starts, so each module's References are
       // rewritten to concrete namespaces up front.
       Queue<ConfigItem> queue = new Queue<ConfigItem>(configurations.Select(config => ResolveDependencies(config, configurations)));
-      HashSet<string> added = [];
+      HashSet<string> added = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
       List<SerializationModuleConfiguration> sortedConfigs = [];
 
       int i = 0;
@@ -39,9 +39,8 @@ namespace Sitecore.DevEx.Serialization.Client.Configuration
         i++;
 
         var configItem = queue.Dequeue();
-        // Dependencies are matched by namespace through the case-sensitive HashSet, and a module
-        // that references itself can never be placed. A module with no dependencies is placed on
-        // first sight.
+        // Dependencies are matched by namespace, ignoring case. A module with no dependencies is
+        // placed on first sight.
         if (configItem.Dependencies.All(dep => added.Contains(dep.Namespace)))
         {
           sortedConfigs.Add(configItem.Config);
@@ -53,9 +52,8 @@ namespace Sitecore.DevEx.Serialization.Client.Configuration
         }
       }
 
-      // Hitting the cap is treated as a loop even if the last pass emptied the queue. A large
-      // enough acyclic set can also exhaust 20000 turns.
-      if (i == _maxIterations)
+      // Modules left in the queue when the cap is hit are in a loop.
+      if (queue.Count > 0)
       {
         throw new ModuleDependencyException("There is a dependency loop in your module dependencies. Unresolved modules: " + string.Join(", ", queue.Select(x => x.Config.Namespace)));
       }
@@ -66,19 +64,18 @@ namespace Sitecore.DevEx.Serialization.Client.Configuration
     private ConfigItem ResolveDependencies(SerializationModuleConfiguration moduleConfiguration, SerializationModuleConfigurationCollection allModuleConfigurations)
     {
       List<SerializationModuleConfiguration> dependencies = new List<SerializationModuleConfiguration>();
-      // Tracks references that matched nothing. It ignores case while the matching itself is
-      // case-sensitive, so a reference differing only in case is still removed when it matches.
+      // Tracks references that matched nothing; like the matching, it ignores case.
       HashSet<string> previousReferences = new HashSet<string>(moduleConfiguration.References, StringComparer.OrdinalIgnoreCase);
 
       foreach (SerializationModuleConfiguration dependency in allModuleConfigurations)
       {
         foreach (string reference in moduleConfiguration.References)
         {
-          // Namespace matching is case-sensitive here, although the collection treats namespaces
-          // as case-insensitive when detecting duplicates.
-          if (WildcardUtility.IsWildcardMatch(dependency.Namespace, reference, ignoreCase: false))
+          // Namespaces match ignoring case, as the collection's duplicate check does. A module's
+          // reference to itself is no dependency.
+          if (WildcardUtility.IsWildcardMatch(dependency.Namespace, reference, ignoreCase: true))
           {
-            if (!dependencies.Contains(dependency))
+            if (!dependencies.Contains(dependency) && dependency != moduleConfiguration)
             {
               dependencies.Add(dependency);
             }

@@ -28,12 +28,10 @@ namespace Sitecore.DevEx.Serialization.Client.Configuration
                                                 "  in " + this.SourceIdentifier);
       }
 
-      // A missing Items section is replaced with an empty one, and the rest of validation,
-      // including roles, is skipped.
+      // A missing Items section is replaced with an empty one; the roles are still validated.
       if (this.Items == null)
       {
         this.Items = new SerializationModuleConfigurationItems();
-        return;
       }
 
       // Subtree names and physical paths must each be unique within the module, compared without

@@ -26,6 +26,7 @@ namespace Sitecore.DevEx.Publishing.Client.Models
     public enum PublishMode
     {
         SingleItem,
-        MultiItems
+        MultiItems,
+        Smart = MultiItems
     }
 }
