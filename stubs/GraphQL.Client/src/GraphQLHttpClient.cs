@@ -35,6 +35,15 @@ namespace GraphQL.Client.Http
     public GraphQLHttpClientOptions Options { get; }
 
     /// <summary>
+    /// Variables go out as GraphQL inputs are named: camelCase members, enums by name.
+    /// </summary>
+    private static readonly JsonSerializer VariablesSerializer = JsonSerializer.Create(new JsonSerializerSettings
+    {
+      ContractResolver = new Newtonsoft.Json.Serialization.CamelCasePropertyNamesContractResolver(),
+      Converters = { new Newtonsoft.Json.Converters.StringEnumConverter() }
+    });
+
+    /// <summary>
     /// POSTs {"query", "variables", "operationName"} as JSON and reads back {"data", "errors"}. A
     /// reply with an error status throws <see cref="GraphQLHttpException"/>, unless its body is a
     /// GraphQL reply that carries errors; that reply is returned so the errors can be reported.
@@ -44,7 +53,7 @@ namespace GraphQL.Client.Http
       var body = new JObject
       {
         ["query"] = request.Query,
-        ["variables"] = request.Variables == null ? JValue.CreateNull() : JToken.FromObject(request.Variables),
+        ["variables"] = request.Variables == null ? JValue.CreateNull() : JToken.FromObject(request.Variables, VariablesSerializer),
         ["operationName"] = request.OperationName
       };
       using (var content = new StringContent(body.ToString(Formatting.None), Encoding.UTF8, "application/json"))
