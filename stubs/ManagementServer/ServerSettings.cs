@@ -14,6 +14,50 @@ public sealed class ServerSettings
     public SystemSettings System { get; set; } = new();
 
     public TelemetrySettings Telemetry { get; set; } = new();
+
+    public ContentSettings Content { get; set; } = new();
+
+    /// <summary>Roles the server holds at start.</summary>
+    public List<RoleSettings> Roles { get; set; } = new();
+}
+
+public sealed class ContentSettings
+{
+    /// <summary>Each database starts with these items; a parent comes before its children.</summary>
+    public List<string> Databases { get; set; } = new();
+
+    public List<RootItemSettings> RootItems { get; set; } = new();
+
+    /// <summary>Database that publishing copies from.</summary>
+    public string SourceDatabase { get; set; } = "master";
+
+    /// <summary>The first is the target of a publish that names none.</summary>
+    public List<PublishingTargetSettings> PublishingTargets { get; set; } = new();
+}
+
+public sealed class PublishingTargetSettings
+{
+    public string Name { get; set; } = "";
+
+    /// <summary>The database the target writes to.</summary>
+    public string Database { get; set; } = "";
+}
+
+public sealed class RootItemSettings
+{
+    /// <summary>Full path, e.g. /sitecore/content; its parent is the item at the path above it.</summary>
+    public string Path { get; set; } = "";
+
+    public Guid Id { get; set; }
+
+    public Guid TemplateId { get; set; }
+}
+
+public sealed class RoleSettings
+{
+    public string RoleName { get; set; } = "";
+
+    public List<string> MemberOfRoles { get; set; } = new();
 }
 
 public sealed class IdentitySettings

@@ -23,5 +23,30 @@ public sealed class QueryType : ObjectGraphType
             .Resolve(context => (context.GetArgument<List<string?>>("scopes") ?? new List<string?>())
                 .Select(scope => new ScopeValidation(scope, state.IsScopeSupported(scope)))
                 .ToList());
+
+        Field<ListGraphType<ItemType>>("itemTree")
+            .Description("The item at a path and, by scope (SingleItem, ItemAndChildren, ItemAndDescendants, DescendantsOnly), items below it; parents first.")
+            .Argument<NonNullGraphType<StringGraphType>>("database")
+            .Argument<NonNullGraphType<StringGraphType>>("path")
+            .Argument<NonNullGraphType<StringGraphType>>("scope")
+            .Resolve(context => state.ItemTree(context.GetArgument<string>("database"), context.GetArgument<string>("path"), context.GetArgument<string>("scope")));
+
+        Field<ChangeFeedType>("itemChanges")
+            .Description("Item changes numbered above since, and the number of the last change.")
+            .Argument<NonNullGraphType<IntGraphType>>("since")
+            .Resolve(context => state.ItemChanges(context.GetArgument<int>("since")));
+
+        Field<ListGraphType<RoleType>>("roles")
+            .Description("Roles matching any of the predicates (all roles when none are given).")
+            .Argument<ListGraphType<PredicateGraphType>>("predicates")
+            .Resolve(context => state.Roles(context.GetArgument<List<RolePredicate>?>("predicates")));
+
+        Field<PublishingStatusType>("publishingStatus")
+            .Argument<StringGraphType>("id")
+            .Resolve(context => state.PublishingStatus(context.GetArgument<string?>("id")));
+
+        Field<ListGraphType<StringGraphType>>("listOfTargets")
+            .Description("Publishing target names; the first is used when a publish names none.")
+            .Resolve(_ => state.PublishingTargets());
     }
 }
