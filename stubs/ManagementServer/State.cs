@@ -28,13 +28,14 @@ public sealed class State
         {
             foreach (var root in settings.Content.RootItems)
             {
-                var parent = root.Path.LastIndexOf('/') is > 0 and var slash ? database.Find(root.Path[..slash]) : null;
-                var item = new ItemData
+                var slash = root.Path.LastIndexOf('/');
+                var parentId = slash <= 0 ? EmptyId
+                    : database.Find(root.Path[..slash])?.Id ?? throw new InvalidOperationException($"RootItems: {root.Path} comes before its parent.");
+                database.Items[root.Id] = new ItemData
                 {
-                    Id = root.Id.ToString("D"), ParentId = parent?.Id ?? EmptyId, Name = root.Path[(root.Path.LastIndexOf('/') + 1)..],
-                    TemplateId = root.TemplateId.ToString("D"), SharedFields = new(), Languages = new(), Versions = new(),
+                    Id = root.Id.ToString("D"), ParentId = parentId, Name = root.Path[(slash + 1)..], TemplateId = root.TemplateId.ToString("D"),
+                    SharedFields = new(), Languages = new(), Versions = new(),
                 };
-                database.Items[root.Id] = item;
             }
         }
 
@@ -124,7 +125,6 @@ public sealed class State
             item.SharedFields ??= new();
             item.Languages ??= new();
             item.Versions ??= new();
-            item.Path = null;
             db.Items[id] = item;
             var path = Record(db, item);
             return OperationResult.Ok(path, $"Saved {path} in {db.Name}.");

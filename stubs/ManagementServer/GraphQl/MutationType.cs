@@ -39,13 +39,13 @@ public sealed class MutationType : ObjectGraphType
             .Resolve(context => state.Publish(context.GetArgument<string?>("path"), context.GetArgument<List<string>?>("itemIds"), context.GetArgument<string?>("target"), true));
 
         Field<PublishingStatusType>("singleItemPublish")
-            .Description("Publishes the item at path, with its descendants when subItems is true.")
-            .Argument<NonNullGraphType<StringGraphType>>("path")
+            .Description("Publishes the item at path (every root when none), with its descendants when subItems is true.")
+            .Argument<StringGraphType>("path")
             .Argument<ListGraphType<StringGraphType>>("languages")
             .Argument<BooleanGraphType>("republish")
             .Argument<StringGraphType>("target")
             .Argument<BooleanGraphType>("related")
             .Argument<BooleanGraphType>("subItems")
-            .Resolve(context => state.Publish(context.GetArgument<string>("path"), null, context.GetArgument<string?>("target"), context.GetArgument<bool>("subItems")));
+            .Resolve(context => state.Publish(context.GetArgument<string?>("path"), null, context.GetArgument<string?>("target"), context.GetArgument<bool>("subItems")));
     }
 }
