@@ -27,11 +27,7 @@ namespace Sitecore.DevEx.Serialization.Roles.Client.Models
             _itemPackage = itemPackage;
         }
 
-        /// <summary>
-        /// This has no setter and no value assigned, so it always holds the default RoleCommands
-        /// value.
-        /// </summary>
-        public RoleCommands RoleCommandType { get; }
+        public RoleCommands RoleCommandType => RoleCommands.CreateRole;
 
         /// <summary>
         /// RolePath serves as the entry path inside the package.

@@ -27,12 +27,15 @@ namespace Sitecore.DevEx.Serialization.Roles.Client.Models
         {
             // The folder is created before opening the file so that a new parent path works.
             Directory.CreateDirectory(this.ParentRolePath);
-            using var writer = File.Open(this.RolePath, FileMode.Create, FileAccess.Write, FileShare.None);
-            await formatter.WriteSerializedRole(this.RoleData, writer);
+            using (var writer = File.Open(this.RolePath, FileMode.Create, FileAccess.Write, FileShare.None))
+            {
+                await formatter.WriteSerializedRole(this.RoleData, writer);
+            }
 
-            // Null means the role stayed at the same path. If it names RolePath itself, the file
-            // just written would be deleted, and the writer still holds it open.
-            if (this.SerializedItemIdToRemove != null)
+            // Null means the role stayed at the same path. A path naming the file just written, in
+            // any casing (as a case-insensitive file system sees it), is kept.
+            if (this.SerializedItemIdToRemove != null
+                && !string.Equals(Path.GetFullPath(this.SerializedItemIdToRemove), Path.GetFullPath(this.RolePath), StringComparison.OrdinalIgnoreCase))
             {
                 File.Delete(this.SerializedItemIdToRemove);
             }

@@ -1,4 +1,3 @@
-using Sitecore.DevEx.Serialization.CorePredicate.Paths;
 using Sitecore.DevEx.Serialization.RolePredicate.Interfaces;
 using Sitecore.DevEx.Serialization.Models.Roles;
 using Sitecore.DevEx.Serialization.Roles.Client.Models;
@@ -22,7 +21,7 @@ namespace Sitecore.DevEx.Serialization.Roles.Client.Query
         Task<Queue<IRoleCommand>> SyncAsync(IEnumerable<IRoleData> sourceRoles, SerializationModuleConfiguration moduleConfiguration, IRolePredicateConfiguration rolePredicate);
 
         /// <summary>
-        /// Sends the queued commands and returns how many results carried messages.
+        /// Applies the queued commands and returns how many were applied.
         /// </summary>
         Task<int> CommitSynchronizationAsync(Queue<IRoleCommand> roles, string identifier);
     }

@@ -14,6 +14,12 @@ namespace Sitecore.DevEx.Serialization.Roles.Client.Services
     public interface IRolesService
     {
         /// <summary>
+        /// Computes and commits the role changes for the direction (Push: files to server; Pull:
+        /// server to files) and returns the number of commands applied.
+        /// </summary>
+        Task<int> SyncRoles(RootConfiguration rootConfiguration, SerializationModuleConfigurationCollection moduleConfigurationCollection, EnvironmentConfiguration endpoint, SyncDirection syncDirection);
+
+        /// <summary>
         /// Computes results per sync direction; it sends nothing.
         /// </summary>
         Task<IEnumerable<SyncRoleResult>> SyncRolesAsync(RootConfiguration rootConfiguration, SerializationModuleConfigurationCollection moduleConfigurationCollection, EnvironmentConfiguration endpoint, SyncDirection syncDirection);
@@ -30,10 +36,10 @@ namespace Sitecore.DevEx.Serialization.Roles.Client.Services
             IEnumerable<SyncRoleResult> syncedRolesResults);
 
         /// <summary>
-        /// Syncs roles against an item package, with the endpoint optional depending on the package
-        /// mode.
+        /// Syncs roles against an item package and commits them, returning the number of commands
+        /// applied. Write needs no endpoint; Unpack needs one.
         /// </summary>
-        Task<IEnumerable<SyncRoleResult>> SyncRolesWithItemPackageAsync(
+        Task<int> SyncRolesWithItemPackageAsync(
             RootConfiguration rootConfiguration,
             SerializationModuleConfigurationCollection moduleConfigurationCollection,
             IItemPackage itemPackage,
@@ -41,7 +47,7 @@ namespace Sitecore.DevEx.Serialization.Roles.Client.Services
             EnvironmentConfiguration endpoint = null);
 
         /// <summary>
-        /// Commits results produced by SyncRolesWithItemPackageAsync with the same package and
+        /// Commits results planned against an item package; pass the same package and
         /// mode.
         /// </summary>
         Task<int> CommitRoleSynchronizationAsync(

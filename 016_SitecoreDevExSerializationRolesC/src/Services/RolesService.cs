@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Sitecore.DevEx.Configuration;
@@ -31,6 +32,33 @@ namespace Sitecore.DevEx.Serialization.Roles.Client.Services
         private readonly IRolePredicateConfigurationFactory _rolePredicateConfigurationFactory;
         private readonly IModuleGuard _moduleGuard;
         private readonly ILogger _logger;
+
+        public RolesService(
+            ILoggerFactory loggerFactory,
+            Func<ISitecoreApiClient> apiClientFactory,
+            IRolePredicateConfigurationFactory rolePredicateConfigurationFactory,
+            IModuleGuard moduleGuard)
+        {
+            _loggerFactory = loggerFactory ?? throw new ArgumentNullException(nameof(loggerFactory));
+            _apiClientFactory = apiClientFactory ?? throw new ArgumentNullException(nameof(apiClientFactory));
+            _rolePredicateConfigurationFactory = rolePredicateConfigurationFactory ?? throw new ArgumentNullException(nameof(rolePredicateConfigurationFactory));
+            _moduleGuard = moduleGuard ?? throw new ArgumentNullException(nameof(moduleGuard));
+            _logger = loggerFactory.CreateLogger<RolesService>();
+        }
+
+        /// <summary>
+        /// Plans and then commits the role changes for the direction: Push copies role files to
+        /// the server, Pull copies server roles to files. Returns the number of commands applied.
+        /// </summary>
+        public async Task<int> SyncRoles(
+            RootConfiguration rootConfiguration,
+            SerializationModuleConfigurationCollection moduleConfigurationCollection,
+            EnvironmentConfiguration endpoint,
+            SyncDirection syncDirection)
+        {
+            var results = await SyncRolesAsync(rootConfiguration, moduleConfigurationCollection, endpoint, syncDirection);
+            return await CommitRoleSynchronizationAsync(rootConfiguration, moduleConfigurationCollection, endpoint, syncDirection, results);
+        }
 
         public async Task<IEnumerable<SyncRoleResult>> SyncRolesAsync(
             RootConfiguration rootConfiguration, 
@@ -86,7 +114,12 @@ namespace Sitecore.DevEx.Serialization.Roles.Client.Services
             return i;
         }
 
-        public async Task<IEnumerable<SyncRoleResult>> SyncRolesWithItemPackageAsync(
+        /// <summary>
+        /// Plans and then commits the role changes: Write (ToPackage) copies role files into the
+        /// package, Unpack (FromPackage) copies the package's roles to the server. Returns the
+        /// number of commands applied.
+        /// </summary>
+        public async Task<int> SyncRolesWithItemPackageAsync(
             RootConfiguration rootConfiguration, 
             SerializationModuleConfigurationCollection moduleConfigurationCollection, 
             IItemPackage itemPackage, 
@@ -96,7 +129,8 @@ namespace Sitecore.DevEx.Serialization.Roles.Client.Services
             var providers = PrepareProviders(rootConfiguration, moduleConfigurationCollection, itemPackage, packageMode, endpoint);
             // Package syncs always pass TargetEnvironment to the module guard, whatever the
             // package mode is.
-            return await PerformSyncRolesAsync(rootConfiguration, moduleConfigurationCollection, SyncDirection.TargetEnvironment, providers.Item1, providers.Item2);
+            var results = await PerformSyncRolesAsync(rootConfiguration, moduleConfigurationCollection, SyncDirection.TargetEnvironment, providers.Item1, providers.Item2);
+            return await CommitRoleSynchronizationAsync(rootConfiguration, moduleConfigurationCollection, itemPackage, packageMode, results, endpoint);
         }
 
         /// <summary>
@@ -219,7 +253,7 @@ namespace Sitecore.DevEx.Serialization.Roles.Client.Services
                     var sourceItems = new List<Serialization.Models.Roles.IRoleData>();
                     try
                     {
-                        sourceItems = (await source.GetAllByPredicate(predicate)).ToList();
+                        sourceItems = (await source.GetAllByPredicate(predicate, CancellationToken.None)).ToList();
                     }
                     catch (YamlFormatException ex)
                     {

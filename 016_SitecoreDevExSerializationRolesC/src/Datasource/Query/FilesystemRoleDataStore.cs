@@ -145,9 +145,8 @@ namespace Sitecore.DevEx.Serialization.Roles.Client.Datasource.Query
                 throw new ArgumentNullException(nameof(sourcePath));
             }
 
-            // The role name becomes the file name as it stands. For example, "sitecore\Author"
-            // with ".yml" gives "<root>/sitecore\Author.yml".
-            return Path.Combine(sourcePath, role.RoleName + _formatter.FileExtension);
+            // For example, "sitecore\Author" with ".yml" gives "<root>/sitecore/Author.yml".
+            return Path.Combine(sourcePath, GetRoleRelativePath(role, _formatter.FileExtension));
         }
 
         protected virtual async Task<IRoleData> ReadSyncRole(string path)

@@ -54,9 +54,9 @@ namespace Sitecore.DevEx.Serialization.Roles.Client.Datasource.Query
 
             foreach (var role in sourceRoles)
             {
-                // Uses the same "<role name><extension>" naming as the filesystem store, so
+                // Uses the same "<domain>/<role><extension>" naming as the filesystem store, so
                 // package entries and disk files share names.
-                var path = Path.Combine(rolesRootFolder, role.RoleName + _formatter.FileExtension);
+                var path = Path.Combine(rolesRootFolder, FilesystemRoleDataStore.GetRoleRelativePath(role, _formatter.FileExtension));
 
                 syncRolesResult.Enqueue(new AddRoleToPackageCommand(_itemPackage)
                 {

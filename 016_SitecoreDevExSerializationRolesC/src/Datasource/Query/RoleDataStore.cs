@@ -120,6 +120,11 @@ mutation($commands: [RoleCommandGraphType]) {
 
         public async Task<int> CommitSynchronizationAsync(Queue<IRoleCommand> roles, string identifier)
         {
+            if (roles.Count == 0)
+            {
+                return 0;
+            }
+
             var queryVariables = new Dictionary<string, object>
             {
                 { "commands", roles.Select(x => new Command { ParentRoleData = x.ParentRoleData, RoleData = x.RoleData, RoleCommandType = x.RoleCommandType }) }
@@ -159,8 +164,7 @@ mutation($commands: [RoleCommandGraphType]) {
                 }
             }
 
-            // Counts results that reported at least one message, not the commands sent.
-            return items.Count(res => res.Messages.Any());
+            return roles.Count;
         }
 
         /// <summary>
@@ -171,13 +175,14 @@ mutation($commands: [RoleCommandGraphType]) {
         internal void EvaluateOrphans(IEnumerable<IRoleData> roles, IEnumerable<IRoleData> destinationRoles, Queue<IRoleCommand> results, IRolePredicateConfiguration predicateConfiguration)
         {
             var rolesList = roles.ToList();
-            // Case-sensitive match, unlike the checks in ExtractCommand.
+            // Names are matched ignoring case, as in ExtractCommand.
             var knownRoles = rolesList.Select(role => role.RoleName);
-            var destinationOrphans = rolesList.SelectMany(role => role.MemberOfRoles).Distinct()
+            var destinationOrphans = rolesList.SelectMany(role => role.MemberOfRoles ?? Enumerable.Empty<string>())
                 .Concat(destinationRoles.Select(role => role.RoleName))
+                .Distinct(StringComparer.OrdinalIgnoreCase)
                 .Select(role => new SerializedRoleData { RoleName = role })
                 .Where(predicateConfiguration.Includes)
-                .Where(role => !knownRoles.Contains(role.RoleName)); // make sure role itself is possibly known role, not orphan
+                .Where(role => !knownRoles.Contains(role.RoleName, StringComparer.OrdinalIgnoreCase)); // make sure role itself is possibly known role, not orphan
 
             foreach (var destinationOrphan in destinationOrphans)
             {
@@ -205,15 +210,14 @@ mutation($commands: [RoleCommandGraphType]) {
                 filteredDestinationRoles.Add(addRoleData);
             }
 
-            // Case-sensitive lookup; it throws if the destination holds the role only under
-            // different casing.
-            var targetRole = filteredDestinationRoles.First(x => x.RoleName == name);
+            var targetRole = filteredDestinationRoles.First(x => x.RoleName.Equals(name, StringComparison.OrdinalIgnoreCase));
 
             var currentTargetParents = role.MemberOfRoles?.ToArray() ?? Array.Empty<string>();
 
             // Captured before assignments replace targetRole in the list, so unassignment compares
             // against the parents the destination had at the start.
             var serializedParents = targetRole.MemberOfRoles ?? Enumerable.Empty<string>();
+            var targetParents = serializedParents;
 
             foreach (var serializedMemberRoleName in currentTargetParents)
             {
@@ -225,18 +229,17 @@ mutation($commands: [RoleCommandGraphType]) {
                     filteredDestinationRoles.Add(serializedMemberRole);
                 }
 
-                // Assumes the target's MemberOfRoles is not null; a destination role with null
-                // parents throws here.
-                if (!targetRole.MemberOfRoles.Any(x => x.Equals(serializedMemberRoleName, StringComparison.OrdinalIgnoreCase)))
+                if (!targetParents.Any(x => x.Equals(serializedMemberRoleName, StringComparison.OrdinalIgnoreCase)))
                 {
                     // A new role object replaces the list entry, so assignments later in the loop
                     // build on the parents already appended.
-                    var updatedTargetRole = new SerializedRoleData(targetRole.RoleName, targetRole.MemberOfRoles.Append(serializedMemberRoleName).ToArray(), targetRole.SerializedItemId);
+                    var updatedTargetRole = new SerializedRoleData(targetRole.RoleName, targetParents.Append(serializedMemberRoleName).ToArray(), targetRole.SerializedItemId);
 
                     results.Enqueue(new AssignRoleCommand { RoleData = updatedTargetRole, ParentRoleData = serializedMemberRole });
 
                     var index = filteredDestinationRoles.FindIndex(r => r.RoleName.Equals(targetRole.RoleName, StringComparison.OrdinalIgnoreCase));
                     filteredDestinationRoles[index] = updatedTargetRole;
+                    targetParents = updatedTargetRole.MemberOfRoles;
                 }
             }
 
@@ -256,7 +259,7 @@ mutation($commands: [RoleCommandGraphType]) {
 
             // Domain is the text before the first backslash; a name without one gives the whole
             // name.
-            var traversedParents = filteredDestinationRoles.SelectMany(x => x.MemberOfRoles).Select(ExtractDomain);
+            var traversedParents = filteredDestinationRoles.SelectMany(x => x.MemberOfRoles ?? Enumerable.Empty<string>()).Select(ExtractDomain);
             predicateDestinationRoles.AddRange(traversedParents);
             predicateDestinationRoles.AddRange(rolePredicate.Predicates.Select(x => x.Domain));
 
