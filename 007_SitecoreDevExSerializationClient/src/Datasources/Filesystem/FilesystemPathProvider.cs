@@ -5,6 +5,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
 using Sitecore.DevEx.Serialization.Client.Datasources.Filesystem.Configuration;
 using Sitecore.DevEx.Serialization.Models;
 
@@ -33,8 +34,10 @@ namespace Sitecore.DevEx.Serialization.Client.Datasources.Filesystem
     /// </summary>
     public string GetPhysicalPathForItemPath(ItemPath path, string extension)
     {
-      var subtree = _subtrees.FirstOrDefault(spec => spec.IncludesPath(path, _logger));
-      return subtree == null ? null : GetPhysicalPath(subtree, path, extension);
+      var subtree = _subtrees.FirstOrDefault(spec => spec.IncludesPath(path, NullLogger.Instance));
+      var physicalPath = subtree == null ? null : GetPhysicalPath(subtree, path, extension);
+      _logger.LogDebug($"{path} is serialized at {physicalPath ?? "no place"}.");
+      return physicalPath;
     }
 
     public static string GetPhysicalPath(FilesystemTreeSpec subtree, ItemPath path, string extension)
