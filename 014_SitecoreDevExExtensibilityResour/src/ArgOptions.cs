@@ -46,9 +46,6 @@ namespace Sitecore.DevEx.Extensibility.ResourcePackage
         internal static readonly Option Trace = new Option(new[] {"--trace", "-t"}, "Write more additional diagnostic and performance data")
             {Argument = new Argument<bool>(() => false)};
 
-        internal static readonly Option Help = new Option(new[] {"--help", "-h", "-?"}, "Write some additional diagnostic and performance data")
-            { Argument = new Argument<bool>(() => false)};
-
         /// <summary>
         /// No default, so the output path must be given; validation appends ".dat" when the
         /// extension is missing.

@@ -103,7 +103,7 @@ namespace Sitecore.DevEx.Extensibility.ResourcePackage.Tasks
                     Logger.LogConsoleVerbose(string.Empty);
                     // Average time per node, e.g. 1500 ms over 300 items gives "5.0ms/node".
                     Logger.LogConsoleVerbose(
-                        $"Creation time: {result.ElapsedMilliseconds}ms ({result.NodesProcessed} items; {(double)result.ElapsedMilliseconds / result.NodesProcessed:F1}ms/node)");
+                        $"Creation time: {result.ElapsedMilliseconds}ms ({result.NodesProcessed} items; {(double)result.ElapsedMilliseconds / Math.Max(1, result.NodesProcessed):F1}ms/node)");
                 }
                 else
                 {

@@ -25,7 +25,7 @@ namespace Sitecore.DevEx.Extensibility.ResourcePackage.Tasks
 
         /// <summary>
         /// The database name goes before the file name: "out.dat" becomes "items.master.out.dat",
-        /// and "pkg/out.dat" becomes "pkg\items.master.out.dat".
+        /// and "pkg/out.dat" becomes "pkg/items.master.out.dat".
         /// </summary>
         protected FileInfo ProcessPackageFile(PackageCreateTaskOptionsBase options, string databaseName)
         {
@@ -34,9 +34,7 @@ namespace Sitecore.DevEx.Extensibility.ResourcePackage.Tasks
             {
                 var fileName = Path.GetFileName(options.Output);
                 var directoryPath = Path.GetDirectoryName(options.Output);
-                // The directory and file are joined with a backslash whatever separator the input
-                // used.
-                outputPath = $"{directoryPath}\\items.{databaseName}.{fileName}";
+                outputPath = Path.Combine(directoryPath, $"items.{databaseName}.{fileName}");
             }
             else
             {
