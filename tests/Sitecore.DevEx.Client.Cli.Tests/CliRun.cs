@@ -28,6 +28,7 @@ namespace Sitecore.DevEx.Client.Cli.Tests
             Pack("TestPlugin.Hello", plugin);
             Pack("Sitecore.DevEx.Extensibility.Serialization", plugin);
             Pack("TestPlugin.Broken", new byte[] { 1, 2, 3 });
+            Pack("Sitecore.DevEx.Extensibility.ResourcePackage", Path.Combine(AppContext.BaseDirectory, "Sitecore.DevEx.Extensibility.ResourcePackage.dll"));
         }
 
         /// <summary>
@@ -59,7 +60,14 @@ namespace Sitecore.DevEx.Client.Cli.Tests
             }
         }
 
-        private static void Pack(string id, byte[] dll)
+        private static void Pack(string id, byte[] dll) => Pack(id, ("Sitecore.DevEx.Client.Cli.TestPlugin.dll", dll));
+
+        /// <summary>
+        /// A package holding the DLLs at the given paths.
+        /// </summary>
+        private static void Pack(string id, params string[] dllPaths) => Pack(id, Array.ConvertAll(dllPaths, p => (Path.GetFileName(p), File.ReadAllBytes(p))));
+
+        private static void Pack(string id, params (string Name, byte[] Bytes)[] dlls)
         {
             using var zip = ZipFile.Open(Path.Combine(Feed, $"{id}.1.0.0.nupkg"), ZipArchiveMode.Create);
             using (var nuspec = new StreamWriter(zip.CreateEntry($"{id}.nuspec").Open()))
@@ -67,8 +75,11 @@ namespace Sitecore.DevEx.Client.Cli.Tests
                 nuspec.Write($@"<?xml version=""1.0""?><package xmlns=""http://schemas.microsoft.com/packaging/2013/05/nuspec.xsd""><metadata><id>{id}</id><version>1.0.0</version><authors>tests</authors><description>test plugin</description></metadata></package>");
             }
 
-            using var entry = zip.CreateEntry("lib/netstandard2.0/Sitecore.DevEx.Client.Cli.TestPlugin.dll").Open();
-            entry.Write(dll, 0, dll.Length);
+            foreach (var dll in dlls)
+            {
+                using var entry = zip.CreateEntry("lib/netstandard2.0/" + dll.Name).Open();
+                entry.Write(dll.Bytes, 0, dll.Bytes.Length);
+            }
         }
     }
 }

@@ -106,7 +106,7 @@ namespace Sitecore.DevEx.Client.Cli.Tests
 
             Assert.Equal(0, exitCode);
             Assert.Contains("Successfully installed version 1.0.0 of plugin Sitecore.DevEx.Extensibility.Serialization.", output);
-            Assert.Equal(new[] { "Sitecore.DevEx.Extensibility.Serialization@1.0.0" },
+            Assert.Equal(new[] { "Sitecore.DevEx.Extensibility.Serialization@1.0.0", "Sitecore.DevEx.Extensibility.ResourcePackage@1.0.0" },
                 JObject.Parse(File.ReadAllText(Path.Combine(dir, "sitecore.json")))["plugins"].Select(p => (string)p));
         }
 
