@@ -2,15 +2,6 @@ using System.IO;
 
 namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers.OpenFolder
 {
-    public interface IDirectoryPathService
-    {
-        string Combine(string path1, string path2);
-
-        bool IsDirectoryExists(string path);
-
-        string GetDirectoryName(string path);
-    }
-
     /// <summary>
     /// Thin wrapper over Path and Directory behind IDirectoryPathService.
     /// </summary>

@@ -9,7 +9,7 @@ namespace SYMENIA.VSIX.SyncSYMENIAItems.ViewModels.Users;
 /// Lists what differs between the stored and the updated user as field, old value and new value
 /// rows.
 /// </summary>
-public abstract class UserSyncUpdateViewModel : UserSyncOperationBase
+public abstract partial class UserSyncUpdateViewModel : UserSyncOperationBase
 {
     [NotificationProperty]
     public abstract ObservableCollection<UserFieldCommand> UpdatedFieldCommands { get; set; }
@@ -17,13 +17,7 @@ public abstract class UserSyncUpdateViewModel : UserSyncOperationBase
     [NotificationProperty]
     public abstract bool? IsExpanded { get; set; }
 
-    public UserSyncUpdateViewModel(UserSyncOperation operation) : base(operation)
-    {
-        UpdatedFieldCommands = [];
-        PopulateProperties();
-    }
-
-    private void PopulateProperties()
+    private void PopulateFieldCommands()
     {
         // Reset before the null check, so an operation without data still shows as collapsed with
         // no rows.

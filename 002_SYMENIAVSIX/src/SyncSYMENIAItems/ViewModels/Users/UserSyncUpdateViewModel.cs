@@ -9,7 +9,7 @@ namespace SYMENIA.VSIX.SyncSYMENIAItems.ViewModels.Users
   /// <summary>
   /// User update row with runtime details and changes to profile fields and roles.
   /// </summary>
-  public abstract class UserSyncUpdateViewModel : UserSyncOperationBase
+  public abstract partial class UserSyncUpdateViewModel : UserSyncOperationBase
   {
     [NotificationProperty]
     public abstract string RuntimeUserName { get; set; }
@@ -40,7 +40,9 @@ namespace SYMENIA.VSIX.SyncSYMENIAItems.ViewModels.Users
       AddedToRoles = new ObservableCollection<string>();
       RemovedFromRoles = new ObservableCollection<string>();
       ProfileUpdates = new ObservableCollection<UserFieldCommand>();
+      UpdatedFieldCommands = new ObservableCollection<UserFieldCommand>();
       PopulateProperties();
+      PopulateFieldCommands();
     }
 
     private void PopulateProperties()
