@@ -23,7 +23,7 @@ namespace SYMENIA.VSIX.Behaviors
             return (IViewOwnerWindow)boundObj.GetValue(RegisterWindowProperty);
         }
 
-        public static void SetRegisterWindow(DependencyObject boundObj, bool value)
+        public static void SetRegisterWindow(DependencyObject boundObj, IViewOwnerWindow value)
         {
             Assumes.NotNull(boundObj);
             boundObj.SetValue(RegisterWindowProperty, value);

@@ -24,7 +24,7 @@ namespace SYMENIA.VSIX.Behaviors
 			return (ICloseWindowEventSource)boundObj.GetValue(CloseWindowEventSourceProperty);
 		}
 
-		public static void SetCloseWindowEventSource(DependencyObject boundObj, bool value)
+		public static void SetCloseWindowEventSource(DependencyObject boundObj, ICloseWindowEventSource value)
 		{
 			Assumes.NotNull(boundObj);
 			boundObj.SetValue(CloseWindowEventSourceProperty, value);

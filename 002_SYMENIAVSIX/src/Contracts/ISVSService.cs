@@ -77,7 +77,7 @@ namespace SYMENIA.VSIX.Contracts
         /// <summary>
         /// Publishes the named environment and returns a list of messages.
         /// </summary>
-        Task<List<string>> PublishEnvironment(string environmentName);
+        Task PublishEnvironmentAsync(string environmentName);
         /// <summary>
         /// Turns background watching on or off; the action is called when the watcher shuts down.
         /// </summary>

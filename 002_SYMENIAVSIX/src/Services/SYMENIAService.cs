@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using GraphQL.Common.Exceptions;
@@ -73,6 +75,48 @@ namespace SYMENIA.VSIX.Services
         public string SitecoreConfigurationRootPath { get; }
         public event EventHandler ServiceDisposing;
 
+        public SYMENIAService(
+            string sitecoreConfigRootPath,
+            ILoggerFactory loggerFactory,
+            IModuleGuard moduleGuard,
+            IRolePredicateConfigurationFactory rolePredicateConfigurationFactory,
+            IRoleSerializationFormatter roleFormatter,
+            IUserSerializationFormatter userFormatter,
+            Func<ISitecoreApiClient> apiClientFactory,
+            IRootConfigurationManager rootConfigurationManager,
+            ISerializationModuleConfigurationManager serializationConfigurationManager,
+            ITreeSyncOperationFactory treeSyncFactory,
+            IExternalPackageResolver externalPackageResolver,
+            ISVSConfigurationParser<VSIXRootConfig> sicConfigurationParser,
+            WatchTask watchTask,
+            IAuthenticationService authenticationService,
+            ITelemetryClient telemetryClient,
+            IModulePackageValidator nugetPackageValidator,
+            IUserPredicateConfigurationFactory userPredicateConfigurationFactory)
+        {
+            SitecoreConfigurationRootPath = sitecoreConfigRootPath;
+            _loggerFactory = loggerFactory;
+            _logger = loggerFactory.CreateLogger<SYMENIAService>();
+            _moduleGlobResolverLogger = loggerFactory.CreateLogger<ModuleGlobResolver>();
+            _logger.LogInformation(Resources.FoundSitecoreJSON, sitecoreConfigRootPath);
+            _moduleGuard = moduleGuard;
+            _rolePredicateConfigurationFactory = rolePredicateConfigurationFactory;
+            _roleFormatter = roleFormatter;
+            _userFormatter = userFormatter;
+            _apiClientFactory = apiClientFactory;
+            _rootConfigurationManager = rootConfigurationManager;
+            _serializationConfigurationManager = serializationConfigurationManager;
+            _treeSyncFactory = treeSyncFactory;
+            _externalPackageResolver = externalPackageResolver;
+            _sicConfigurationParser = sicConfigurationParser;
+            _backgroundWatchTaskLock = new object();
+            _watchTask = watchTask;
+            _authenticationService = authenticationService;
+            _telemetryClient = telemetryClient;
+            _nugetPackageValidator = nugetPackageValidator;
+            _userPredicateConfigurationFactory = userPredicateConfigurationFactory;
+        }
+
         public async Task<SYMENIAConfiguration> GetConfigurationAsync(bool getSerializationConfiguration = false)
         {
             try
@@ -90,7 +134,7 @@ namespace SYMENIA.VSIX.Services
                 // extra work.
                 if (getSerializationConfiguration)
                 {
-                    var moduleGlobResolver = new ModuleGlobResolver(_moduleGlobResolverLogger, _externalPackageResolver, _nugetPackageValidator);
+                    var moduleGlobResolver = new ModuleGlobResolver(_moduleGlobResolverLogger, _externalPackageResolver);
                     var serializationModuleConfigurations = 
                         await _serializationConfigurationManager.ReadSerializationConfiguration(config.RootConfiguration,
                             moduleGlobResolver).ConfigureAwait(false);
@@ -296,7 +340,7 @@ namespace SYMENIA.VSIX.Services
             var roleOperations = new List<RoleSyncOperation>();
             var rootConfiguration = await ReadRootConfigurationAsync();
             var environment = GetEnvironmentByName(rootConfiguration, options.EnvironmentName);
-            var moduleGlobResolver = new ModuleGlobResolver(_moduleGlobResolverLogger, _externalPackageResolver, _nugetPackageValidator);
+            var moduleGlobResolver = new ModuleGlobResolver(_moduleGlobResolverLogger, _externalPackageResolver);
             var moduleConfigurations = await _serializationConfigurationManager.ReadSerializationConfiguration(rootConfiguration, moduleGlobResolver, options.Include, options.Exclude);
             var roleDataRepositoryFactory = new RoleDataRepositoryFactory(_loggerFactory, _apiClientFactory, environment);
             var sitecoreDataStore = roleDataRepositoryFactory.CreateRoleDataStore();
@@ -432,7 +476,7 @@ namespace SYMENIA.VSIX.Services
             var userOperations = new List<UserSyncOperation>();
             var rootConfiguration = await ReadRootConfigurationAsync();
             var environment = GetEnvironmentByName(rootConfiguration, options.EnvironmentName);
-            var moduleGlobResolver = new ModuleGlobResolver(_moduleGlobResolverLogger, _externalPackageResolver, _nugetPackageValidator);
+            var moduleGlobResolver = new ModuleGlobResolver(_moduleGlobResolverLogger, _externalPackageResolver);
             var moduleConfigurations = await _serializationConfigurationManager.ReadSerializationConfiguration(rootConfiguration, moduleGlobResolver, options.Include, options.Exclude);
             var userDataSourceFactory = new UserDataSourceFactory(_loggerFactory, _apiClientFactory, environment, new UserSerializationFormatterFactory());
             var sitecoreDataStore = userDataSourceFactory.CreateUserDataStore();
@@ -547,6 +591,263 @@ namespace SYMENIA.VSIX.Services
             return userOperations;
         }
 
+
+        public async Task<IEnumerable<ExecutableCommandBuilderResult>> DiscoverSyncCommandsAsync(SyncTaskOptions options)
+        {
+            var rootConfiguration = await ReadRootConfigurationAsync().ConfigureAwait(true);
+            var serializationConfiguration = await _serializationConfigurationManager.ReadSerializationConfiguration(
+                               rootConfiguration,
+                               new ModuleGlobResolver(_moduleGlobResolverLogger, _externalPackageResolver), options.Include, options.Exclude)
+                           .ConfigureAwait(true);
+
+            EnvironmentConfiguration environmentConfiguration;
+
+            // A null environment name falls back to "default". The message still prints the null
+            // name as empty.
+            if (!rootConfiguration.Environments.TryGetValue(options.EnvironmentName ?? "default", out environmentConfiguration))
+            {
+                throw new
+
+                    InvalidOperationException($"Endpoint {options.EnvironmentName} was not defined. Please create the endpoint in the configuration management tool.");
+            }
+            try
+            {
+                var discoveredCommands = new List<ExecutableCommandBuilderResult>();
+
+                // Each operation is initialized before discovery. Every discovered command keeps a
+                // reference to its operation, so it can later run through ExecuteCommandsAsync
+                // against that same operation.
+                var operations = this._treeSyncFactory.CreateBetweenSitecoreAndFiles(
+                    environmentConfiguration,
+                    serializationConfiguration,
+                    options.Direction,
+                    options.UseDebugSignatures);
+
+                foreach (var operation in operations)
+                {
+                    await operation.Initialize(options.CancellationToken).ConfigureAwait(true);
+
+                    var commandBuilderResults = await operation.DiscoverCommands(false, options.CancellationToken).ConfigureAwait(true);
+
+                    discoveredCommands.AddRange(commandBuilderResults.Select(cbr => new ExecutableCommandBuilderResult() { CommandBuilderResult = cbr, Operation = operation }));
+                }
+
+                // Only returned once every operation has initialized and discovered. Any failure
+                // discards the partial list.
+                return discoveredCommands;
+            }
+            catch (NotAuthenticatedException authEx)
+            {
+                // try to connect to serialization service
+                await AuthenticateEnvironmentAsync(environmentConfiguration.Name).ConfigureAwait(true);
+                // try executing the command again after the authentication succeeded
+                return await DiscoverSyncCommandsAsync(options).ConfigureAwait(true);
+            }
+            catch (AggregateException aggregateEx)
+            {
+                // Tasks can wrap the authentication failure, so inner exceptions are checked
+                // before the exception is rethrown unchanged.
+                if (aggregateEx.InnerExceptions
+                    .Where(e => e is NotAuthenticatedException)
+                    .Any())
+                {
+                    // try to connect to serialization service
+                    await AuthenticateEnvironmentAsync(environmentConfiguration.Name).ConfigureAwait(true);
+                    // try executing the command again after the authentication succeeded
+                    return await DiscoverSyncCommandsAsync(options).ConfigureAwait(true);
+                }
+                throw;
+
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Sync operation with Sitecore failed");
+                throw;
+            }
+
+        }
+
+        public Task<List<string>> ValidateInstanceConfigurationAsync()
+        {
+            return ExecuteCommand("sic push -w");
+        }
+
+        /// <summary>
+        /// Wraps a value in double quotes so that spaces and quotes in an environment name stay one
+        /// argument. Null is treated as empty and gives "".
+        /// </summary>
+        private static string QuoteArgument(string value)
+        {
+            // Backslashes directly before a quote are doubled and the quote is escaped, so the
+            // process argument parser yields the original text. For example, a\"b becomes a\\\"b.
+            var escaped = Regex.Replace(value ?? string.Empty, @"(\\*)""", "$1$1\\\"");
+            // Trailing backslashes are doubled so they do not escape the closing quote added next.
+            // For example, dir\ becomes "dir\\".
+            escaped = Regex.Replace(escaped, @"(\\+)$", "$1$1");
+            return "\"" + escaped + "\"";
+        }
+
+        /// <summary>
+        /// Runs "dotnet sitecore" plus the given arguments in the configuration root, and collects
+        /// stdout and stderr lines together in arrival order. The process is killed after about 15
+        /// seconds, so longer commands return partial output with no error.
+        /// </summary>
+        private Task<List<string>> ExecuteCommand(string sitecoreCommand)
+        {
+            return Task.Run(() =>
+            {
+                // The output and error handlers both append to this list from their own event
+                // callbacks.
+                List<string> results = new List<string>();
+                var commandProcess = new Process()
+                {
+                    StartInfo = new ProcessStartInfo()
+                    {
+                        Arguments = "sitecore " + sitecoreCommand,
+                        CreateNoWindow = true,
+                        ErrorDialog = false,
+                        FileName = "dotnet",
+                        LoadUserProfile = true,
+                        RedirectStandardError = true,
+                        RedirectStandardInput = true,
+                        RedirectStandardOutput = true,
+                        WorkingDirectory = SitecoreConfigurationRootPath,
+                        UseShellExecute = false
+                    }
+                };
+
+                using (commandProcess)
+                {
+                    try
+                    {
+                        commandProcess.OutputDataReceived += (sender, e) =>
+                        {
+                            if (e.Data != null)
+                            {
+                                _logger.LogInformation(e.Data);
+                                results.Add(e.Data);
+                            }
+                        };
+
+                        commandProcess.ErrorDataReceived += (sender, e) =>
+                        {
+                            if (e.Data != null)
+                            {
+                                _logger.LogError(e.Data);
+                                results.Add(e.Data);
+                            }
+                        };
+                        commandProcess.Start();
+
+                        // Both streams are read asynchronously, so a full pipe buffer cannot block
+                        // the child process while this loop polls.
+                        commandProcess.BeginErrorReadLine();
+                        commandProcess.BeginOutputReadLine();
+
+                        var start = DateTime.Now;
+                        while (!commandProcess.HasExited)
+                        {
+                            // if the process takes longer than 15 seconds, kill it
+                            // this can happen when the process is waiting for the user
+                            // to authentication to get a token
+                            System.Threading.Thread.Sleep(100);
+                            if (DateTime.Now.Subtract(start).TotalSeconds > 15)
+                            {
+                                // Kill is called on every poll after the timeout until HasExited
+                                // turns true.
+                                commandProcess.Kill();
+                            }
+                        }
+
+                        // Gives the asynchronous readers time to deliver the last buffered lines
+                        // before the list is returned.
+                        Thread.Sleep(200);
+
+                        return results;
+                    }
+                    catch (Exception ex)
+                    {
+                        // Any start or kill failure is reported as a missing tool, including
+                        // failures that have other causes.
+                        throw new ApplicationException("Execution of login command '" + sitecoreCommand + "' failed.\nPlease verify that the developer tools are installed.\n" +
+                            "The tools can be installed with the command: dotnet tool install -g sitecore.cli --add-source [url to tool feed]", ex);
+                    }
+                }
+            });
+        }
+
+        /// <summary>
+        /// Runs "dotnet sitecore login" for the endpoint, logging output only. It uses the same
+        /// 15-second kill rule and completes without reporting whether login succeeded.
+        /// </summary>
+        public Task AuthenticateEnvironmentAsync(string endpoint)
+        {
+
+            return Task.Run(() =>
+            {
+                var commandProcess = new Process()
+                {
+                    StartInfo = new ProcessStartInfo()
+                    {
+                        Arguments = "sitecore login -n " + QuoteArgument(endpoint),
+                        CreateNoWindow = true,
+                        ErrorDialog = false,
+                        FileName = "dotnet",
+                        LoadUserProfile = true,
+                        RedirectStandardError = true,
+                        RedirectStandardInput = true,
+                        RedirectStandardOutput = true,
+                        WorkingDirectory = SitecoreConfigurationRootPath,
+                        UseShellExecute = false
+                    }
+                };
+
+                using (commandProcess)
+                {
+                    try
+                    {
+
+                        commandProcess.OutputDataReceived += (sender, e) =>
+                        {
+                            if (e.Data != null)
+                            {
+                                _logger.LogInformation(e.Data);
+                            }
+                        };
+                        commandProcess.ErrorDataReceived += (sender, e) =>
+                        {
+                            if (e.Data != null)
+                            {
+                                _logger.LogError(e.Data);
+                            }
+                        };
+                        commandProcess.Start();
+
+                        commandProcess.BeginErrorReadLine();
+                        commandProcess.BeginOutputReadLine();
+
+                        var start = DateTime.Now;
+                        while (!commandProcess.HasExited)
+                        {
+                            // if the process takes longer than 15 seconds, kill it
+                            // this can happen when the process is waiting for the user
+                            // to authentication to get a token
+                            System.Threading.Thread.Sleep(100);
+                            if (DateTime.Now.Subtract(start).TotalSeconds > 15)
+                            {
+                                commandProcess.Kill();
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        throw new ApplicationException("Execution of login command 'sitecore login -n " + endpoint + "' failed.\nPlease verify that the developer tools are installed.\n" +
+                            "The tools can be installed with the command: dotnet tool install -g sitecore.cli --add-source [url to tool feed]", ex);
+                    }
+                }
+            });
+        }
+
         public Task ExecuteCommandsAsync(TreeSyncOperation operation, IEnumerable<IItemCommand> commands)
         {
             // A fresh CancellationToken can never be cancelled, so these commands run to the end.
@@ -572,7 +873,7 @@ namespace SYMENIA.VSIX.Services
         public async Task<bool> ValidateSerializationConfigurationAsync(ValidateTaskOptions options)
         {
             var rootConfiguration = await ReadRootConfigurationAsync();
-            var moduleGlobResolver = new ModuleGlobResolver(_moduleGlobResolverLogger, _externalPackageResolver, _nugetPackageValidator);
+            var moduleGlobResolver = new ModuleGlobResolver(_moduleGlobResolverLogger, _externalPackageResolver);
             var moduleConfigurations = await _serializationConfigurationManager.ReadSerializationConfiguration(rootConfiguration, moduleGlobResolver, options.Include, options.Exclude);
             var treeSyncOperations = _treeSyncFactory.CreateWithFilesOnly(moduleConfigurations, rootConfiguration.Serialization);
 

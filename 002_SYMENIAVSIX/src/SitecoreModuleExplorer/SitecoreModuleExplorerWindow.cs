@@ -6,6 +6,7 @@ using Microsoft.VisualStudio.Shell.Interop;
 using SYMENIA.WPFLibrary.Support;
 using SYMENIA.VSIX.Contracts;
 using SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers;
+using SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers.OpenFolder;
 using SYMENIA.VSIX.SitecoreModuleExplorer.Contracts;
 using SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels;
 using SYMENIA.VSIX.Telemetry;

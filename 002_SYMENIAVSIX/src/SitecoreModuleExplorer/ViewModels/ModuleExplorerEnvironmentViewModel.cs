@@ -188,7 +188,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
             {
                 try
                 {
-                    await SVSVSIXPackage.Container.GetService<ISVSService>().PublishEnvironment(this.EnvironmentName).ConfigureAwait(true);
+                    await SVSVSIXPackage.Container.GetService<ISVSService>().PublishEnvironmentAsync(this.EnvironmentName).ConfigureAwait(true);
                 }
                 catch (Exception innerException)
                 {
