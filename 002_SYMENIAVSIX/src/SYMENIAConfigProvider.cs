@@ -66,7 +66,7 @@ namespace SYMENIA.VSIX
         /// After the base clone succeeds, points the new configuration's OutputPath at its own
         /// default path, adding the property if the cloned group lacked it.
         /// </summary>
-        protected override int CloneConfiguration(Project project, string existingConfigurationName, string newConfigurationName)
+        protected override int CloneConfiguration(Microsoft.Build.Evaluation.Project project, string existingConfigurationName, string newConfigurationName)
         {
             Assumes.NotNull(project);
 

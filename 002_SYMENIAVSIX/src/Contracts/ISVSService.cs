@@ -7,6 +7,7 @@ using SYMENIA.VSIX.Configuration.Models;
 using SYMENIA.VSIX.Models;
 using SYMENIA.VSIX.PermissiveParser.Models;
 using System;
+using SyncTaskOptions = SYMENIA.VSIX.Models.SyncTaskOptions;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

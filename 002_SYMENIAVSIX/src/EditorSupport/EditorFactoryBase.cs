@@ -9,6 +9,7 @@ using Microsoft.VisualStudio.TextManager.Interop;
 using SYMENIA.VSIX.Contracts;
 using SYMENIA.VSIX.Logging;
 using System;
+using ServiceProvider = Microsoft.VisualStudio.Shell.ServiceProvider;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;

@@ -107,7 +107,7 @@ namespace SYMENIA.VSIX.EditorSupport
             return VSConstants.S_OK;
         }
 
-        int IPersist.GetClassID(out Guid pClassID) => ((IPersistFileFormat)this).GetClassID(out pClassID);
+        int Microsoft.VisualStudio.OLE.Interop.IPersist.GetClassID(out Guid pClassID) => ((IPersistFileFormat)this).GetClassID(out pClassID);
 
         int IPersistFileFormat.IsDirty(out int pfIsDirty) => IsDocDataDirty(out pfIsDirty);
 

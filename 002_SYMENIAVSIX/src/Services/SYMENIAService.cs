@@ -37,6 +37,8 @@ using SYMENIA.VSIX.Models;
 using SYMENIA.VSIX.Models.Users;
 using SYMENIA.VSIX.PermissiveParser.Models;
 using Task = System.Threading.Tasks.Task;
+using SyncTaskOptions = SYMENIA.VSIX.Models.SyncTaskOptions;
+using SyncDirection = Sitecore.DevEx.Configuration.Models.SyncDirection;
 using Sitecore.DevEx.Extensibility.Publishing.Tasks;
 using Sitecore.DevEx.Publishing.Client.Publishing;
 using Sitecore.DevEx.Telemetry.Client.Abstractions;

@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using Microsoft.Extensions.Logging;
+using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
-using SYMENIA.VSIX.SitecoreModuleExplorer.UserControls;
 using System.IO;
 using SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels;
 using SYMENIA.VSIX.SitecoreModuleExplorer.Contracts;

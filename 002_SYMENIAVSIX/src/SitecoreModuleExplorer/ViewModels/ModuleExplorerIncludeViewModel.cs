@@ -16,8 +16,6 @@ using SYMENIA.VSIX.EditorSupport;
 using SYMENIA.VSIX.JSON;
 using SYMENIA.VSIX.SitecoreModuleExplorer.Contracts;
 using SYMENIA.VSIX.SitecoreModuleExplorer.Editors;
-using SYMENIA.VSIX.SitecoreModuleExplorer.Framing;
-using SYMENIA.VSIX.SitecoreModuleExplorer.ItemRule;
 using SYMENIA.WPFLibrary.Support;
 
 namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using SYMENIA.VSIX.Contracts;
-using SYMENIA.WPFLibrary;
+using Support = SYMENIA.WPFLibrary.Support;
 using Microsoft.Extensions.DependencyInjection;
 using EnvDTE;
 using Microsoft.VisualStudio.Shell.Interop;
@@ -44,7 +44,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
 		{
             ThreadHelper.ThrowIfNotOnUIThread("DoOpenEditor");
 
-            DTE2 dte = SVSVSIXPackage.Container.GetRequiredService<Contracts.IVSIXService>().GetDTE2();
+            DTE2 dte = SVSVSIXPackage.Container.GetRequiredService<IVSIXService>().GetDTE2();
             dte.ItemOperations.OpenFile(this.FilePath);
         }
 

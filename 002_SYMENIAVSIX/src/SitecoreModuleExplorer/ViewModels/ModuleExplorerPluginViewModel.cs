@@ -3,8 +3,7 @@ using EnvDTE80;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.VisualStudio.Shell;
 using SYMENIA.VSIX.Contracts;
-using SYMENIA.VSIX.Shared;
-using SYMENIA.WPFLibrary;
+using Support = SYMENIA.WPFLibrary.Support;
 
 namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
 {
@@ -34,8 +33,8 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
 		{
 			// Opening a plugin opens the file of its owning root, as plugins have no file of their
 			// own.
-			Contracts.IVSIXService vsixService = SVSVSIXPackage.Container.GetService<Contracts.IVSIXService>();
-			SVSVSIXPackage.Container.GetService<Contracts.ISVSService>();
+			Contracts.IVSIXService vsixService = SVSVSIXPackage.Container.GetService<IVSIXService>();
+			SVSVSIXPackage.Container.GetService<ISVSService>();
 
 			// DTE calls need the UI thread, so this throws early when called from elsewhere.
 			ThreadHelper.ThrowIfNotOnUIThread("DoOpenEditor");

@@ -3,8 +3,7 @@ using EnvDTE80;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.VisualStudio.Shell;
 using SYMENIA.VSIX.Contracts;
-using SYMENIA.VSIX.Shared;
-using SYMENIA.WPFLibrary;
+using Support = SYMENIA.WPFLibrary.Support;
 
 namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
 {
@@ -33,8 +32,8 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
 		protected override void DoOpenEditor(object param)
 		{
 			// The editor opens the root's file, not a file of this node.
-			Contracts.IVSIXService vsixService = SVSVSIXPackage.Container.GetService<Contracts.IVSIXService>();
-			SVSVSIXPackage.Container.GetService<Contracts.ISVSService>();
+			Contracts.IVSIXService vsixService = SVSVSIXPackage.Container.GetService<IVSIXService>();
+			SVSVSIXPackage.Container.GetService<ISVSService>();
 
 			// DTE calls need the UI thread, so this throws early when called from elsewhere.
 			ThreadHelper.ThrowIfNotOnUIThread("DoOpenEditor");

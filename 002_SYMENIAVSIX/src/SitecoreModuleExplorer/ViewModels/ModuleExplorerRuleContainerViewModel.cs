@@ -176,6 +176,11 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
         /* ISVSConfigMapper<JObject> */
 
         public JObject OriginalObject { get; set; }
+
+        /// <summary>
+        /// The container maps the include object that owns the rules array, so only that object is its own.
+        /// </summary>
+        public bool IsObjectFor(JObject mappableObject) => ReferenceEquals(mappableObject, OriginalObject);
         /// <summary>
         /// Fills Rules from the "rules" array of the given JSON owner and keeps that owner, so
         /// RevertModel and UnMapSICConfigObject can use it later. Must run on the UI thread.

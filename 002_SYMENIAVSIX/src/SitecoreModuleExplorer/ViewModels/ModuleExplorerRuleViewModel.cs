@@ -9,8 +9,6 @@ using SYMENIA.VSIX.Configuration.Models;
 using SYMENIA.VSIX.Contracts;
 using SYMENIA.VSIX.JSON;
 using SYMENIA.VSIX.SitecoreModuleExplorer.Contracts;
-using SYMENIA.VSIX.SitecoreModuleExplorer.ItemRule;
-using SYMENIA.VSIX.SitecoreModuleExplorer.Support;
 using SYMENIA.WPFLibrary.Support;
 
 namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels

@@ -10,15 +10,10 @@ namespace SYMENIA.VSIX.SyncSYMENIAItems.ViewModels
   using Sitecore.DevEx.Serialization.Client.Execution;
   using Sitecore.DevEx.Serialization.Client.Execution.Commands;
   using Sitecore.DevEx.Serialization.Client.Execution.Commands.ItemCommands;
-  using SYMENIA.VSIX.Constants;
   using SYMENIA.VSIX.Contracts;
   using SYMENIA.VSIX.Extensions;
-  using SYMENIA.VSIX.Factories.ExecutableCommandFactories.Contracts;
-  using SYMENIA.VSIX.Messages;
   using SYMENIA.VSIX.Models;
-  using SYMENIA.VSIX.SitecoreModuleExplorer.Utilities;
   using SYMENIA.VSIX.SyncSYMENIAItems.Contracts;
-  using SYMENIA.VSIX.SyncSYMENIAItems.Contracts.Services;
   using SYMENIA.WPFLibrary;
   using SYMENIA.WPFLibrary.Support;
 
@@ -103,5 +98,7 @@ namespace SYMENIA.VSIX.SyncSYMENIAItems.ViewModels
     }
 
     public ItemSyncSectionViewModel CommandSection { get; set; }
+
+    SyncSectionViewModel ISyncListItemViewModel.CommandSection { get; set; }
   }
 }

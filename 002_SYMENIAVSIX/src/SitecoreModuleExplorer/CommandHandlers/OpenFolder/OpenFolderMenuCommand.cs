@@ -1,7 +1,6 @@
 using System;
 using SYMENIA.VSIX.Contracts;
 using SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels;
-using SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels.Roles;
 using SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels.Users;
 
 namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers.OpenFolder

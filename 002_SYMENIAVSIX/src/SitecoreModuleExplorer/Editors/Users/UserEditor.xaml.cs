@@ -18,7 +18,6 @@ using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 
 using SYMENIA.VSIX.EditorSupport;
-using SYMENIA.VSIX.Resources;
 using SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels.Users;
 
 namespace SYMENIA.VSIX.SitecoreModuleExplorer.Editors.Users

@@ -12,7 +12,6 @@ using Sitecore.DevEx.Serialization.Models.Roles;
 using Sitecore.DevEx.Serialization.Models.Users;
 
 using SYMENIA.VSIX.EditorSupport;
-using SYMENIA.VSIX.Resources;
 using SYMENIA.VSIX.SitecoreModuleExplorer.Editors.Users;
 using SYMENIA.WPFLibrary.Support;
 
