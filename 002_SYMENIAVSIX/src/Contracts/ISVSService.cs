@@ -7,6 +7,7 @@ using SYMENIA.VSIX.Configuration.Models;
 using SYMENIA.VSIX.Models;
 using SYMENIA.VSIX.PermissiveParser.Models;
 using System;
+using SyncTaskOptions = SYMENIA.VSIX.Models.SyncTaskOptions;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
@@ -77,7 +78,7 @@ namespace SYMENIA.VSIX.Contracts
         /// <summary>
         /// Publishes the named environment and returns a list of messages.
         /// </summary>
-        Task<List<string>> PublishEnvironment(string environmentName);
+        Task PublishEnvironmentAsync(string environmentName);
         /// <summary>
         /// Turns background watching on or off; the action is called when the watcher shuts down.
         /// </summary>
