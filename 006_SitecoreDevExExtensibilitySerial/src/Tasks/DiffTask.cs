@@ -83,7 +83,7 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
         }
 
         /// <summary>
-        /// Unlike the item-path branch, this checks the destination's AllowWrite before building
+        /// Like the item-path branch, this checks the destination's AllowWrite before building
         /// operations, so push to a read-only endpoint fails early.
         /// </summary>
         private async Task<TreeSyncOperationCollection> GetOperationsFromModuleConfigurations(DiffTaskOptions options, Configuration.Models.RootConfiguration rootConfiguration)
@@ -107,6 +107,10 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
         private async Task<TreeSyncOperationCollection> GetOperationsFromItemPath(DiffTaskOptions options, Configuration.Models.RootConfiguration rootConfiguration)
         {
             var endpoints = ResolveEndpoints(rootConfiguration, options.Source, options.Destination);
+            if (!endpoints.Destination.AllowWrite && options.Push)
+            {
+                throw new InvalidConfigurationException($"Endpoint {endpoints.Destination.Name} is not configured to allow writing data. Use what-if, or set the endpoint to allow writes in the user.json file.");
+            }
 
             // Create filter
             var moduleConfiguration = await _serializationConfigurationManager

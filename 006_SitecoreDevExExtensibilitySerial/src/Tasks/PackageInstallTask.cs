@@ -130,12 +130,9 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
                 // For example, 1200ms over 400 items prints 3.0ms/node.
                 _logger.LogConsoleVerbose($"Installed {treeSyncOperations.Count} trees in {outerStopwatch.ElapsedMilliseconds}ms ({nodesProcessed} items; {(double)outerStopwatch.ElapsedMilliseconds / Math.Max(1, nodesProcessed):F1}ms/node)");
 
-                // Roles are synced even in what-if mode, unlike SyncTask, which skips roles when
-                // what-if is set.
-                var rolesCount = await _rolesService.SyncRolesWithItemPackageAsync(rootConfiguration, moduleConfigurations, package, PackageMode.Unpack, environment);
-
-                // The stopwatch has run since the start, so the roles timing also includes the
-                // tree install time.
+                // Like SyncTask, what-if leaves the roles alone; the roles timing starts here.
+                outerStopwatch.Restart();
+                var rolesCount = options.WhatIf ? 0 : await _rolesService.SyncRolesWithItemPackageAsync(rootConfiguration, moduleConfigurations, package, PackageMode.Unpack, environment);
                 outerStopwatch.Stop();
 
                 if (rolesCount > 0)

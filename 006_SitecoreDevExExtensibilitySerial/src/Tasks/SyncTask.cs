@@ -78,12 +78,11 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
 
             var environmentConfiguration = await _configurationProvider.GetEnvironmentConfigurationAsync(options.Config, options.EnvironmentName);
 
-            // Pulling from the server into files is refused even in what-if mode when the
-            // environment disallows writes. Only a what-if push into the server is allowed
-            // through.
+            // A push into the server is refused when the environment disallows writes, unless it
+            // is a what-if; a pull writes only files.
             if (!environmentConfiguration.AllowWrite)
             {
-                if (!options.WhatIf || options.Direction == SyncDirection.SitecoreToSerialized)
+                if (!options.WhatIf && options.Direction == SyncDirection.SerializedToSitecore)
                 {
  				    throw new InvalidConfigurationException($"Environment {options.EnvironmentName} is not configured to allow writing data. Use what-if, or set the environment to allow writes in the user.json file.");
                 }
@@ -122,9 +121,8 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
             // Roles are skipped entirely in what-if mode, so rolesCount stays 0 in telemetry.
             if (!options.WhatIf)
             {
-                // Start resumes the stopped stopwatch rather than resetting it, so the roles
-                // timing includes the item sync time.
-                outerStopwatch.Start();
+                // Restarted, so the roles timing leaves out the item sync time.
+                outerStopwatch.Restart();
 
                 rolesCount = await _rolesService.SyncRoles(rootConfiguration, moduleConfigurations, environmentConfiguration, options.Direction);
 

@@ -114,6 +114,11 @@ namespace Sitecore.DevEx.Serialization.Client.Datasources.Package
         {
           var module = serializer.Deserialize<SerializationModuleConfiguration>(reader);
           module.SourceIdentifier = _file.Name + "/" + entry.Key;
+          foreach (var include in module.Items?.Includes ?? new List<FilesystemTreeSpec>())
+          {
+            include.PhysicalPath = $"{_file.Name}/{module.Namespace}/{include.Name}";
+          }
+
           return module;
         }
       }).ToList();

@@ -60,13 +60,13 @@ namespace Sitecore.DevEx.Serialization.Client.Datasources.Filesystem.Formatting.
         Path = item.Path.ToPathString(),
         DB = item.Db,
         SharedFields = Write(item.SharedFields),
-        Languages = languages.Select(language => new LanguageFile
+        Languages = NullIfEmpty(languages.Select(language => new LanguageFile
         {
           Language = language,
           Fields = Write(item.UnversionedFields?.FirstOrDefault(l => l.Language == language)?.Fields),
-          Versions = item.Versions?.Where(v => v.Language == language).OrderBy(v => v.VersionNumber)
-            .Select(v => new VersionFile { Version = v.VersionNumber, Fields = Write(v.Fields) }).ToList()
-        }).ToList()
+          Versions = NullIfEmpty(item.Versions?.Where(v => v.Language == language).OrderBy(v => v.VersionNumber)
+            .Select(v => new VersionFile { Version = v.VersionNumber, Fields = Write(v.Fields) }))
+        }))
       }, stream);
       return Task.CompletedTask;
     }
@@ -74,11 +74,16 @@ namespace Sitecore.DevEx.Serialization.Client.Datasources.Filesystem.Formatting.
     private static List<ItemFieldValue> Read(List<FieldFile> fields) =>
       (fields ?? new List<FieldFile>()).Select(f => new ItemFieldValue { FieldId = f.ID, NameHint = f.Hint, Value = f.Value ?? string.Empty, BlobId = f.BlobID }).ToList();
 
-    private static List<FieldFile> Write(IEnumerable<IItemFieldValue> fields)
+    private static List<FieldFile> Write(IEnumerable<IItemFieldValue> fields) =>
+      NullIfEmpty(fields?.OrderBy(f => f.FieldId).Select(f => new FieldFile { ID = f.FieldId, Hint = f.NameHint, Value = f.Value, BlobID = f.BlobId }));
+
+    /// <summary>
+    /// An empty list is left out of the file, like a missing one.
+    /// </summary>
+    private static List<T> NullIfEmpty<T>(IEnumerable<T> items)
     {
-      var list = (fields ?? Enumerable.Empty<IItemFieldValue>()).OrderBy(f => f.FieldId)
-        .Select(f => new FieldFile { ID = f.FieldId, Hint = f.NameHint, Value = f.Value, BlobID = f.BlobId }).ToList();
-      return list.Count == 0 ? null : list;
+      var list = items?.ToList();
+      return list?.Count > 0 ? list : null;
     }
 
     private class ItemFile
