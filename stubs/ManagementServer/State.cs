@@ -169,8 +169,15 @@ public sealed class State
     {
         lock (Sync)
         {
-            var targetSettings = (target == null ? _targets.FirstOrDefault() : _targets.FirstOrDefault(t => t.Name.Equals(target, StringComparison.OrdinalIgnoreCase)))
-                                 ?? throw new ArgumentException($"Unknown publishing target '{target}'.");
+            var targetSettings = target == null ? _targets.FirstOrDefault() : _targets.FirstOrDefault(t => t.Name.Equals(target, StringComparison.OrdinalIgnoreCase));
+            if (targetSettings == null)
+            {
+                // A target the server does not have: the job is recorded as failed.
+                var failed = new PublishJob(Guid.NewGuid().ToString("D"), 0, 10, "Failed");
+                _publishJobs[failed.Id] = failed;
+                return failed;
+            }
+
             var source = Database(_sourceDatabase);
             var dest = Database(targetSettings.Database);
             var ids = new List<Guid>();

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -26,7 +27,8 @@ namespace Sitecore.DevEx.Client.Cli.Tests
 </configuration>");
             var plugin = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Sitecore.DevEx.Client.Cli.TestPlugin.dll"));
             Pack("TestPlugin.Hello", plugin);
-            Pack("Sitecore.DevEx.Extensibility.Serialization", plugin);
+            Pack("Sitecore.DevEx.Extensibility.Serialization", Array.ConvertAll(new[] { "Extensibility.Serialization", "Serialization.Client", "Serialization.Roles.Client" },
+                name => Path.Combine(AppContext.BaseDirectory, $"Sitecore.DevEx.{name}.dll")).Append(Path.Combine(AppContext.BaseDirectory, "YamlDotNet.dll")).ToArray());
             Pack("TestPlugin.Broken", new byte[] { 1, 2, 3 });
             Pack("Sitecore.DevEx.Extensibility.ResourcePackage", Path.Combine(AppContext.BaseDirectory, "Sitecore.DevEx.Extensibility.ResourcePackage.dll"));
         }

@@ -15,6 +15,8 @@ using Sitecore.DevEx.Serialization.Client.Execution;
 using Sitecore.DevEx.Serialization.Client.Execution.Commands;
 using Sitecore.DevEx.Serialization.Client.Execution.Commands.ItemCommands;
 using Sitecore.DevEx.Serialization.Models;
+using Sitecore.DevEx.Serialization.Models.Roles;
+using Sitecore.DevEx.Serialization.RolePredicate;
 using Xunit;
 
 namespace Sitecore.DevEx.Serialization.Tests
@@ -159,6 +161,18 @@ namespace Sitecore.DevEx.Serialization.Tests
 
             File.WriteAllText(Path.Combine(dir, "Home", "Broken.yml"), "ID: [");
             Assert.False(Validate(true));
+        }
+
+        [Fact]
+        public void RolePredicate_MatchesTheDomainIgnoringCase_AndTheNameByPattern()
+        {
+            var predicate = new RolePredicateConfiguration(new[] { new RolePredicateItem { Domain = "sitecore", Pattern = "^Site " } }, true);
+            bool Includes(string role) => predicate.Includes(new SerializedRoleData(role, new string[0], null));
+
+            Assert.True(Includes("Sitecore\\Site Editors"));
+            Assert.False(Includes("extranet\\Site Editors"));
+            Assert.False(Includes("sitecore\\Author"));
+            Assert.Throws<Sitecore.DevEx.Configuration.InvalidConfigurationException>(() => new RolePredicateItem { Domain = "sitecore", Pattern = "(" }.Validate());
         }
     }
 }
