@@ -13,7 +13,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Sitecore.DevEx.Configuration;
 using Sitecore.DevEx.Configuration.Client.Serialization;
-using Sitecore.DevEx.Configuration.Client.Serialization.Validation.Interfaces;
 using Sitecore.DevEx.Configuration.Models;
 using Sitecore.DevEx.Core.Client.GraphQl;
 using Sitecore.DevEx.Extensibility.Serialization.Tasks;
@@ -39,7 +38,7 @@ using SYMENIA.VSIX.PermissiveParser.Models;
 using Task = System.Threading.Tasks.Task;
 using SyncTaskOptions = SYMENIA.VSIX.Models.SyncTaskOptions;
 using SyncDirection = Sitecore.DevEx.Configuration.Models.SyncDirection;
-using Sitecore.DevEx.Extensibility.Publishing.Tasks;
+using Sitecore.DevEx.Publishing.Client.Models;
 using Sitecore.DevEx.Publishing.Client.Publishing;
 using Sitecore.DevEx.Telemetry.Client.Abstractions;
 using Tasks = System.Threading.Tasks;
@@ -72,7 +71,6 @@ namespace SYMENIA.VSIX.Services
         private readonly WatchTask _watchTask;
         private readonly IAuthenticationService _authenticationService;
         private readonly ITelemetryClient _telemetryClient;
-        private readonly IModulePackageValidator _nugetPackageValidator;
         private readonly IUserPredicateConfigurationFactory _userPredicateConfigurationFactory;
         public string SitecoreConfigurationRootPath { get; }
         public event EventHandler ServiceDisposing;
@@ -93,7 +91,6 @@ namespace SYMENIA.VSIX.Services
             WatchTask watchTask,
             IAuthenticationService authenticationService,
             ITelemetryClient telemetryClient,
-            IModulePackageValidator nugetPackageValidator,
             IUserPredicateConfigurationFactory userPredicateConfigurationFactory)
         {
             SitecoreConfigurationRootPath = sitecoreConfigRootPath;
@@ -115,7 +112,6 @@ namespace SYMENIA.VSIX.Services
             _watchTask = watchTask;
             _authenticationService = authenticationService;
             _telemetryClient = telemetryClient;
-            _nugetPackageValidator = nugetPackageValidator;
             _userPredicateConfigurationFactory = userPredicateConfigurationFactory;
         }
 
@@ -488,14 +484,14 @@ namespace SYMENIA.VSIX.Services
             {
                 var isAllow = _moduleGuard.IsAllowed(moduleConfiguration, options.Direction).Success;
 
-                if (!isAllow || !moduleConfiguration.Users.Any())
+                if (!isAllow || !moduleConfiguration.Users().Any())
                     continue;
 
                 // Duplicate user predicates are found only within a single module, the same as for
                 // roles.
                 var processedUserPredicates = new HashSet<UserPredicateItem>();
 
-                foreach (var user in moduleConfiguration.Users)
+                foreach (var user in moduleConfiguration.Users())
                 {
                     if (processedUserPredicates.Contains(user))
                     {
@@ -509,7 +505,7 @@ namespace SYMENIA.VSIX.Services
                     processedUserPredicates.Add(user);
                 }
 
-                var predicate = _userPredicateConfigurationFactory.GetPredicateConfiguration(moduleConfiguration.Users, rootConfiguration.Serialization.RemoveOrphansForUsers);
+                var predicate = _userPredicateConfigurationFactory.GetPredicateConfiguration(moduleConfiguration.Users(), rootConfiguration.Serialization.RemoveOrphansForUsers);
                 var serverUsersCollection = await sitecoreDataStore.GetAllByPredicate(predicate, options.CancellationToken);
 
                 var serverUsers = serverUsersCollection.ToDictionary(k => k.UserName, v => v);
@@ -622,6 +618,7 @@ namespace SYMENIA.VSIX.Services
                 var operations = this._treeSyncFactory.CreateBetweenSitecoreAndFiles(
                     environmentConfiguration,
                     serializationConfiguration,
+                    rootConfiguration.Serialization,
                     options.Direction,
                     options.UseDebugSignatures);
 
@@ -856,20 +853,14 @@ namespace SYMENIA.VSIX.Services
             return operation.ExecuteCommands(new Queue<IItemCommand>(commands), new CancellationToken());
         }
 
-        public Task PublishEnvironmentAsync(string environmentName)
+        public async Task PublishEnvironmentAsync(string environmentName)
         {
-            // The publish task is built and started on a worker thread; its own task is not
-            // awaited, so the returned task can finish before publishing does.
-            return Task.Run(() =>
-            {
-                var task = new PublishTask(_rootConfigurationManager, _loggerFactory,
-                    SVSVSIXPackage.Container.GetRequiredService<IContentPublisher>(),
-                    SVSVSIXPackage.Container.GetRequiredService<IEnvironmentConfigurationProvider>(), _telemetryClient);
-
-                var publishOptions = new PublishTaskOptions { EnvironmentName = environmentName, Config = SitecoreConfigurationRootPath };
-
-                task.Execute(publishOptions).ConfigureAwait(false);
-            });
+            // The whole environment is published through the publishing client, and the returned task ends when
+            // publishing does.
+            var environment = await SVSVSIXPackage.Container.GetRequiredService<IEnvironmentConfigurationProvider>()
+                .GetEnvironmentConfigurationAsync(SitecoreConfigurationRootPath, environmentName).ConfigureAwait(false);
+            await SVSVSIXPackage.Container.GetRequiredService<IContentPublisher>()
+                .PublishContent(environment, new PublishingOptions { PublishMode = PublishMode.Smart }).ConfigureAwait(false);
         }
 
         public async Task<bool> ValidateSerializationConfigurationAsync(ValidateTaskOptions options)
@@ -1026,9 +1017,8 @@ namespace SYMENIA.VSIX.Services
                 throw new ArgumentNullException(nameof(sourcePath));
             }
 
-            var roleName = $"{role.RoleName}{_roleFormatter.FileExtension}";
-
-            return Path.Combine(sourcePath, roleName);
+            // "domain\role" is stored as <domain>/<role>.yml, one folder per domain.
+            return Path.Combine(sourcePath, Path.Combine(role.RoleName.Split('\\')) + _roleFormatter.FileExtension);
         }
 
         protected virtual string GetPathForUser(string sourcePath, IUserData user)
@@ -1038,10 +1028,7 @@ namespace SYMENIA.VSIX.Services
                 throw new ArgumentNullException(nameof(sourcePath));
             }
 
-            // The user file name uses the role formatter's extension, not the user formatter's.
-            var roleName = $"{user.UserName}{_roleFormatter.FileExtension}";
-
-            return Path.Combine(sourcePath, roleName);
+            return Path.Combine(sourcePath, Path.Combine(user.UserName.Split('\\')) + _userFormatter.FileExtension);
         }
 
         private async Task WriteSerializedRoleAsync(string parent, string path, IRoleData data)
