@@ -1,4 +1,5 @@
 using Sitecore.DevEx.Serialization.Client;
+using Sitecore.DevEx.Serialization.Client.Execution;
 
 namespace SYMENIA.VSIX.Models
 {
