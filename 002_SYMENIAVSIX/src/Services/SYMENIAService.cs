@@ -12,6 +12,7 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Sitecore.DevEx.Configuration;
+using Sitecore.DevEx.Configuration.Authentication;
 using Sitecore.DevEx.Configuration.Client.Serialization;
 using Sitecore.DevEx.Configuration.Models;
 using Sitecore.DevEx.Core.Client.GraphQl;

@@ -109,7 +109,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
                                 {
                                     // Forces a fresh configuration read rather than reusing a
                                     // cached one.
-                                    SYMENIAConfiguration sicConfig = await sicService.GetConfigurationAsync(useExistingConfig: false).ConfigureAwait(false);
+                                    SYMENIAConfiguration sicConfig = await sicService.GetConfigurationAsync(getSerializationConfiguration: false).ConfigureAwait(false);
 
                                     // Below code must run on the UI Thread
                                     await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
@@ -197,7 +197,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
 
                 try
                 {
-                    SYMENIAConfiguration sicConfig = await sicService.GetConfigurationAsync(useExistingConfig: false).ConfigureAwait(false);
+                    SYMENIAConfiguration sicConfig = await sicService.GetConfigurationAsync(getSerializationConfiguration: false).ConfigureAwait(false);
 
                     // Below code must run on the UI Thread
                     await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
@@ -245,7 +245,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
         {
             // need to always be on UI Thread as parts of tree are bound to UI controls
             // and can only be modified on UI thread.
-            ThreadHelper.ThrowIfNotOnUIThread($"{nameof(this.MapConfigToRootAsync)}");
+            await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
 
             // mapping and caching will cause many binding events to propagate
             // and that takes time because controls are creating storyboards
@@ -358,9 +358,9 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
         {
             // cache all the parsed SIC files, so we can use both
             // the View Models and the cache
+            await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
             lock (this._modulesByPathLock)
             {
-                ThreadHelper.ThrowIfNotOnUIThread(nameof(this.RefreshModulesAsync));
                 if (this._modulesViewModel is null)
                 {
                     this._modulesViewModel = AutoPropertyProxy.Allocate<ModuleExplorerModulesViewModel>();
@@ -426,7 +426,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
             try
             {
                 // Fetch packageData for building up the SIC tree
-                SYMENIAConfiguration sicConfig = await sicService.GetConfigurationAsync(useExistingConfig: true).ConfigureAwait(true);
+                SYMENIAConfiguration sicConfig = await sicService.GetConfigurationAsync(getSerializationConfiguration: true).ConfigureAwait(true);
                 var knownModulePaths = new HashSet<string>(modules.Select(m => m.PhysicalPath.ToUpperInvariant()));
                 // Only package modules not already shown are added, matched by normalized path
                 // against the physical paths of existing modules.

@@ -1,7 +1,7 @@
 namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
 {
     using Microsoft.Extensions.DependencyInjection;
-    using Microsoft.Extensions.Logging;
+    using Sitecore.DevEx.Configuration.Authentication;
     using SYMENIA.VSIX.Contracts;
     using SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels;
     using SYMENIA.WPFLibrary.Support;
@@ -18,7 +18,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
     {
         protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
-        protected override int CmdId => VSIXPackageIds.cmdidSitecoreModuleExplorerNewEnvironment;
+        protected override int CmdId => VSIXPackageIds.cmdidNewEnvironment;
 
         public NewEnvironmentMenuCommand(IServiceProvider container, IVSIXService vsixService) : base(container, vsixService)
         {
@@ -35,7 +35,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
                 // added to that same root.
                 var newEnvironmentViewModel = AutoPropertyProxy.Allocate<ModuleExplorerEnvironmentViewModel>(new object[] { _model.Root.First() });
 
-                var newConfigObject = new EnvironmentConfiguration(_container.GetService<ILoggerFactory>())
+                var newConfigObject = new EnvironmentConfiguration(_container.GetRequiredService<IAuthenticationProviderFactory>())
                 {
                     Name = "NewEnvironment"
                 };

@@ -20,7 +20,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
 
         protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
-        protected override int CmdId => VSIXPackageIds.cmdidSitecoreModuleExplorerNewModule;
+        protected override int CmdId => VSIXPackageIds.cmdidNewModule;
 
         public NewModuleMenuCommand(IServiceProvider container, IVSIXService vsixService) : base(container, vsixService)
         {

@@ -11,7 +11,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
     {
         protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
-        protected override int CmdId => VSIXPackageIds.cmdidSitecoreModuleExplorerPublishEnvironment;
+        protected override int CmdId => VSIXPackageIds.cmdidPublishEnvironment;
 
         public PublishEnvironmentMenuCommand(IServiceProvider container, IVSIXService vsixService) : base(container, vsixService)
         {

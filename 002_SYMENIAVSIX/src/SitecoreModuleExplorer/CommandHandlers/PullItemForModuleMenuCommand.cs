@@ -17,7 +17,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
 
         protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
-        protected override int CmdId => VSIXPackageIds.cmdidPullItemForModule;
+        protected override int CmdId => VSIXPackageIds.cmdidPullItemsForModuleWindowCommand;
 
         protected override void DoMenuCommand(object sender, EventArgs args)
         {

@@ -18,7 +18,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
 
         protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
-        protected override int CmdId => VSIXPackageIds.cmdidPullItems;
+        protected override int CmdId => VSIXPackageIds.cmdidPullItemsWindowCommand;
 
         protected override void DoMenuCommand(object sender, EventArgs args)
         { // do all

@@ -17,7 +17,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
 
         protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
-        protected override int CmdId => VSIXPackageIds.cmdidPushItemForModule;
+        protected override int CmdId => VSIXPackageIds.cmdidPushItemsForModuleWindowCommand;
 
         protected override void DoMenuCommand(object sender, EventArgs args)
         {

@@ -18,7 +18,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
 
         protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
-        protected override int CmdId => VSIXPackageIds.cmdidPushItems;
+        protected override int CmdId => VSIXPackageIds.cmdidPushItemsWindowCommand;
 
         protected override void DoMenuCommand(object sender, EventArgs args)
         { // do all

@@ -11,7 +11,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
                         {
         protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
-        protected override int CmdId => VSIXPackageIds.cmdidSitecoreModuleExplorerRefreshEnvLogin;
+        protected override int CmdId => VSIXPackageIds.cmdidRefreshLogin;
 
         public RefreshLoginMenuCommand(IServiceProvider container, IVSIXService vsixService) : base(container, vsixService)
         {

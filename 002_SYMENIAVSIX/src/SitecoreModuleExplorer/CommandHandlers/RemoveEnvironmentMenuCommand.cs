@@ -12,7 +12,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
     {
         protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
-        protected override int CmdId => VSIXPackageIds.cmdidSitecoreModuleExplorerRemoveEnvironment;
+        protected override int CmdId => VSIXPackageIds.cmdidRemoveEnvironment;
 
         public RemoveEnvironmentMenuCommand(IServiceProvider container, IVSIXService vsixService) : base(container, vsixService)
         {

@@ -15,7 +15,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
 
         protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
-        protected override int CmdId => VSIXPackageIds.cmdidSitecoreModuleExplorerRemoveInclude;
+        protected override int CmdId => VSIXPackageIds.cmdidRemoveInclude;
 
         protected override void DoMenuCommand(object sender, EventArgs args)
         {

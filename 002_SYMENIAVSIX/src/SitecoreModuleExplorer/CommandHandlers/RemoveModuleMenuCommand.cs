@@ -20,7 +20,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
 
         protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
-        protected override int CmdId => VSIXPackageIds.cmdidSitecoreModuleExplorerRemoveModule;
+        protected override int CmdId => VSIXPackageIds.cmdidRemoveModule;
 
         protected override void DoMenuCommand(object sender, EventArgs args)
         {

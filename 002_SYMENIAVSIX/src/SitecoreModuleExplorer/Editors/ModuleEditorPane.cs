@@ -32,7 +32,7 @@ public class ModuleEditorPane : ModuleExplorerEditorPaneBase<ModuleEditorFactory
             {
                 try
                 {
-                    this.Model = await SVSVSIXPackage.Container?.GetService<ISVSConfigViewModelCache>()
+                    this.Model = await SVSVSIXPackage.Container.GetService<ISVSConfigViewModelCache>()
                         .GetModuleByFilenameAsync(pszFilename).ConfigureAwait(false);
                     await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
                     this.Control.DataContext = Model;

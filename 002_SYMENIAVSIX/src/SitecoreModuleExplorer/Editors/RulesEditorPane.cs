@@ -34,7 +34,7 @@ public class RulesEditorPane : ModuleExplorerModulePartObjectPaneBase<RulesEdito
                     var includeFile = Uri.UnescapeDataString(Path.GetFileNameWithoutExtension(pszFilename));
                     var fileName = Path.GetDirectoryName(pszFilename);
                     var name = Path.GetFileNameWithoutExtension(includeFile);
-                    this.OwnerModule = await SVSVSIXPackage.Container?.GetService<ISVSConfigViewModelCache>()
+                    this.OwnerModule = await SVSVSIXPackage.Container.GetService<ISVSConfigViewModelCache>()
                         .GetModuleByFilenameAsync(fileName).ConfigureAwait(false);
                     // Model stays null if no include has that name or the include has no rule
                     // container.

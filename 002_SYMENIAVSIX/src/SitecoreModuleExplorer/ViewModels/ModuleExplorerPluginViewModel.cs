@@ -33,7 +33,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
 		{
 			// Opening a plugin opens the file of its owning root, as plugins have no file of their
 			// own.
-			Contracts.IVSIXService vsixService = SVSVSIXPackage.Container.GetService<IVSIXService>();
+			IVSIXService vsixService = SVSVSIXPackage.Container.GetService<IVSIXService>();
 			SVSVSIXPackage.Container.GetService<ISVSService>();
 
 			// DTE calls need the UI thread, so this throws early when called from elsewhere.

@@ -32,7 +32,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
 		protected override void DoOpenEditor(object param)
 		{
 			// The editor opens the root's file, not a file of this node.
-			Contracts.IVSIXService vsixService = SVSVSIXPackage.Container.GetService<IVSIXService>();
+			IVSIXService vsixService = SVSVSIXPackage.Container.GetService<IVSIXService>();
 			SVSVSIXPackage.Container.GetService<ISVSService>();
 
 			// DTE calls need the UI thread, so this throws early when called from elsewhere.

@@ -1,3 +1,4 @@
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
@@ -239,7 +240,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
             };
             var result = _vsixService.ShowDialog(dialogContent);
             // Empty input is ignored and leaves the model clean.
-            if (result == true && !string.IsNullOrEmpty(viewModel.NewGlobPath))
+            if (result == 1 && !string.IsNullOrEmpty(viewModel.NewGlobPath))
             {
                 ModuleGlobs.Add(viewModel.NewGlobPath);
                 GlobPathsChanged = true;
@@ -267,7 +268,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
                 Title = "New Plugin"
             };
             var result = _vsixService.ShowDialog(dialogContent);
-            if (result == true && !string.IsNullOrEmpty(viewModel.NewPluginName) && !string.IsNullOrEmpty(viewModel.NewPluginVersion))
+            if (result == 1 && !string.IsNullOrEmpty(viewModel.NewPluginName) && !string.IsNullOrEmpty(viewModel.NewPluginVersion))
             {
                 // Stored in display form; the "@" separator is restored on save.
                 Plugins.Add(viewModel.NewPluginName + " v." + viewModel.NewPluginVersion);
