@@ -89,6 +89,11 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
 
         public Sitecore.DevEx.Configuration.Models.EnvironmentConfiguration OriginalObject { get; set; }
 
+        /// <summary>
+        /// True when the environment is connected to (references) another one.
+        /// </summary>
+        public bool HasReferencedEnvironment => this.OriginalObject?.HasReferencedEnvironment == true;
+
         public void CloseFrame()
         {
             ThreadHelper.ThrowIfNotOnUIThread();

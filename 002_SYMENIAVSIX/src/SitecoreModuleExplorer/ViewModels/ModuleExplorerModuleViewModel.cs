@@ -24,6 +24,8 @@ using SYMENIA.VSIX.JSON;
 using SYMENIA.VSIX.PermissiveParser.Models;
 using SYMENIA.VSIX.SitecoreModuleExplorer.Contracts;
 using SYMENIA.VSIX.SitecoreModuleExplorer.Events;
+using SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels.Users;
+using Sitecore.DevEx.Serialization.Models.Users;
 using SYMENIA.WPFLibrary.Support;
 
 namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
@@ -54,6 +56,13 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
         public abstract ObservableCollection<ModuleExplorerIncludeViewModel> Includes { get; set; }
         public ModuleExplorerRootViewModel Owner { get; set; }
 
+        /// <summary>
+        /// The module's "roles" and "users" predicates, each under its own tree node.
+        /// </summary>
+        public ModuleExplorerRoleContainerViewModel RoleContainer { get; }
+
+        public ModuleExplorerUserContainerViewModel UserContainer { get; }
+
         private DateTime _lastEditorUpdate = DateTime.MinValue;
 
         public ModuleExplorerModuleViewModel(ModuleExplorerRootViewModel owner)
@@ -61,6 +70,8 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
             Owner = owner;
             References = new ObservableCollection<ModuleReferenceCheckListItem>();
             Includes = new ObservableCollection<ModuleExplorerIncludeViewModel>();
+            RoleContainer = AutoPropertyProxy.Allocate<ModuleExplorerRoleContainerViewModel>(this);
+            UserContainer = AutoPropertyProxy.Allocate<ModuleExplorerUserContainerViewModel>(this);
             // The container can be null, which leaves _vsixService and the cache subscriptions
             // unset.
             _vsixService = SVSVSIXPackage.Container?.GetService<IVSIXService>();
@@ -229,6 +240,8 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
                             }
                         )
                     )
+                    .Map("roles", RoleContainer.Roles, () => AutoPropertyProxy.Allocate<ModuleExplorerRolePredicateViewModel>(this, RoleContainer))
+                    .Map("users", UserContainer.Users, () => AutoPropertyProxy.Allocate<ModuleExplorerUserPredicateViewModel>(this, UserContainer))
                  );
             }
             catch (Exception ex)
@@ -290,6 +303,14 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
             {
                 Includes.Add(AutoPropertyProxy.Allocate<ModuleExplorerIncludeViewModel>(this, spec));
             }
+            foreach (var role in packageModule.Roles)
+            {
+                RoleContainer.Roles.Add(AutoPropertyProxy.Allocate<ModuleExplorerRolePredicateViewModel>(this, role, RoleContainer));
+            }
+            foreach (var user in packageModule.Users())
+            {
+                UserContainer.Users.Add(AutoPropertyProxy.Allocate<ModuleExplorerUserPredicateViewModel>(this, user, UserContainer));
+            }
         }
 
         private void ModuleConfig_ModuleUpdated(object sender, EventArgs e)
@@ -346,6 +367,8 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
                         .Map("path", SerializationPath)
                         .Map("includes", Includes)
                     )
+                    .Map("roles", RoleContainer.Roles)
+                    .Map("users", UserContainer.Users)
             );
             // Remove obsolete references
             List<ModuleReferenceCheckListItem> referencesForDelete = new List<ModuleReferenceCheckListItem>(References.Where(r => !r.Checked && r.UnknownModuleName));
@@ -361,6 +384,14 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
         public RelayCommand RemoveInclude => new RelayCommand(DoRemoveInclude, CanRemoveInclude);
 
         public RelayCommand AddRule => new RelayCommand(DoAddRule, CanAddRule);
+
+        public RelayCommand AddRole => new RelayCommand(() => AddPredicate(RoleContainer.Roles, AutoPropertyProxy.Allocate<ModuleExplorerRolePredicateViewModel>(this, RoleContainer), "New Module Role"));
+
+        public RelayCommand RemoveRole => new RelayCommand(param => RemovePredicate(RoleContainer.Roles, param as ModuleExplorerRolePredicateViewModel));
+
+        public RelayCommand AddUser => new RelayCommand(() => AddPredicate(UserContainer.Users, AutoPropertyProxy.Allocate<ModuleExplorerUserPredicateViewModel>(this, UserContainer), "New Module User"));
+
+        public RelayCommand RemoveUser => new RelayCommand(param => RemovePredicate(UserContainer.Users, param as ModuleExplorerUserPredicateViewModel));
 
         public RelayCommand MoveIncludeUp => new RelayCommand(DoMoveIncludeUp, CanMoveIncludeUp);
 
@@ -499,6 +530,35 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
                 newInclude.UnMapSICConfigObject();
                 Includes.Add(newInclude);
                 newInclude.OpenEditor.Execute(this);
+            }
+        }
+
+        /// <summary>
+        /// Asks for the domain and pattern of a new role or user predicate; on OK it joins the module and its editor
+        /// opens, as a new include does.
+        /// </summary>
+        private void AddPredicate<T>(ObservableCollection<T> predicates, T predicate, string title)
+            where T : Sitecore.JalvaZa.VSIX_Shared.SitecoreModuleExplorer.ViewModels.Predicates.BasePredicateModuleExplorerViewModel
+        {
+            NewSitecoreModuleExplorerElement window = new NewSitecoreModuleExplorerElement
+            {
+                DataContext = AutoPropertyProxy.Allocate<NewSitecoreModuleExplorerElementViewModel>(o => o.ElementViewModel = predicate),
+                Title = title
+            };
+            if (_vsixService.ShowDialog(window, false) == 1)
+            {
+                predicate.OriginalObject = new JObject();
+                predicate.UnMapSICConfigObject();
+                predicates.Add(predicate);
+                predicate.OpenEditor.Execute(this);
+            }
+        }
+
+        private void RemovePredicate<T>(ObservableCollection<T> predicates, T predicate) where T : class
+        {
+            if (predicate != null && predicates.Remove(predicate))
+            {
+                UnMapSICConfigObject();
             }
         }
 
