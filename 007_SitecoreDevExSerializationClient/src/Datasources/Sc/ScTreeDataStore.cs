@@ -37,9 +37,7 @@ namespace Sitecore.DevEx.Serialization.Client.Datasources.Sc
       _logger = loggerFactory.CreateLogger<ScTreeDataStore>();
     }
 
-    public ISitecoreApiClient ApiClient => _apiClient;
-
-    public string Database(TreeSpec subtree) => (subtree as FilesystemTreeSpec)?.Database ?? _defaultDatabase;
+    private string Database(TreeSpec subtree) => (subtree as FilesystemTreeSpec)?.Database ?? _defaultDatabase;
 
     public async Task<long> Initialize(IReadOnlyList<TreeSpec> subtrees, CancellationToken cancellationToken)
     {
@@ -58,7 +56,7 @@ namespace Sitecore.DevEx.Serialization.Client.Datasources.Sc
       return count;
     }
 
-    public async Task<List<IItemData>> ReadTree(string database, ItemPath path, TreeScope scope, CancellationToken cancellationToken)
+    private async Task<List<IItemData>> ReadTree(string database, ItemPath path, TreeScope scope, CancellationToken cancellationToken)
     {
       var request = new GraphQLRequest { Query = TreeQuery, Variables = new { database, path = path.ToPathString(), scope = scope.ToString() } };
       var items = await _apiClient.RunQuery<List<ScItem>>(ServicePath, request, "itemTree", cancellationToken).ConfigureAwait(false) ?? new List<ScItem>();
