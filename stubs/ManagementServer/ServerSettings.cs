@@ -33,6 +33,16 @@ public sealed class ContentSettings
 
     /// <summary>The first is the target of a publish that names none.</summary>
     public List<PublishingTargetSettings> PublishingTargets { get; set; } = new();
+
+    /// <summary>Search indexes, each over one database; none is built at start.</summary>
+    public List<IndexSettings> Indexes { get; set; } = new();
+}
+
+public sealed class IndexSettings
+{
+    public string Name { get; set; } = "";
+
+    public string Database { get; set; } = "";
 }
 
 public sealed class PublishingTargetSettings

@@ -39,6 +39,7 @@ public sealed class State
             }
         }
 
+        _indexes = settings.Content.Indexes.Select(i => new IndexData { Name = i.Name, Database = Database(i.Database).Name, State = "NotBuilt" }).ToList();
         _sourceDatabase = settings.Content.SourceDatabase;
         _targets = settings.Content.PublishingTargets;
         foreach (var role in settings.Roles)
@@ -54,6 +55,7 @@ public sealed class State
     private readonly List<ItemChange> _changes = new();
     private readonly Dictionary<string, PublishJob> _publishJobs = new();
     private readonly Dictionary<string, RoleData> _roles = new(StringComparer.OrdinalIgnoreCase);
+    private readonly List<IndexData> _indexes;
 
     public object Sync { get; } = new();
 
@@ -311,6 +313,42 @@ public sealed class State
         }
     }
 
+    /// <summary>The indexes, those over <paramref name="database"/> when given.</summary>
+    public List<IndexData> Indexes(string? database)
+    {
+        lock (Sync)
+        {
+            return _indexes.Where(i => database == null || i.Database.Equals(database, StringComparison.OrdinalIgnoreCase)).Select(i => i with { }).ToList();
+        }
+    }
+
+    /// <summary>
+    /// Marks the named indexes' managed schema populated (<paramref name="rebuild"/> false) or
+    /// rebuilds them: each then holds as many documents as its database has items.
+    /// </summary>
+    public List<IndexData> UpdateIndexes(List<string> names, bool rebuild)
+    {
+        lock (Sync)
+        {
+            var indexes = names.Select(n => _indexes.FirstOrDefault(i => i.Name.Equals(n, StringComparison.OrdinalIgnoreCase))
+                                            ?? throw new ArgumentException($"Unknown index '{n}'.")).ToList();
+            foreach (var index in indexes)
+            {
+                if (rebuild)
+                {
+                    index.ItemCount = Database(index.Database).Items.Count;
+                    index.State = "Built";
+                }
+                else
+                {
+                    index.SchemaPopulated = true;
+                }
+            }
+
+            return indexes.Select(i => i with { }).ToList();
+        }
+    }
+
     private ContentDatabase Database(string name) =>
         _databases.FirstOrDefault(d => d.Name.Equals(name, StringComparison.OrdinalIgnoreCase))
         ?? throw new ArgumentException($"Unknown database '{name}'.");
@@ -453,6 +491,21 @@ public sealed class VersionData
 public sealed record ItemChange(string Database, string Id, string Path);
 
 public sealed record ChangeFeed(int Cursor, List<ItemChange> Changes);
+
+public sealed record IndexData
+{
+    public string Name { get; init; } = "";
+
+    public string Database { get; init; } = "";
+
+    /// <summary>NotBuilt until the first rebuild, then Built.</summary>
+    public string State { get; set; } = "";
+
+    /// <summary>Items of the database at the last rebuild.</summary>
+    public int ItemCount { get; set; }
+
+    public bool SchemaPopulated { get; set; }
+}
 
 public sealed record PublishJob(string Id, int ProcessedCount, int StateCode, string StateName);
 

@@ -47,5 +47,15 @@ public sealed class MutationType : ObjectGraphType
             .Argument<BooleanGraphType>("related")
             .Argument<BooleanGraphType>("subItems")
             .Resolve(context => state.Publish(context.GetArgument<string?>("path"), null, context.GetArgument<string?>("target"), context.GetArgument<bool>("subItems")));
+
+        Field<ListGraphType<IndexType>>("populateManagedSchema")
+            .Description("Populates the managed schema of the named indexes.")
+            .Argument<NonNullGraphType<ListGraphType<StringGraphType>>>("names")
+            .Resolve(context => state.UpdateIndexes(context.GetArgument<List<string>>("names"), false));
+
+        Field<ListGraphType<IndexType>>("rebuildIndexes")
+            .Description("Rebuilds the named indexes from their databases' items.")
+            .Argument<NonNullGraphType<ListGraphType<StringGraphType>>>("names")
+            .Resolve(context => state.UpdateIndexes(context.GetArgument<List<string>>("names"), true));
     }
 }

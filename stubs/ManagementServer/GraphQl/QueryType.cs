@@ -48,5 +48,10 @@ public sealed class QueryType : ObjectGraphType
         Field<ListGraphType<StringGraphType>>("listOfTargets")
             .Description("Publishing target names; the first is used when a publish names none.")
             .Resolve(_ => state.PublishingTargets());
+
+        Field<ListGraphType<IndexType>>("indexes")
+            .Description("The search indexes, those over the database when given.")
+            .Argument<StringGraphType>("database")
+            .Resolve(context => state.Indexes(context.GetArgument<string?>("database")));
     }
 }
