@@ -4,7 +4,6 @@ using System.Linq;
 
 using Microsoft.Build.Framework;
 using Microsoft.Extensions.DependencyInjection;
-using Sitecore.DevEx.Extensibility.Models;
 using Sitecore.DevEx.Extensibility.Publishing.Tasks;
 
 

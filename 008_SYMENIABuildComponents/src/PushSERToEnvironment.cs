@@ -53,7 +53,7 @@ namespace SYMENIA.BuildComponents
                         CancellationToken = cancellationToken,
                         Config = sicRootPath,
                         EnvironmentName = Environment,
-                        Direction = Sitecore.DevEx.Serialization.Client.SyncDirection.Push,
+                        Direction = Sitecore.DevEx.Configuration.Models.SyncDirection.Push,
                         Include = includeExcludeModulesValue == IncludeExcludeModule.Include ? moduleNames : new List<string>(),
                         Exclude = includeExcludeModulesValue == IncludeExcludeModule.Exclude ? moduleNames : new List<string>(),
                         SkipValidation = SkipFileSystemValidation,

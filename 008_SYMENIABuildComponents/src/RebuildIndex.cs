@@ -32,9 +32,7 @@ namespace SYMENIA.BuildComponents
             }
             catch (Exception e)
             {
-                // Logs the same message text as the schema task, so the stack trace is what tells
-                // the two apart.
-                Log.LogError("Error populating schema: " + e.Message);
+                Log.LogError("Error rebuilding index: " + e.Message);
                 Log.LogMessage(MessageImportance.Low, e.StackTrace);
                 
                 return false;

@@ -7,14 +7,17 @@ namespace SYMENIA.BuildComponents
     using Microsoft.Extensions.DependencyInjection;
     using Microsoft.Extensions.Logging;
     using Sitecore.DevEx;
+    using Sitecore.DevEx.Client;
     using Sitecore.DevEx.Configuration;
+    using Sitecore.DevEx.Configuration.Models;
+    using Sitecore.DevEx.Core.Client;
+    using Sitecore.DevEx.Extensibility.Indexing.Tasks;
+    using Sitecore.DevEx.Extensibility.Publishing.Tasks;
     using Sitecore.DevEx.Extensibility.Serialization.Tasks;
+    using Sitecore.DevEx.Publishing.Client;
     using Sitecore.DevEx.Serialization.Client;
-    using Sitecore.DevEx.Serialization.Client.Datasources.Filesystem.Configuration;
-    using Sitecore.DevEx.Serialization.Client.Datasources.Filesystem.Formatting;
-    using Sitecore.DevEx.Serialization.Client.Datasources.Filesystem.Formatting.Yaml;
-    using Sitecore.DevEx.Serialization.Client.Datasources.Sc;
-    using Sitecore.DevEx.Serialization.Client.Publishing;
+    using Sitecore.DevEx.Serialization.Roles.Client;
+    using Sitecore.DevEx.Telemetry;
     using SYMENIA.BuildComponents.Logging;
 
     /// <summary>
@@ -35,21 +38,27 @@ namespace SYMENIA.BuildComponents
         {
             IServiceCollection serviceCollection = new ServiceCollection();
 
+            // The user agent carries the name and version of the serialization client assembly,
+            // which the API client also sends as the client version.
+            var clientAssemblyName = typeof(ServiceCollectionExtensions).Assembly.GetName();
+
+            // The log factory goes first: the parts' registration methods use TryAdd and keep it.
+            // Telemetry is written to the build log at low importance.
             serviceCollection = serviceCollection
                 .AddSingleton<ILoggerFactory, BuildTaskLoggerFactory>()
-                .AddSingleton<IRootConfigurationManager, FilesystemConfigurationManager>()
-                .AddSingleton<IExternalPackageResolver, ExternalPackageResolver>()
-                .AddSingleton<ISerializationModuleConfigurationManager, FilesystemSerializationModuleConfigurationManager>()
-                .AddSingletonUsingReflection<IContentPublisher>("Sitecore.DevEx.Serialization.Client", "Sitecore.DevEx.Serialization.Client.Publishing.DataserviceContentPublisher")
+                .AddSingleton<IConfigurationStorage>(new ConfigurationStorage { Settings = new Settings(), CliAssemblyVersion = clientAssemblyName.Version })
+                .AddDevExConfiguration()
+                .AddSitecoreApiClient()
+                .AddSerialization()
+                .AddRoleSerialization()
+                .AddPublishing()
+                .AddLoggerTelemetryClient()
                 .AddSingleton<SyncTask>()
                 .AddSingleton<PackageCreateTask>()
-                .AddSingleton<ISitecoreApiClient, SitecoreApiClient>()
-                .AddSingleton<ISerializationFormatter, YamlSerializationFormatter>()
-                .AddSingleton<ITreeSyncOperationFactory, TreeSyncOperationFactory>();
+                .AddSingleton<PublishTask>()
+                .AddSingleton<PopulateSchemaTask>()
+                .AddSingleton<RebuildIndexTask>();
 
-            // The user agent carries the name and version of the assembly that defines
-            // ContainerExtensions.
-            var clientAssemblyName = typeof(ContainerExtensions).Assembly.GetName();
             var userAgent = new ProductInfoHeaderValue(clientAssemblyName.Name, clientAssemblyName.Version.ToString());
             serviceCollection
                 .AddHttpClient("SYMENIA.Build", client =>

@@ -163,14 +163,14 @@ namespace SYMENIA.BuildComponents
 
             allocateClientTask.Invoke();
 
-            var sicRootPath = FindSICRoot(ProjectDirectory);
+            var sicRootPath = FindSICRoot(ProjectDirectory) ?? throw new DirectoryNotFoundException(string.Format(Strings.CantFindSICRoot, ProjectDirectory));
 
             using (var completionEvent = new AutoResetEvent(false))
             using (var tokenSource = _cancellationTokenSource = new CancellationTokenSource())
             {
                 // The client work runs on the thread pool while this thread drains log messages,
                 // because MSBuild logging must happen on the task's own thread.
-                Task.Run(async () =>
+                var work = Task.Run(async () =>
                 {
                     try
                     {
@@ -179,12 +179,14 @@ namespace SYMENIA.BuildComponents
                     finally
                     {
                         // Signalled in finally so the log loop ends even when the client task
-                        // throws; the exception itself is not rethrown here.
+                        // throws.
                         completionEvent.Set();
                     }
                 });
 
                 buildTaskLogger.ProcessLogMessages(completionEvent, _cancellationTokenSource.Token);
+                // Rethrows the client task's own exception, which fails the calling task.
+                work.GetAwaiter().GetResult();
             }
         }
         #endregion Protected methods
