@@ -46,6 +46,9 @@ namespace SYMENIA.BuildComponents
             // Telemetry is written to the build log at low importance.
             serviceCollection = serviceCollection
                 .AddSingleton<ILoggerFactory, BuildTaskLoggerFactory>()
+                // Read afresh each time: one MSBuild node builds many projects, each with its own sitecore.json.
+                .AddSingleton(provider => ActivatorUtilities.CreateInstance<FilesystemConfigurationManager>(provider)
+                    .SetConfigurationManagerSettings(new RootConfigurationManagerSettings { UseCache = false }))
                 .AddSingleton<IConfigurationStorage>(new ConfigurationStorage { Settings = new Settings(), CliAssemblyVersion = clientAssemblyName.Version })
                 .AddDevExConfiguration()
                 .AddSitecoreApiClient()
