@@ -31,6 +31,11 @@ namespace SYMENIA.VSIX
         public const int cmdidPullItemsWindowCommand = 0x0116;
         public const int cmdidPullItemsForModuleWindowCommand = 0x0117;
         public const int cmdidPublishEnvironment = 0x0115;
+        public const int cmdidAddRole = 0x0118;
+        public const int cmdidRemoveRole = 0x0119;
+        public const int cmdidConnectEnvironment = 0x011A;
+        public const int cmdidAddUser = 0x0120;
+        public const int cmdidRemoveUser = 0x0121;
         public const int cmdidEditModuleJsonFile = 0x0200;
 
         /// <summary>

@@ -148,10 +148,15 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
             this.AttachCommand<PullItemsMenuCommand>(commandService, _container, _model);
             this.AttachCommand<PullItemForModuleMenuCommand>(commandService, _container, _model);
             this.AttachCommand<PublishEnvironmentMenuCommand>(commandService, _container, _model);
+            this.AttachCommand<ConnectEnvironmentMenuCommand>(commandService, _container, _model);
+            this.AttachCommand<AddRoleMenuCommand>(commandService, _container, _model);
+            this.AttachCommand<RemoveRoleMenuCommand>(commandService, _container, _model);
+            this.AttachCommand<CommandHandlers.Users.AddUserMenuCommand>(commandService, _container, _model);
+            this.AttachCommand<CommandHandlers.Users.RemoveUserMenuCommand>(commandService, _container, _model);
 
             menuCommandServiceProvider.OleMenuCommandService = commandService;
             menuCommandServiceProvider.MenuGroupGuid = menuIDs;
-            menuCommandServiceProvider.MenuGroupId = 0x101;
+            menuCommandServiceProvider.MenuGroupId = VSIXPackageIds.ModuleExplorerMenu;
         }
 
         /// <summary>

@@ -1,7 +1,9 @@
 using SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels;
+using System.ComponentModel.Design;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace SYMENIA.VSIX.SitecoreModuleExplorer
 {
@@ -22,6 +24,29 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
         }
 
         #region Commands
+
+        /// <summary>
+        /// Selects the node under the mouse (the model's SelectedItem) before the context menu opens.
+        /// </summary>
+        private void ConfigurationHierarchy_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            (DataContext as SitecoreModuleExplorerViewModel)?.PreProcessRightMouseClick(sender, e);
+        }
+
+        /// <summary>
+        /// Shows the tree's context menu (the model's command set, group 0x101); its handlers show or hide
+        /// their items for the selected node.
+        /// </summary>
+        private void ConfigurationHierarchy_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (!(DataContext is SitecoreModuleExplorerViewModel model) || model.OleMenuCommandService == null || model.SelectedItem == null)
+            {
+                return;
+            }
+            var point = PointToScreen(e.GetPosition(this));
+            model.OleMenuCommandService.ShowContextMenu(new CommandID(model.MenuGroupGuid, model.MenuGroupId), (int)point.X, (int)point.Y);
+            e.Handled = true;
+        }
 
         /// <summary>
         /// Handles click on the button by displaying a message box.

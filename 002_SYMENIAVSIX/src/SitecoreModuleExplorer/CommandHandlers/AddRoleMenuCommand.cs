@@ -29,9 +29,9 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
         }
         /// <summary>
         /// Together with MenuGuid this identifies the command in the shortcut menu; the remove
-        /// command uses 281.
+        /// command uses cmdidRemoveRole.
         /// </summary>
-        protected override int CmdId => 280;
+        protected override int CmdId => VSIXPackageIds.cmdidAddRole;
 
         protected override void DoMenuCommand(object sender, EventArgs args)
         {

@@ -15,7 +15,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
   internal class ConnectEnvironmentMenuCommand : BaseMenuCommandHandler<ModuleExplorerEnvironmentViewModel>
   {
     protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
-    protected override int CmdId => 282;
+    protected override int CmdId => VSIXPackageIds.cmdidConnectEnvironment;
 
     public ConnectEnvironmentMenuCommand(IServiceProvider container, IVSIXService vsixService)
       : base(container, vsixService)

@@ -24,7 +24,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
                 return VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
             }
         }
-        protected override int CmdId => 281;
+        protected override int CmdId => VSIXPackageIds.cmdidRemoveRole;
 
         protected override void DoMenuCommand(object sender, EventArgs args)
         {

@@ -14,7 +14,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers.Users
 
         protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
-        protected override int CmdId => 288;
+        protected override int CmdId => VSIXPackageIds.cmdidAddUser;
 
         /// <summary>
         /// The command relies on IsMenuCommandVisible, so only a module or its user container

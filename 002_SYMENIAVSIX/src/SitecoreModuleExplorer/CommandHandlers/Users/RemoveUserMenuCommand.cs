@@ -16,7 +16,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers.Users
 
         protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
-        protected override int CmdId => 289;
+        protected override int CmdId => VSIXPackageIds.cmdidRemoveUser;
 
         protected override void DoMenuCommand(object sender, EventArgs args)
         {
