@@ -5,6 +5,7 @@ using System.Threading;
 using HedgehogDev.Library.LicenseManager;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
@@ -61,6 +62,7 @@ namespace SYMENIA.VSIX
     [ProvideMenuResource("Menus.ctmenu", 1)]
     [ProvideAutoLoad(VSConstants.UICONTEXT.SolutionExists_string, PackageAutoLoadFlags.BackgroundLoad)]
     [ProvideToolWindow(typeof(SitecoreModuleExplorerWindow), Style = VsDockStyle.Tabbed, Window = ToolWindowGuids.SolutionExplorer)]
+    [ProvideToolWindow(typeof(SyncSICItemsWindow), Style = VsDockStyle.Tabbed, Window = ToolWindowGuids.Outputwindow)]
     [ProvideEditorFactory(typeof(SitecoreRootEditorFactory), 114)]
     [ProvideEditorFactory(typeof(ModuleEditorFactory), 114)]
     [ProvideEditorFactory(typeof(EnvironmentEditorFactory), 114)]
@@ -176,7 +178,8 @@ namespace SYMENIA.VSIX
             var services = new ServiceCollection()
                 .AddSingleton(package)
                 .AddSingleton<IVSIXService, VSIXService>()
-                .AddSingleton<ILoggerFactory, SYMENIAAddInLoggerFactory>()
+                // The logger factory's own shell service logs nowhere, as the shared one needs the factory.
+                .AddSingleton<ILoggerFactory>(new SYMENIAAddInLoggerFactory(new VSIXService(NullLoggerFactory.Instance)))
                 .AddSingleton(typeof(ILogger<>), typeof(Logger<>))
                 .AddDevExConfiguration()
                 .AddSitecoreApiClient()
