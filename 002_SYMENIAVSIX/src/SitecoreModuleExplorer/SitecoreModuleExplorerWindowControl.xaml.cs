@@ -19,7 +19,8 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
         /// </summary>
         public SitecoreModuleExplorerWindowControl()
         {
-            // This loads the XAML, whose only content is the ConfigurationHierarchy tree view.
+            // This loads the XAML: the toolbar (Refresh, Watch), the licence, solution and error notices and the
+            // ConfigurationHierarchy tree view.
             this.InitializeComponent();
         }
 
@@ -31,6 +32,14 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
         private void ConfigurationHierarchy_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
             (DataContext as SitecoreModuleExplorerViewModel)?.PreProcessRightMouseClick(sender, e);
+        }
+
+        /// <summary>
+        /// A double click opens the selected node's editor.
+        /// </summary>
+        private void ConfigurationHierarchy_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            (ConfigurationHierarchy.SelectedItem as ModuleExplorerBaseViewModel)?.OpenEditor.Execute(null);
         }
 
         /// <summary>

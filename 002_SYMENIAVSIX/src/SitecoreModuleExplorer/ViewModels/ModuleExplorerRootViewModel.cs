@@ -287,6 +287,23 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
             return parameter != null;
         }
 
+        public RelayCommand ManagePlugins => new RelayCommand(DoManagePlugins);
+
+        /// <summary>
+        /// The plugin dialog over the listed plugins; OK replaces the list with the one it returns.
+        /// </summary>
+        private void DoManagePlugins()
+        {
+            var viewModel = AutoPropertyProxy.Allocate<ModuleExplorerManagePluginsViewModel>(new object[] { Plugins.ToList() });
+            if (_vsixService.ShowDialog(new ManagePluginsWindow { DataContext = viewModel }) == 1)
+            {
+                Plugins.Clear();
+                viewModel.CurrentPlugins.ForEach(Plugins.Add);
+                PluginsChanged = true;
+                IsDirty = true;
+            }
+        }
+
         public static ModuleExplorerRootViewModel Create()
         {
             return AutoPropertyProxy.Allocate<ModuleExplorerRootViewModel>();
