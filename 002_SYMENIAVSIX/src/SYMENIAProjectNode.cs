@@ -155,9 +155,11 @@ namespace SYMENIA.VSIX
         /// </summary>
         protected override Guid[] GetConfigurationDependentPropertyPages()
         {
-            Guid[] guids = new Guid[2];
+            Guid[] guids = new Guid[4];
             guids[0] = typeof(SYMENIASerializationPackagePropertyPage).GUID;
             guids[1] = typeof(SYMENIASerializationPushPropertyPage).GUID;
+            guids[2] = typeof(SYMENIAPublishingPropertyPage).GUID;
+            guids[3] = typeof(SYMENIARebuildIndexPropertyPage).GUID;
 
             return guids;
         }

@@ -26,5 +26,20 @@ namespace SYMENIA.VSIX.Project
 
         public const string OutputPath = "OutputPath";
         public const string SERPublishOnPush = "SERPublishOnPush";
+
+        #region Publishing Properties
+        /// <summary>
+        /// Publishing after the build (the .targets' PublishItems target). Related and sub-items have no
+        /// parameter on the PublishItems task.
+        /// </summary>
+        public const string PublishItems = "PublishItems";
+        public const string PublishItemsEnvironment = "PublishItemsEnvironment";
+        public const string PublishItemsRepublish = "PublishItemsRepublish";
+        public const string PublishItemsRelated = "PublishItemsRelated";
+        public const string PublishItemsSubItems = "PublishItemsSubItems";
+        public const string PublishItemsTargets = "PublishItemsTargets";
+        public const string PublishItemsLanguages = "PublishItemsLanguages";
+        public const string PublishItemsPaths = "PublishItemsPaths";
+        #endregion Publishing Properties
     }
 }

@@ -1,6 +1,7 @@
 using System.Runtime.InteropServices;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;
+using SYMENIA.VSIX.Project;
 using SYMENIA.VSIX.PropertyPages.Controls;
 
 namespace SYMENIA.VSIX.PropertyPages
@@ -40,29 +41,29 @@ namespace SYMENIA.VSIX.PropertyPages
 
         protected override int ApplyChanges()
         {
-            Save("PublishOnBuild", _publishOnBuild.ToString());
-            Save("PublishEnvironment", _environmentName);
-            Save("PublishRepublishItems", _republishItems.ToString());
-            Save("PublishRelated", _related.ToString());
-            Save("PublishSubItems", _subItems.ToString());
-            Save("PublishTargets", _targets);
-            Save("PublishLanguages", _languages);
-            Save("PublishPaths", _paths);
+            Save(ProjectProperties.PublishItems, _publishOnBuild.ToString());
+            Save(ProjectProperties.PublishItemsEnvironment, _environmentName);
+            Save(ProjectProperties.PublishItemsRepublish, _republishItems.ToString());
+            Save(ProjectProperties.PublishItemsRelated, _related.ToString());
+            Save(ProjectProperties.PublishItemsSubItems, _subItems.ToString());
+            Save(ProjectProperties.PublishItemsTargets, _targets);
+            Save(ProjectProperties.PublishItemsLanguages, _languages);
+            Save(ProjectProperties.PublishItemsPaths, _paths);
             IsDirty = false;
             return VSConstants.S_OK;
         }
 
         protected override void BindProperties()
         {
-            bool.TryParse(Load("PublishOnBuild"), out _publishOnBuild);
-            bool.TryParse(Load("PublishRepublishItems"), out _republishItems);
-            bool.TryParse(Load("PublishRelated"), out _related);
-            bool.TryParse(Load("PublishSubItems"), out _subItems);
+            bool.TryParse(Load(ProjectProperties.PublishItems), out _publishOnBuild);
+            bool.TryParse(Load(ProjectProperties.PublishItemsRepublish), out _republishItems);
+            bool.TryParse(Load(ProjectProperties.PublishItemsRelated), out _related);
+            bool.TryParse(Load(ProjectProperties.PublishItemsSubItems), out _subItems);
             // The control splits the lists without a null check.
-            _environmentName = Load("PublishEnvironment") ?? string.Empty;
-            _targets = Load("PublishTargets") ?? string.Empty;
-            _languages = Load("PublishLanguages") ?? string.Empty;
-            _paths = Load("PublishPaths") ?? string.Empty;
+            _environmentName = Load(ProjectProperties.PublishItemsEnvironment) ?? string.Empty;
+            _targets = Load(ProjectProperties.PublishItemsTargets) ?? string.Empty;
+            _languages = Load(ProjectProperties.PublishItemsLanguages) ?? string.Empty;
+            _paths = Load(ProjectProperties.PublishItemsPaths) ?? string.Empty;
             ((SYMENIAPublishingPropertiesControl)SettingsControl).ReloadProperties();
         }
 

@@ -168,18 +168,18 @@ namespace SYMENIA.VSIX.PropertyPages
 
             // bool.ToString ignores the culture argument and always yields "True" or "False",
             // which bool.TryParse reads back.
-            SetConfigProperty("SERPushDuringBuild", _PersistStorageType.PST_PROJECT_FILE,
+            SetConfigProperty(ProjectProperties.SERPushDuringBuild, _PersistStorageType.PST_PROJECT_FILE,
                    _pushItems.ToString(System.Threading.Thread.CurrentThread.CurrentCulture));
-            SetConfigProperty("SERPushWhatIf", _PersistStorageType.PST_PROJECT_FILE,
+            SetConfigProperty(ProjectProperties.SERWhatIfPush, _PersistStorageType.PST_PROJECT_FILE,
                    _doWhatIf.ToString(System.Threading.Thread.CurrentThread.CurrentCulture));
-            SetConfigProperty("SERPushSkipFileSystemValidation", _PersistStorageType.PST_PROJECT_FILE,
+            SetConfigProperty(ProjectProperties.SERSkipFilesystemValidation, _PersistStorageType.PST_PROJECT_FILE,
                    _skipFileSystemValidation.ToString(System.Threading.Thread.CurrentThread.CurrentCulture));
             // The enum is stored by member name, so renaming a member makes existing project
             // values unreadable.
-            SetConfigProperty("SERPushIncludeExcludeModules", _PersistStorageType.PST_PROJECT_FILE, _includeExcludeModules.ToString());
-            SetConfigProperty("SERPushSelectedModules", _PersistStorageType.PST_PROJECT_FILE, _selectedModuleNames);
-            SetConfigProperty("SERPushEnvironment", _PersistStorageType.PST_PROJECT_FILE, _environmentName);
-            SetConfigProperty("SERPublishOnPush", _PersistStorageType.PST_PROJECT_FILE,
+            SetConfigProperty(ProjectProperties.SERIncludeExcludePushModules, _PersistStorageType.PST_PROJECT_FILE, _includeExcludeModules.ToString());
+            SetConfigProperty(ProjectProperties.SERSelectedPushModules, _PersistStorageType.PST_PROJECT_FILE, _selectedModuleNames);
+            SetConfigProperty(ProjectProperties.SERPushEnvironment, _PersistStorageType.PST_PROJECT_FILE, _environmentName);
+            SetConfigProperty(ProjectProperties.SERPublishOnPush, _PersistStorageType.PST_PROJECT_FILE,
                    _publishOnPush.ToString(System.Threading.Thread.CurrentThread.CurrentCulture));
 
             // Cleared only after all values are written so the page is no longer reported as
@@ -203,22 +203,22 @@ namespace SYMENIA.VSIX.PropertyPages
 
             // bool.TryParse sets the out value to false when the property is missing or not
             // "true"/"false" (any case), so an absent setting reads as off.
-            bool.TryParse(GetConfigProperty("SERPushDuringBuild", _PersistStorageType.PST_PROJECT_FILE),
+            bool.TryParse(GetConfigProperty(ProjectProperties.SERPushDuringBuild, _PersistStorageType.PST_PROJECT_FILE),
                 out _pushItems);
-            bool.TryParse(GetConfigProperty("SERPushWhatIf", _PersistStorageType.PST_PROJECT_FILE),
+            bool.TryParse(GetConfigProperty(ProjectProperties.SERWhatIfPush, _PersistStorageType.PST_PROJECT_FILE),
                 out _doWhatIf);
-            bool.TryParse(GetConfigProperty("SERPushSkipFileSystemValidation", _PersistStorageType.PST_PROJECT_FILE),
+            bool.TryParse(GetConfigProperty(ProjectProperties.SERSkipFilesystemValidation, _PersistStorageType.PST_PROJECT_FILE),
                 out _skipFileSystemValidation);
-            bool.TryParse(GetConfigProperty("SERPublishOnPush", _PersistStorageType.PST_PROJECT_FILE),
+            bool.TryParse(GetConfigProperty(ProjectProperties.SERPublishOnPush, _PersistStorageType.PST_PROJECT_FILE),
                 out _publishOnPush);
             // Enum.TryParse accepts either a member name or numeric text and is case-sensitive
             // here.
-            Enum.TryParse(GetConfigProperty("SERPushIncludeExcludeModules", _PersistStorageType.PST_PROJECT_FILE),
+            Enum.TryParse(GetConfigProperty(ProjectProperties.SERIncludeExcludePushModules, _PersistStorageType.PST_PROJECT_FILE),
                 out _includeExcludeModules);
             // Null is replaced with an empty string so the control can split the module list
             // without a null check.
-            _selectedModuleNames = GetConfigProperty("SERPushSelectedModules", _PersistStorageType.PST_PROJECT_FILE) ?? string.Empty;
-            _environmentName = GetConfigProperty("SERPushEnvironment", _PersistStorageType.PST_PROJECT_FILE) ?? string.Empty;
+            _selectedModuleNames = GetConfigProperty(ProjectProperties.SERSelectedPushModules, _PersistStorageType.PST_PROJECT_FILE) ?? string.Empty;
+            _environmentName = GetConfigProperty(ProjectProperties.SERPushEnvironment, _PersistStorageType.PST_PROJECT_FILE) ?? string.Empty;
             ((SYMENIASerializationPushPropertiesControl)SettingsControl).ReloadProperties();
         }
     }
