@@ -33,6 +33,7 @@ using SYMENIA.VSIX.Logging;
 using SYMENIA.VSIX.PermissiveParser;
 using SYMENIA.VSIX.PermissiveParser.Contracts;
 using SYMENIA.VSIX.PermissiveParser.Models;
+using SYMENIA.VSIX.Project;
 using SYMENIA.VSIX.PropertyPages;
 using SYMENIA.VSIX.Serivces;
 using SYMENIA.VSIX.Services;
@@ -127,7 +128,23 @@ namespace SYMENIA.VSIX
         /// <summary>
         /// Builds the container from the registrations the extension makes before its windows and editors start.
         /// </summary>
-        public static void SetContainer(IServiceCollection services) => Container = services.BuildServiceProvider();
+        public static void SetContainer(IServiceCollection services) => Container = new ExtensionContainer(services.BuildServiceProvider());
+
+        /// <summary>
+        /// The extension's container: the open solution's service comes from the package (it changes with the
+        /// solution and is not the container's to dispose), all else from the built provider.
+        /// </summary>
+        private sealed class ExtensionContainer : IServiceProvider
+        {
+            private readonly IServiceProvider _services;
+
+            public ExtensionContainer(IServiceProvider services) => _services = services;
+
+            public object GetService(Type serviceType) =>
+                serviceType == typeof(ISVSService) ? Instance?.SYMENIAService
+                : serviceType == typeof(IServiceProvider) ? this
+                : _services.GetService(serviceType);
+        }
 
         /// <summary>
         /// The start: container, output-window logging, licence check, editors, project type, the two
@@ -196,39 +213,38 @@ namespace SYMENIA.VSIX
                 .AddSingleton<IVSIXSVSStructureFileCache>(c => c.GetRequiredService<VSIXSVSStructureFileCache>())
                 .AddSingleton<ISVSStructureFileCache>(c => c.GetRequiredService<VSIXSVSStructureFileCache>())
                 .AddSingleton<ISVSConfigurationParser<VSIXRootConfig>, SYMENIAConfigurationParser<VSIXRootConfig, VSIXModuleConfig>>()
-                .AddSingleton<ISVSConfigViewModelCache, SYMENIAConfigViewModelCache>()
+                .AddSingleton<ISVSConfigViewModelCache>(c => ActivatorUtilities.CreateInstance<SYMENIAConfigViewModelCache>(Container))
                 .AddSingleton<IAuthenticationService, AuthenticationService>()
                 .AddSingleton<IDirectoryPathService, DirectoryPathService>()
                 .AddSingleton<SYMENIAServiceFactory>()
-                // The service of the open solution; null while no solution with sitecore.json is open.
-                .AddTransient(c => c.GetRequiredService<SVSVSIXPackage>().SYMENIAService)
                 .AddSingleton<LicenseManager>()
                 .AddSingleton<ILicenseManager>(c => c.GetRequiredService<LicenseManager>())
                 .AddSingleton<ILicenseKeyProvider>(c => c.GetRequiredService<LicenseManager>())
                 .AddSingleton<ILicenseFailureLogger, LicenseFailureLogger>();
 
-            // The context-menu handlers of the module explorer tree (SitecoreModuleExplorerWindow.CreateMenuCommands).
+            // The context-menu handlers of the module explorer tree (SitecoreModuleExplorerWindow.CreateMenuCommands),
+            // given the extension's container.
             services
-                .AddSingleton<NewEnvironmentMenuCommand>()
-                .AddSingleton<RemoveEnvironmentMenuCommand>()
-                .AddSingleton<RefreshLoginMenuCommand>()
-                .AddSingleton<OpenFolderMenuCommand>()
-                .AddSingleton<ViewCodeMenuCommand>()
-                .AddSingleton<NewModuleMenuCommand>()
-                .AddSingleton<RemoveModuleMenuCommand>()
-                .AddSingleton<AddIncludeMenuCommand>()
-                .AddSingleton<AddRuleMenuCommand>()
-                .AddSingleton<RemoveIncludeMenuCommand>()
-                .AddSingleton<PushItemsMenuCommand>()
-                .AddSingleton<PushItemForModuleMenuCommand>()
-                .AddSingleton<PullItemsMenuCommand>()
-                .AddSingleton<PullItemForModuleMenuCommand>()
-                .AddSingleton<PublishEnvironmentMenuCommand>()
-                .AddSingleton<ConnectEnvironmentMenuCommand>()
-                .AddSingleton<AddRoleMenuCommand>()
-                .AddSingleton<RemoveRoleMenuCommand>()
-                .AddSingleton<AddUserMenuCommand>()
-                .AddSingleton<RemoveUserMenuCommand>();
+                .AddOnExtensionContainer<NewEnvironmentMenuCommand>()
+                .AddOnExtensionContainer<RemoveEnvironmentMenuCommand>()
+                .AddOnExtensionContainer<RefreshLoginMenuCommand>()
+                .AddOnExtensionContainer<OpenFolderMenuCommand>()
+                .AddOnExtensionContainer<ViewCodeMenuCommand>()
+                .AddOnExtensionContainer<NewModuleMenuCommand>()
+                .AddOnExtensionContainer<RemoveModuleMenuCommand>()
+                .AddOnExtensionContainer<AddIncludeMenuCommand>()
+                .AddOnExtensionContainer<AddRuleMenuCommand>()
+                .AddOnExtensionContainer<RemoveIncludeMenuCommand>()
+                .AddOnExtensionContainer<PushItemsMenuCommand>()
+                .AddOnExtensionContainer<PushItemForModuleMenuCommand>()
+                .AddOnExtensionContainer<PullItemsMenuCommand>()
+                .AddOnExtensionContainer<PullItemForModuleMenuCommand>()
+                .AddOnExtensionContainer<PublishEnvironmentMenuCommand>()
+                .AddOnExtensionContainer<ConnectEnvironmentMenuCommand>()
+                .AddOnExtensionContainer<AddRoleMenuCommand>()
+                .AddOnExtensionContainer<RemoveRoleMenuCommand>()
+                .AddOnExtensionContainer<AddUserMenuCommand>()
+                .AddOnExtensionContainer<RemoveUserMenuCommand>();
             return services;
         }
 

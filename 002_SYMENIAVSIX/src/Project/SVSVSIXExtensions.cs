@@ -7,6 +7,13 @@ namespace SYMENIA.VSIX.Project
     internal static class SVSVSIXExtensions
     {
         /// <summary>
+        /// Registers T as a singleton created on the extension's container (SVSVSIXPackage.Container), so the
+        /// IServiceProvider it is given answers the open solution's ISVSService.
+        /// </summary>
+        public static IServiceCollection AddOnExtensionContainer<T>(this IServiceCollection serviceCollection) where T : class =>
+            serviceCollection.AddSingleton(c => ActivatorUtilities.CreateInstance<T>(SVSVSIXPackage.Container));
+
+        /// <summary>
         /// Registers TService as a singleton whose implementation is found by name at runtime. The
         /// type name must be fully qualified within that assembly. A failed load throws from
         /// Assembly.Load before the null check is reached.
