@@ -108,7 +108,7 @@ namespace Sitecore.DevEx.Serialization.Client.Datasources.Sc
       }
     }
 
-    public override string ToString() => _apiClient.Endpoint?.Host?.ToString() ?? "Sitecore";
+    public override string ToString() => _apiClient.Endpoint?.Host?.ToString() ?? "Server";
 
     private class ScItem : IItemData
     {
