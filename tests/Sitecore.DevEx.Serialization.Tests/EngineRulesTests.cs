@@ -164,6 +164,24 @@ namespace Sitecore.DevEx.Serialization.Tests
         }
 
         [Fact]
+        public void FilesystemStore_ARenamedItemsDescendantsFollowIt()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rename-" + Guid.NewGuid().ToString("N"))).FullName;
+            var spec = new FilesystemTreeSpec { Name = "home", Path = ItemPath.FromPathString("/r"), PhysicalPath = dir, MaxRelativePathLength = 120 };
+            var store = new FilesystemTreeDataStore(new YamlSerializationFormatter(), NullLoggerFactory.Instance);
+            Guid a = Guid.NewGuid(), b = Guid.NewGuid(), c = Guid.NewGuid();
+            foreach (var item in new[] { Item("/r/a", a, Guid.Empty), Item("/r/a/b", b, a), Item("/r/a/b/c", c, b) })
+                store.WriteFile(item, spec, null).Wait();
+            store.Initialize(new[] { spec }, CancellationToken.None).Wait();
+
+            var existing = store.GetItems(spec).Single(i => i.Id == a);
+            store.WriteItem(Item("/r/z", a, Guid.Empty), existing, spec, CancellationToken.None).Wait();
+
+            Assert.Equal(new[] { "r/z.yml", "r/z/b.yml", "r/z/b/c.yml" }, Directory.GetFiles(dir, "*.yml", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(dir, f).Replace('\\', '/')).OrderBy(f => f));
+            Assert.Equal("/r/z/b/c", store.ReadFile(Path.Combine(dir, "r", "z", "b", "c.yml")).Result.Path.ToPathString());
+        }
+
+        [Fact]
         public void RolePredicate_MatchesTheDomainIgnoringCase_AndTheNameByPattern()
         {
             var predicate = new RolePredicateConfiguration(new[] { new RolePredicateItem { Domain = "sitecore", Pattern = "^Site " } }, true);

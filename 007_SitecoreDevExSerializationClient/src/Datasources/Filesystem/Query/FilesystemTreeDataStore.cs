@@ -80,12 +80,12 @@ namespace Sitecore.DevEx.Serialization.Client.Datasources.Filesystem.Query
       lock (_items)
       {
         var items = _items.TryGetValue(subtree, out var list) ? list : _items[subtree] = new List<IFilesystemItemData>();
-        descendants = moved ? items.Where(i => i.Id != item.Id && TreeSpec.Depth(existing.Path, i.Path) != null).ToList() : new List<IFilesystemItemData>();
+        descendants = moved ? items.Where(i => TreeSpec.Depth(existing.Path, i.Path) == 1).ToList() : new List<IFilesystemItemData>();
         items.RemoveAll(i => i.Id == item.Id);
         items.Add(written);
       }
 
-      // The files of a moved or renamed item's descendants follow it.
+      // The files of a moved or renamed item's children follow it, and theirs follow them.
       foreach (var descendant in descendants)
       {
         var copy = ItemData.CopyOf<ItemData>(descendant);
