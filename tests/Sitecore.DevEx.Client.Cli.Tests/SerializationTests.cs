@@ -118,6 +118,16 @@ namespace Sitecore.DevEx.Client.Cli.Tests
         }
 
         [Fact]
+        public void Watch_ThatFails_ReportsItsOwnError()
+        {
+            var (exitCode, output) = CliRun.Run(SerializationProject.Create("WatchFails"), "ser", "watch", "-n", "nowhere");
+
+            Assert.Equal(1, exitCode);
+            Assert.Contains("nowhere", output);
+            Assert.DoesNotContain("PlatformNotSupported", output);
+        }
+
+        [Fact]
         public void PackageCreate_WritesTheChosenModulesItemsAndRoles()
         {
             var dir = SerializationProject.Create("Pkg");

@@ -71,8 +71,13 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Commands
         /// </summary>
         private static void BeepBeepBeep()
         {
-            // Console.Beep with frequency and duration is not supported on every platform and may
-            // throw there.
+            // Console.Beep with frequency and duration works on Windows only; elsewhere it would
+            // throw and hide the real error.
+            if (!System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows))
+            {
+                return;
+            }
+
             Console.Beep(2000, 200);
             Thread.Sleep(100);
             Console.Beep(1000, 200);
