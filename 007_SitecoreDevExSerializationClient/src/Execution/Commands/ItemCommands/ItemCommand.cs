@@ -51,9 +51,12 @@ namespace Sitecore.DevEx.Serialization.Client.Execution.Commands.ItemCommands
     public override string ToString() => $"Field {ExistingFieldValue.NameHint ?? ExistingFieldValue.FieldId.ToString("B")}{UpdateFieldCommand.Where(Language, Version)}: reset";
   }
 
-  public class AddVersionCommand : ItemCommand
+  /// <summary>
+  /// A version added to or removed from the item.
+  /// </summary>
+  public abstract class VersionCommand : ItemCommand
   {
-    public AddVersionCommand(string language, int versionNumber)
+    protected VersionCommand(string language, int versionNumber)
     {
       Language = language;
       VersionNumber = versionNumber;
@@ -62,21 +65,22 @@ namespace Sitecore.DevEx.Serialization.Client.Execution.Commands.ItemCommands
     public string Language { get; }
 
     public int VersionNumber { get; }
+  }
+
+  public class AddVersionCommand : VersionCommand
+  {
+    public AddVersionCommand(string language, int versionNumber) : base(language, versionNumber)
+    {
+    }
 
     public override string ToString() => $"Version {Language} #{VersionNumber}: added";
   }
 
-  public class RemoveVersionCommand : ItemCommand
+  public class RemoveVersionCommand : VersionCommand
   {
-    public RemoveVersionCommand(string language, int versionNumber)
+    public RemoveVersionCommand(string language, int versionNumber) : base(language, versionNumber)
     {
-      Language = language;
-      VersionNumber = versionNumber;
     }
-
-    public string Language { get; }
-
-    public int VersionNumber { get; }
 
     public override string ToString() => $"Version {Language} #{VersionNumber}: removed";
   }
