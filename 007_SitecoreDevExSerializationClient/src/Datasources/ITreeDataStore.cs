@@ -16,8 +16,8 @@ namespace Sitecore.DevEx.Serialization.Client.Datasources
     Task<long> Initialize(IReadOnlyList<TreeSpec> subtrees, CancellationToken cancellationToken);
 
     /// <summary>
-    /// The loaded items within the subtree's path and scope (its rules are not applied), parents
-    /// before children.
+    /// The loaded items within the subtree's path and scope (its rules are not applied), in no
+    /// particular order.
     /// </summary>
     IReadOnlyList<IItemData> GetItems(TreeSpec subtree);
 

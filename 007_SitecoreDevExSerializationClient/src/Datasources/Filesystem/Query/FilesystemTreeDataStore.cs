@@ -56,7 +56,7 @@ namespace Sitecore.DevEx.Serialization.Client.Datasources.Filesystem.Query
     {
       lock (_items)
       {
-        return _items.TryGetValue(subtree, out var items) ? items.OrderBy(i => i.Path.ToPathString().Length).ToList<IItemData>() : new List<IItemData>();
+        return _items.TryGetValue(subtree, out var items) ? items.ToList<IItemData>() : new List<IItemData>();
       }
     }
 
