@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using Microsoft.VisualStudio;
-using Microsoft.VisualStudio.Shell.Interop;
 using SYMENIA.VSIX.Project;
 using SYMENIA.VSIX.PropertyPages.Controls;
 
@@ -66,9 +65,5 @@ namespace SYMENIA.VSIX.PropertyPages
             _paths = Load(ProjectProperties.PublishItemsPaths) ?? string.Empty;
             ((SYMENIAPublishingPropertiesControl)SettingsControl).ReloadProperties();
         }
-
-        private string Load(string name) => GetConfigProperty(name, _PersistStorageType.PST_PROJECT_FILE);
-
-        private void Save(string name, string value) => SetConfigProperty(name, _PersistStorageType.PST_PROJECT_FILE, value);
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using Microsoft.VisualStudio;
-using Microsoft.VisualStudio.Shell.Interop;
 using SYMENIA.VSIX.Project;
 using SYMENIA.VSIX.PropertyPages.Controls;
 
@@ -36,22 +35,22 @@ namespace SYMENIA.VSIX.PropertyPages
 
         protected override int ApplyChanges()
         {
-            SetConfigProperty(ProjectProperties.SERBuildPackage, _PersistStorageType.PST_PROJECT_FILE, _buildPackage.ToString());
-            SetConfigProperty(ProjectProperties.SERPackageName, _PersistStorageType.PST_PROJECT_FILE, _packageName);
-            SetConfigProperty(ProjectProperties.OutputPath, _PersistStorageType.PST_PROJECT_FILE, _outputPath);
-            SetConfigProperty(ProjectProperties.SERSelectedPackageModules, _PersistStorageType.PST_PROJECT_FILE, _selectedModuleNames);
-            SetConfigProperty(ProjectProperties.SERIncludeExcludePackageModules, _PersistStorageType.PST_PROJECT_FILE, _includeExcludeModules.ToString());
+            Save(ProjectProperties.SERBuildPackage, _buildPackage.ToString());
+            Save(ProjectProperties.SERPackageName, _packageName);
+            Save(ProjectProperties.OutputPath, _outputPath);
+            Save(ProjectProperties.SERSelectedPackageModules, _selectedModuleNames);
+            Save(ProjectProperties.SERIncludeExcludePackageModules, _includeExcludeModules.ToString());
             IsDirty = false;
             return VSConstants.S_OK;
         }
 
         protected override void BindProperties()
         {
-            bool.TryParse(GetConfigProperty(ProjectProperties.SERBuildPackage, _PersistStorageType.PST_PROJECT_FILE), out _buildPackage);
-            _packageName = GetConfigProperty(ProjectProperties.SERPackageName, _PersistStorageType.PST_PROJECT_FILE) ?? string.Empty;
-            _outputPath = GetConfigProperty(ProjectProperties.OutputPath, _PersistStorageType.PST_PROJECT_FILE) ?? string.Empty;
-            _selectedModuleNames = GetConfigProperty(ProjectProperties.SERSelectedPackageModules, _PersistStorageType.PST_PROJECT_FILE) ?? string.Empty;
-            _includeExcludeModules = Enum.TryParse(GetConfigProperty(ProjectProperties.SERIncludeExcludePackageModules, _PersistStorageType.PST_PROJECT_FILE), out IncludeExcludeModule mode)
+            bool.TryParse(Load(ProjectProperties.SERBuildPackage), out _buildPackage);
+            _packageName = Load(ProjectProperties.SERPackageName) ?? string.Empty;
+            _outputPath = Load(ProjectProperties.OutputPath) ?? string.Empty;
+            _selectedModuleNames = Load(ProjectProperties.SERSelectedPackageModules) ?? string.Empty;
+            _includeExcludeModules = Enum.TryParse(Load(ProjectProperties.SERIncludeExcludePackageModules), out IncludeExcludeModule mode)
                 ? mode : IncludeExcludeModule.IncludeAll;
             ((SYMENIASerializationPackagePropertiesControl)SettingsControl).ReloadProperties();
         }

@@ -65,6 +65,13 @@ namespace SYMENIA.VSIX.PropertyPages
         }
 
         /// <summary>
+        /// A property as the project file holds it.
+        /// </summary>
+        protected string Load(string name) => GetConfigProperty(name, _PersistStorageType.PST_PROJECT_FILE);
+
+        protected void Save(string name, string value) => SetConfigProperty(name, _PersistStorageType.PST_PROJECT_FILE, value);
+
+        /// <summary>
         /// Stores a value typed into the page and marks the page dirty.
         /// </summary>
         protected void Set<T>(ref T field, T value)
