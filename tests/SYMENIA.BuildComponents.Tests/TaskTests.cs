@@ -1,6 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using Sitecore.DevEx.Client.Cli.Tests;
 using Xunit;
 
@@ -66,9 +67,7 @@ namespace SYMENIA.BuildComponents.Tests
         public void ProjectBuild_RunsEveryJob_AndFailsOnAWrongEnvironment()
         {
             var project = new TestProject(_server.Url);
-            var baseDirectory = new DirectoryInfo(AppContext.BaseDirectory);
-            var targets = Path.Combine(baseDirectory.Parent.Parent.Parent.Parent.Parent.FullName,
-                "008_SYMENIABuildComponents", "bin", baseDirectory.Parent.Name, "netstandard2.0", "SYMENIA.BuildComponents.targets");
+            var targets = Path.Combine(DotnetRun.Repository, "008_SYMENIABuildComponents", "bin", DotnetRun.Configuration, "netstandard2.0", "SYMENIA.BuildComponents.targets");
             File.WriteAllText(Path.Combine(project.Dir, "Site.proj"), $@"<Project>
   <PropertyGroup>
     <OutputPath>out</OutputPath>
@@ -102,18 +101,33 @@ namespace SYMENIA.BuildComponents.Tests
             Assert.Contains("error : Error Pushing Serialization to 'nowhere': Environment 'nowhere' is not defined.", output);
         }
 
-        private static (int ExitCode, string Output) Build(string dir, params string[] args)
+        [Fact]
+        public void Package_FromAFolderFeed_AtTheProjectTemplatesVersion_RunsTheJobs()
         {
-            var start = new ProcessStartInfo("dotnet") { WorkingDirectory = dir, RedirectStandardOutput = true, ArgumentList = { "msbuild", "Site.proj", "-nologo", "-nr:false", "-v:n" } };
-            foreach (var arg in args)
-            {
-                start.ArgumentList.Add(arg);
-            }
+            var project = new TestProject(_server.Url);
+            var feed = Path.Combine(project.Dir, "feed");
+            var (exitCode, output) = DotnetRun.Run(project.Dir, "pack", Path.Combine(DotnetRun.Repository, "008_SYMENIABuildComponents"), "--no-build", "-c", DotnetRun.Configuration, "-o", feed);
+            Assert.True(exitCode == 0, output);
+            File.WriteAllText(Path.Combine(project.Dir, "NuGet.Config"), $@"<configuration>
+  <config><add key=""globalPackagesFolder"" value=""{Path.Combine(project.Dir, "packages")}"" /></config>
+  <packageSources><clear /><add key=""feed"" value=""{feed}"" /></packageSources>
+</configuration>");
+            var template = XDocument.Load(Path.Combine(DotnetRun.Repository, "002_SYMENIAVSIX", "ProjectTemplates", "SYMENIAProject", "SYMENIAProject.symeniaproj"));
+            var version = template.Descendants().Single(e => e.Name.LocalName == "Version").Value;
+            File.WriteAllText(Path.Combine(project.Dir, "Site.csproj"), $@"<Project Sdk=""Microsoft.NET.Sdk"">
+  <PropertyGroup><TargetFramework>net10.0</TargetFramework></PropertyGroup>
+  <ItemGroup><PackageReference Include=""SYMENIA.BuildComponents"" Version=""{version}"" /></ItemGroup>
+</Project>");
 
-            using var process = Process.Start(start);
-            var output = process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
-            return (process.ExitCode, output);
+            (exitCode, output) = DotnetRun.Run(project.Dir, "build", "Site.csproj", "-nr:false", "-v:n", "-p:UseSharedCompilation=false",
+                "-p:SERBuildPackage=true", "-p:SERPushDuringBuild=true", "-p:SERPushEnvironment=default");
+
+            Assert.True(exitCode == 0, output);
+            Assert.True(File.Exists(Path.Combine(project.Dir, "bin", "Debug", "net10.0", "Site.itempackage")));
+            Assert.Contains($"[master] Created {project.Alpha}", output);
         }
+
+        private static (int ExitCode, string Output) Build(string dir, params string[] args) =>
+            DotnetRun.Run(dir, new[] { "msbuild", "Site.proj", "-nologo", "-nr:false", "-v:n" }.Concat(args).ToArray());
     }
 }
