@@ -40,6 +40,24 @@ namespace Sitecore.DevEx.Client.Cli.Tests
         }
 
         [Fact]
+        public void Tool_InstalledFromAFolderFeed_LogsInAsDotnetSitecore()
+        {
+            var dir = CliRun.Project();
+            var project = Path.Combine(DotnetRun.Repository, "017_SitecoreDevExClientCli");
+            Assert.Equal(0, DotnetRun.Run(dir, "pack", project, "--no-build", "-c", DotnetRun.Configuration, "-o", CliRun.Feed).ExitCode);
+            Assert.Equal(0, DotnetRun.Run(dir, "new", "tool-manifest").ExitCode);
+            var (exitCode, output) = DotnetRun.Run(dir, "tool", "install", "--local", "Sitecore.DevEx.Client.Cli", "--version", "1.0.0");
+            Assert.True(exitCode == 0, output);
+
+            (exitCode, output) = DotnetRun.Run(dir, "sitecore", "login", "--client-credentials", "true", "--client-id", "cli-client",
+                "--client-secret", "cli-client-secret", "--authority", _server.Url, "--cm", _server.Url);
+
+            Assert.True(exitCode == 0, output);
+            Assert.Contains("Login information has been saved.", output);
+            Assert.NotEmpty((string)Endpoint(dir, "default")["accessToken"]);
+        }
+
+        [Fact]
         public void Login_WithAWrongSecret_FailsWithTheServersError()
         {
             var dir = CliRun.Project();
