@@ -185,9 +185,11 @@ namespace Sitecore.DevEx.Client.Cli.Tests
 
             File.WriteAllText(SerializationProject.ItemFile(source, "Trip/Child"), File.ReadAllText(SerializationProject.ItemFile(source, "Trip/Child")).Replace("Value: first", "Value: edited"));
             File.Delete(SerializationProject.ItemFile(source, "Trip/Child/Grandchild"));
-            output = CliRun.Run(source, "ser", "push").Output;
+            output = CliRun.Run(source, "ser", "push", "--publish", "--targets", "web").Output;
             Assert.Contains("[master] Updated /sitecore/content/Trip/Child", output);
             Assert.Contains("[master] Recycled /sitecore/content/Trip/Child/Grandchild", output);
+            Assert.Contains("Discovered 0 changes", CliRun.Run(source, "ser", "diff", "-s", "default", "-d", "default", "--path", "/sitecore/content/Trip/Child/Grandchild",
+                "--source-database", "master", "--destination-database", "web").Output);
             output = CliRun.Run(copy, "ser", "pull").Output;
             Assert.Contains("Discovered 2 changes", output);
             Assert.Contains("Value: edited", File.ReadAllText(SerializationProject.ItemFile(copy, "Trip/Child")));
@@ -259,6 +261,8 @@ namespace Sitecore.DevEx.Client.Cli.Tests
             output = CliRun.Run(dir, "ser", "diff", "-s", "default", "-d", "other", "--path", "/sitecore/content/Diff/Child", "-v").Output;
             Assert.Contains("[master] Updated /sitecore/content/Diff/Child", output);
             Assert.Contains("Field Title: first -> changed", output);
+            Assert.Contains("Discovered 1 changes", CliRun.Run(dir, "ser", "diff", "-s", "default", "-d", "other", "--path", "/sitecore/content/Diff/Child", "--push").Output);
+            Assert.Contains("Discovered 0 changes", CliRun.Run(dir, "ser", "diff", "-s", "default", "-d", "other", "--path", "/sitecore/content/Diff/Child").Output);
         }
 
         [Fact]

@@ -39,12 +39,12 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
 
         /// <summary>
         /// Compares two environments (no validation, no filesystem). What-if shows every
-        /// difference; otherwise the differences the subtrees' push operations allow are applied to
-        /// the destination. Reports and previews are not made.
+        /// difference; otherwise the same differences are applied to the destination, whatever
+        /// push operations the subtrees allow. Reports and previews are not made.
         /// </summary>
         public virtual Task<(long nodeCount, long commandCount, List<string> processedItemsIds)> ExecuteTreeSyncOperation(TreeSyncOperation operation, bool isWhatIf, bool generateTargetReport, bool isPreview, CancellationToken cancellationToken)
         {
-            return ExecuteTreeSyncOperation(operation, isWhatIf, false, isWhatIf ? SyncDirection.Pull : SyncDirection.Push, cancellationToken);
+            return ExecuteTreeSyncOperation(operation, isWhatIf, false, SyncDirection.SourceEnvironment, cancellationToken);
         }
 
         /// <summary>
