@@ -165,7 +165,8 @@ public sealed class State
     /// Copies items from the source database to the target's database: the given ids, else the item
     /// at <paramref name="path"/> (every root when none) with its descendants when
     /// <paramref name="subItems"/>. Missing ancestors are copied too; an item gone from the source
-    /// is removed from the target with its descendants. The job is done when this returns.
+    /// is removed from the target with its descendants, and so are a listed item's children gone
+    /// from the source. The job is done when this returns.
     /// </summary>
     public PublishJob Publish(string? path, List<string>? itemIds, string? target, bool subItems)
     {
@@ -183,7 +184,8 @@ public sealed class State
             var source = Database(_sourceDatabase);
             var dest = Database(targetSettings.Database);
             var ids = new List<Guid>();
-            if (itemIds is { Count: > 0 })
+            var listed = itemIds is { Count: > 0 };
+            if (listed)
             {
                 ids.AddRange(itemIds.Select(Guid.Parse));
             }
@@ -214,6 +216,13 @@ public sealed class State
                         dest.Items[Guid.Parse(copy.Id)] = copy.WithPath(null);
                         Record(dest, copy);
                         count++;
+                    }
+
+                    // A listed item takes out of the target the children the source no longer holds
+                    // (the client publishes a recycled item by its parent's id).
+                    foreach (var orphan in listed ? dest.Children(item.Id).Where(c => !source.Items.ContainsKey(Guid.Parse(c.Id))) : Enumerable.Empty<ItemData>())
+                    {
+                        count += Remove(dest, orphan);
                     }
                 }
                 else if (dest.Items.TryGetValue(id, out var gone))
