@@ -10,7 +10,9 @@ using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using Sitecore.DevEx.Client;
+using Sitecore.DevEx.Client.Services;
 using Sitecore.DevEx.Configuration;
+using Sitecore.DevEx.Configuration.Models;
 using Sitecore.DevEx.Core.Client;
 using Sitecore.DevEx.Extensibility.Serialization.Tasks;
 using Sitecore.DevEx.Publishing.Client;
@@ -155,6 +157,9 @@ namespace SYMENIA.VSIX
             Instance = this;
             await base.InitializeAsync(cancellationToken, progress);
             SetContainer(CreateServices(this));
+            var storage = Container.GetRequiredService<IConfigurationStorage>();
+            storage.Settings = new Settings();
+            storage.CliAssemblyVersion = Container.GetRequiredService<IAssemblyService>().GetAssemblyVersion(typeof(SVSVSIXPackage));
             await JoinableTaskFactory.SwitchToMainThreadAsync(cancellationToken);
 
             _logger = Container.GetRequiredService<ILoggerFactory>().CreateLogger("SYMENIA");
@@ -260,6 +265,11 @@ namespace SYMENIA.VSIX
             var root = string.IsNullOrEmpty(solutionFile) ? null : Path.GetDirectoryName(solutionFile) + Path.DirectorySeparatorChar;
             try
             {
+                if (root != null && File.Exists(Path.Combine(root, "sitecore.json")))
+                {
+                    Container.GetRequiredService<IConfigurationStorage>().Settings = JoinableTaskFactory.Run(
+                        () => Container.GetRequiredService<IRootConfigurationManager>().ReadRootConfiguration(Path.Combine(root, "sitecore.json"))).Settings;
+                }
                 SYMENIAService = root != null && File.Exists(Path.Combine(root, "sitecore.json"))
                     ? Container.GetRequiredService<SYMENIAServiceFactory>().CreateSICService(root)
                     : null;
