@@ -37,7 +37,7 @@ namespace SYMENIA.VSIX.SyncSYMENIAItems.ViewModels
         [NotificationProperty]
         public abstract int VersionNumber { get; set; }
 
-        protected AddVersionCommandViewModel(AddVersionCommand addVersionCommand)
+        public AddVersionCommandViewModel(AddVersionCommand addVersionCommand)
         {
             Language = addVersionCommand.Language;
             VersionNumber = addVersionCommand.VersionNumber;
@@ -52,7 +52,7 @@ namespace SYMENIA.VSIX.SyncSYMENIAItems.ViewModels
         [NotificationProperty]
         public abstract System.Guid NewTemplateId { get; set; }
 
-        protected ChangeTemplateCommandViewModel(ChangeTemplateCommand changeTemplateCommand)
+        public ChangeTemplateCommandViewModel(ChangeTemplateCommand changeTemplateCommand)
         {
             OldTemplateId = changeTemplateCommand.OldTemplateId;
             NewTemplateId = changeTemplateCommand.NewTemplateId;
