@@ -627,7 +627,7 @@ namespace SYMENIA.VSIX.Services
                 {
                     await operation.Initialize(options.CancellationToken).ConfigureAwait(true);
 
-                    var commandBuilderResults = await operation.DiscoverCommands(false, options.CancellationToken).ConfigureAwait(true);
+                    var commandBuilderResults = await operation.DiscoverCommands(options.Direction == SyncDirection.Push, options.CancellationToken).ConfigureAwait(true);
 
                     discoveredCommands.AddRange(commandBuilderResults.Select(cbr => new ExecutableCommandBuilderResult() { CommandBuilderResult = cbr, Operation = operation }));
                 }
