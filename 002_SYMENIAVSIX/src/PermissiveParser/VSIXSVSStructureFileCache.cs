@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Microsoft.VisualStudio.Shell;
 using SYMENIA.VSIX.PermissiveParser.Contracts;
 using SYMENIA.VSIX.PermissiveParser.Events;
 
@@ -33,9 +34,9 @@ namespace SYMENIA.VSIX.PermissiveParser
                     {
                         NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName | NotifyFilters.Size,
                     };
-                    watcher.Changed += (s, e) => RefreshFile(filePath);
-                    watcher.Created += (s, e) => RefreshFile(filePath);
-                    watcher.Renamed += (s, e) => RefreshFile(filePath);
+                    watcher.Changed += (s, e) => OnUIThread(() => RefreshFile(filePath));
+                    watcher.Created += (s, e) => OnUIThread(() => RefreshFile(filePath));
+                    watcher.Renamed += (s, e) => OnUIThread(() => RefreshFile(filePath));
                     watcher.Deleted += (s, e) => OnDeleted(filePath);
                     watcher.EnableRaisingEvents = true;
                     _files[filePath] = (fileParser, watcher);
@@ -79,11 +80,11 @@ namespace SYMENIA.VSIX.PermissiveParser
                     return;
                 }
                 var watcher = new FileSystemWatcher(directoryPath) { IncludeSubdirectories = true };
-                FileSystemEventHandler changed = (s, e) => changeAction(directoryPath);
+                FileSystemEventHandler changed = (s, e) => OnUIThread(() => changeAction(Path.GetDirectoryName(e.FullPath).ToUpperInvariant()));
                 watcher.Changed += changed;
                 watcher.Created += changed;
                 watcher.Deleted += changed;
-                watcher.Renamed += (s, e) => changeAction(directoryPath);
+                watcher.Renamed += (s, e) => OnUIThread(() => changeAction(Path.GetDirectoryName(e.FullPath).ToUpperInvariant()));
                 watcher.EnableRaisingEvents = true;
                 _folders[directoryPath] = watcher;
             }
@@ -130,6 +131,18 @@ namespace SYMENIA.VSIX.PermissiveParser
         {
             RemoveFileFromCache(filePath);
             FileDeleted?.Invoke(this, new FileDeletedEventArgs(filePath));
+        }
+
+        /// <summary>
+        /// Watcher events arrive on pool threads; their callbacks change bound view models and may ask the user.
+        /// </summary>
+        private static void OnUIThread(Action action)
+        {
+            _ = ThreadHelper.JoinableTaskFactory.RunAsync(async () =>
+            {
+                await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
+                action();
+            });
         }
 
         /// <summary>
