@@ -2,6 +2,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
 {
     using System;
     using System.Collections.Generic;
+    using System.Collections.ObjectModel;
     using System.IO;
     using System.Linq;
     using System.Threading;
@@ -19,6 +20,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
     using SYMENIA.VSIX.SitecoreModuleExplorer.Contracts;
     using SYMENIA.VSIX.SitecoreModuleExplorer.Events;
     using SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels;
+    using SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels.Users;
     using SYMENIA.WPFLibrary.Support;
 
     internal class SYMENIAConfigViewModelCache : ISVSConfigViewModelCache, IDisposable
@@ -261,7 +263,45 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
             RefreshSerializedItems(sicConfig);
             RefreshEnvironments(sicConfig);
             RefreshPlugins(sicConfig);
+            RefreshRoleAndUserFiles();
         }
+
+        /// <summary>
+        /// Fills each role and user predicate of the modules with the files of the roles or users it matches,
+        /// and fills them again when the module's roles or users folder changes.
+        /// </summary>
+        private void RefreshRoleAndUserFiles()
+        {
+            foreach (ModuleExplorerModuleViewModel module in this._modulesViewModel.Modules.Where(m => !m.FromPackage))
+            {
+                RefreshPredicateFiles(module);
+                this._fileCache.WatchSerializedFileDirectory(module.RoleContainer.RoleFolderPath, _ => RefreshPredicateFiles(module));
+                this._fileCache.WatchSerializedFileDirectory(module.UserContainer.UserFolderPath, _ => RefreshPredicateFiles(module));
+            }
+        }
+
+        private static void RefreshPredicateFiles(ModuleExplorerModuleViewModel module)
+        {
+            foreach (ModuleExplorerRolePredicateViewModel role in module.RoleContainer.Roles)
+            {
+                role.Files = new ObservableCollection<ModuleExplorerRoleViewModel>(GetPredicateFiles(role.RoleFolderPath, role.IsFileInPredicate)
+                    .Select(f => AutoPropertyProxy.Allocate<ModuleExplorerRoleViewModel>(o => o.Name = Path.GetFileNameWithoutExtension(f), f)));
+            }
+            foreach (ModuleExplorerUserPredicateViewModel user in module.UserContainer.Users)
+            {
+                user.Files = new ObservableCollection<ModuleExplorerUserViewModel>(GetPredicateFiles(user.UserFolderPath, user.IsFileInPredicate)
+                    .Select(f => AutoPropertyProxy.Allocate<ModuleExplorerUserViewModel>(o => o.Name = Path.GetFileNameWithoutExtension(f), f)));
+            }
+        }
+
+        /// <summary>
+        /// A role or user "domain\name" is stored as domain/name.yml under the folder (as the service writes it).
+        /// </summary>
+        private static IEnumerable<string> GetPredicateFiles(string folderPath, Func<string, string, bool> isFileInPredicate) =>
+            Directory.Exists(folderPath)
+                ? Directory.GetFiles(folderPath, "*.yml", SearchOption.AllDirectories)
+                    .Where(f => isFileInPredicate(Path.GetFileName(Path.GetDirectoryName(f)), Path.GetFileNameWithoutExtension(f)))
+                : Enumerable.Empty<string>();
 
         private void RefreshSerializedItems(SYMENIAConfiguration sicConfig)
         {
