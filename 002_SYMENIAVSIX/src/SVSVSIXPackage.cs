@@ -47,6 +47,7 @@ using SYMENIA.VSIX.SitecoreModuleExplorer.Contracts;
 using SYMENIA.VSIX.SitecoreModuleExplorer.Editors;
 using SYMENIA.VSIX.SitecoreModuleExplorer.Editors.Users;
 using SYMENIA.VSIX.SyncSYMENIAItems;
+using SYMENIA.WPFLibrary.Support;
 using SolutionEvents = Microsoft.VisualStudio.Shell.Events.SolutionEvents;
 using Task = System.Threading.Tasks.Task;
 
@@ -163,6 +164,7 @@ namespace SYMENIA.VSIX
             await JoinableTaskFactory.SwitchToMainThreadAsync(cancellationToken);
 
             _logger = Container.GetRequiredService<ILoggerFactory>().CreateLogger("SYMENIA");
+            RelayCommandLoggerSite.Logger = _logger;
             SYMENIALicensed = SYMENIALicenseSupport.ValidateTDSLicense(Container.GetRequiredService<ILicenseKeyProvider>(), Container.GetRequiredService<ILicenseFailureLogger>());
             if (SYMENIALicensed && !SYMENIALicenseSupport.AcceptedLicenseAgreement())
             {
