@@ -69,6 +69,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
             this._environmentsViewModel = null;
             this._pluginsViewModel = null;
             this._modulesByPath.Clear();
+            this._cacheLoadComplete = new SemaphoreSlim(0, 1);
         }
 
         /// <summary>

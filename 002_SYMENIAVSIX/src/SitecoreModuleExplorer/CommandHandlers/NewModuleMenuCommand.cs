@@ -16,7 +16,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
     /// </summary>
     internal class NewModuleMenuCommand : BaseMenuCommandHandler<ModuleExplorerModulesViewModel>
     {
-        private ISVSService _sicService = null;
+        private ISVSService _sicService => _container.GetService<ISVSService>();
 
         protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
@@ -24,7 +24,6 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
 
         public NewModuleMenuCommand(IServiceProvider container, IVSIXService vsixService) : base(container, vsixService)
         {
-            _sicService = container.GetService<ISVSService>();
         }
 
         protected override void DoMenuCommand(object sender, EventArgs args)

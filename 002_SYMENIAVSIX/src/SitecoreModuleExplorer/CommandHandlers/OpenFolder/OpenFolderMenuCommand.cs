@@ -1,4 +1,5 @@
 using System;
+using Microsoft.Extensions.DependencyInjection;
 using SYMENIA.VSIX.Contracts;
 using SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels;
 using SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels.Users;
@@ -8,16 +9,15 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers.OpenFolder
     class OpenFolderMenuCommand : BaseMenuCommandHandler<object>
     {
         private readonly IDirectoryPathService _directoryPathService;
-        private readonly ISVSService _sicService;
+        private ISVSService _sicService => _container.GetService<ISVSService>();
 
         protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
         protected override int CmdId => 261;
 
-        public OpenFolderMenuCommand(IDirectoryPathService directoryPathService, ISVSService sicService, IServiceProvider container, IVSIXService vsixService) : base(container, vsixService)
+        public OpenFolderMenuCommand(IDirectoryPathService directoryPathService, IServiceProvider container, IVSIXService vsixService) : base(container, vsixService)
         {
             _directoryPathService = directoryPathService;
-            _sicService = sicService;
         }
 
         protected override void DoMenuCommand(object sender, EventArgs args)
