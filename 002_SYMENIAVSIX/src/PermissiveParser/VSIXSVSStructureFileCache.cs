@@ -37,7 +37,7 @@ namespace SYMENIA.VSIX.PermissiveParser
                     watcher.Changed += (s, e) => OnUIThread(() => RefreshFile(filePath));
                     watcher.Created += (s, e) => OnUIThread(() => RefreshFile(filePath));
                     watcher.Renamed += (s, e) => OnUIThread(() => RefreshFile(filePath));
-                    watcher.Deleted += (s, e) => OnDeleted(filePath);
+                    watcher.Deleted += (s, e) => OnUIThread(() => OnDeleted(filePath));
                     watcher.EnableRaisingEvents = true;
                     _files[filePath] = (fileParser, watcher);
                 }
