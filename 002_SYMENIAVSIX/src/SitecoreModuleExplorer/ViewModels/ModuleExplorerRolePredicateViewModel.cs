@@ -33,6 +33,8 @@ public abstract class ModuleExplorerRolePredicateViewModel : BasePredicateModule
     {
         // The service may be null here; error handling later calls it without a check.
         _vsixService = SVSVSIXPackage.Container?.GetService<IVSIXService>();
+        // The matching files are read from disk, not edited, so filling them marks nothing dirty.
+        PropertiesToIgnoreForDirty.Add(nameof(Files));
         Files = [];
         _container = container;
     }

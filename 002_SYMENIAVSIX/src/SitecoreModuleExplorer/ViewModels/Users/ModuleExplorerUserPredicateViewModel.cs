@@ -55,6 +55,8 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels.Users
             // _vsixService stays null if the package container is not yet set.
             _vsixService = SVSVSIXPackage.Container?.GetService<SYMENIA.VSIX.Contracts.IVSIXService>();
 
+            // The matching files are read from disk, not edited, so filling them marks nothing dirty.
+            PropertiesToIgnoreForDirty.Add(nameof(Files));
             Files = new ObservableCollection<ModuleExplorerUserViewModel>();
             _container = container;
         }
