@@ -30,10 +30,9 @@ public class RulesEditorPane : ModuleExplorerModulePartObjectPaneBase<RulesEdito
                 {
                     // The name is parsed rather than read from a file. For
                     // "C:\m\A.module.json\Home.x.svsrules", the module is looked up by
-                    // "C:\m\A.module.json", includeFile is "Home.x" and name is "Home".
-                    var includeFile = Uri.UnescapeDataString(Path.GetFileNameWithoutExtension(pszFilename));
+                    // "C:\m\A.module.json" and name is the include name "Home.x".
+                    var name = Uri.UnescapeDataString(Path.GetFileNameWithoutExtension(pszFilename));
                     var fileName = Path.GetDirectoryName(pszFilename);
-                    var name = Path.GetFileNameWithoutExtension(includeFile);
                     this.OwnerModule = await SVSVSIXPackage.Container.GetService<ISVSConfigViewModelCache>()
                         .GetModuleByFilenameAsync(fileName).ConfigureAwait(false);
                     // Model stays null if no include has that name or the include has no rule
