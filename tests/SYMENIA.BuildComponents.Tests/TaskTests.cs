@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Xml.Linq;
 using Sitecore.DevEx.Client.Cli.Tests;
 using Xunit;
 
@@ -102,7 +101,7 @@ namespace SYMENIA.BuildComponents.Tests
         }
 
         [Fact]
-        public void Package_FromAFolderFeed_AtTheProjectTemplatesVersion_RunsTheJobs()
+        public void ProjectTemplate_OnThePackageFromAFolderFeed_RunsThePackageAndPushJobs()
         {
             var project = new TestProject(_server.Url);
             var feed = Path.Combine(project.Dir, "feed");
@@ -112,18 +111,14 @@ namespace SYMENIA.BuildComponents.Tests
   <config><add key=""globalPackagesFolder"" value=""{Path.Combine(project.Dir, "packages")}"" /></config>
   <packageSources><clear /><add key=""feed"" value=""{feed}"" /></packageSources>
 </configuration>");
-            var template = XDocument.Load(Path.Combine(DotnetRun.Repository, "002_SYMENIAVSIX", "ProjectTemplates", "SYMENIAProject", "SYMENIAProject.symeniaproj"));
-            var version = template.Descendants().Single(e => e.Name.LocalName == "Version").Value;
-            File.WriteAllText(Path.Combine(project.Dir, "Site.csproj"), $@"<Project Sdk=""Microsoft.NET.Sdk"">
-  <PropertyGroup><TargetFramework>net10.0</TargetFramework></PropertyGroup>
-  <ItemGroup><PackageReference Include=""SYMENIA.BuildComponents"" Version=""{version}"" /></ItemGroup>
-</Project>");
+            var template = File.ReadAllText(Path.Combine(DotnetRun.Repository, "002_SYMENIAVSIX", "ProjectTemplates", "SYMENIAProject", "SYMENIAProject.symeniaproj"));
+            File.WriteAllText(Path.Combine(project.Dir, "Site.symeniaproj"), template.Replace("$guid1$", Guid.NewGuid().ToString("B")).Replace("$safeprojectname$", "Site"));
 
-            (exitCode, output) = DotnetRun.Run(project.Dir, "build", "Site.csproj", "-nr:false", "-v:n", "-p:UseSharedCompilation=false",
+            (exitCode, output) = DotnetRun.Run(project.Dir, "msbuild", "-restore", "Site.symeniaproj", "-nr:false", "-v:n",
                 "-p:SERBuildPackage=true", "-p:SERPushDuringBuild=true", "-p:SERPushEnvironment=default");
 
             Assert.True(exitCode == 0, output);
-            Assert.True(File.Exists(Path.Combine(project.Dir, "bin", "Debug", "net10.0", "Site.itempackage")));
+            Assert.True(File.Exists(Path.Combine(project.Dir, "bin", "Debug", "Site.itempackage")));
             Assert.Contains($"[master] Created {project.Alpha}", output);
         }
 
