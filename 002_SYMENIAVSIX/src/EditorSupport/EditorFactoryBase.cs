@@ -180,7 +180,7 @@ namespace SYMENIA.VSIX.EditorSupport
                         // this is because when we open a document through this path, we get two frames (not sure why).
                         // So just open it the "long" way then close this one.
                         VsShellUtilities.IsDocumentOpen(SVSVSIXPackage.Instance, pszMkDocument, VSConstants.LOGVIEWID_Any, out var uiHierarchy, out var itemId, out var windowFrame);
-                        windowFrame.CloseFrame(0x10200u);
+                        windowFrame?.CloseFrame(0x10200u);
 
                         var vsixService = SVSVSIXPackage.Container.GetService<IVSIXService>();
 
