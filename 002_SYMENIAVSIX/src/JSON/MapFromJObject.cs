@@ -294,8 +294,8 @@ namespace SYMENIA.VSIX.JSON
                     {
                         // The new object is mapped but not stored here; allocate must attach it
                         // itself.
-                        var newObject = allocate();
-                        newObject.MapSICConfigObject(jsonTarget);
+                        var newObject = allocate?.Invoke();
+                        newObject?.MapSICConfigObject(jsonTarget);
                     }
                     else
                     {
