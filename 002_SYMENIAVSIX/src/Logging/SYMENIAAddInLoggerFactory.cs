@@ -34,6 +34,20 @@ namespace SYMENIA.VSIX.Logging
         public ILogger CreateLogger(string categoryName)
         {
             ILogger logger;
+            if (_outputWindowLogger == null && categoryName != "Sitecore.DevEx.Serialization.Client.Datasources.Filesystem.Validation.FilesystemValidator")
+            {
+                // Creating the logger needs the UI thread. This waits for the UI thread
+                // before the lock is taken.
+                ThreadHelper.JoinableTaskFactory.Run(async () =>
+                {
+                    await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
+                    if (_outputWindowLogger == null)
+                    {
+                        _outputWindowLogger = new OutputWindowLogger(_vsixServices);
+                    }
+                });
+            }
+
             lock (_loggersLock)
             {
                 if (_loggers.TryGetValue(categoryName, out logger))
@@ -49,17 +63,6 @@ namespace SYMENIA.VSIX.Logging
                 }
                 else
                 {
-                    if (_outputWindowLogger == null)
-                    {
-                        // Creating the logger needs the UI thread. The lock is held while this
-                        // waits for the UI thread.
-                        ThreadHelper.JoinableTaskFactory.Run(async () =>
-                        {
-                            await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
-                            _outputWindowLogger = new OutputWindowLogger(_vsixServices);
-                        });
-                    }
-
                     logger = _outputWindowLogger;
                 }
 
