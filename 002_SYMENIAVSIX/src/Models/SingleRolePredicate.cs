@@ -61,11 +61,11 @@ namespace SYMENIA.VSIX.Models
             var domain = split.First();
             var roleName = split.Last();
 
-            // Domain must match exactly ignoring case; the name only needs a regex match
-            // somewhere, not a full match.
+            // Domain must match exactly ignoring case; the name must match the whole pattern
+            // literally, ignoring case.
             return Predicates.Any(
                 rolePredicateItem => domain.Equals(rolePredicateItem.Domain, StringComparison.OrdinalIgnoreCase)
-                                     && Regex.IsMatch(roleName, rolePredicateItem.Pattern, RegexOptions.IgnoreCase | RegexOptions.Compiled));
+                                     && Regex.IsMatch(roleName, "^" + Regex.Escape(rolePredicateItem.Pattern) + "$", RegexOptions.IgnoreCase | RegexOptions.Compiled));
         }
 
     }
