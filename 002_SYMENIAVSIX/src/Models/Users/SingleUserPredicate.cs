@@ -57,12 +57,11 @@ namespace SYMENIA.VSIX.Models.Users
             var domain = split.First();
             var name = split.Last();
 
-            // Domain must match exactly ignoring case; the name pattern is a regex that may match
-            // any part of the name.
+            // Domain and name must each match exactly ignoring case.
             return Predicates.Any(
                 predicate =>
                     domain.Equals(predicate.Domain, StringComparison.OrdinalIgnoreCase)
-                    && Regex.IsMatch(name, predicate.Pattern, RegexOptions.IgnoreCase | RegexOptions.Compiled)
+                    && name.Equals(predicate.Pattern, StringComparison.OrdinalIgnoreCase)
             );
         }
 
