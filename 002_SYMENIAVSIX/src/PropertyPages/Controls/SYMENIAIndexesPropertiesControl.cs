@@ -53,7 +53,7 @@ namespace SYMENIA.VSIX.PropertyPages.Controls
             IndexList.Items.AddRange(indexes.Split(new [] { ';' }, StringSplitOptions.RemoveEmptyEntries));
         }
 
-        private void UpdateControlState()
+        protected override void UpdateControlState()
         {
             EnvironmentName.Enabled = ManageIndex.Checked;
             Verbose.Enabled = ManageIndex.Checked;
