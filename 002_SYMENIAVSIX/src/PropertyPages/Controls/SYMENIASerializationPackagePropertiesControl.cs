@@ -13,6 +13,7 @@ namespace SYMENIA.VSIX.PropertyPages.Controls
             InitializeComponent();
 
             SettingsPage = settingsPage;
+            ModuleList.ItemCheck += ModuleList_ItemCheck;
         }
 
         /// <summary>
@@ -97,6 +98,15 @@ namespace SYMENIA.VSIX.PropertyPages.Controls
             // Saves the ticked items as one semicolon-joined string, the same format
             // LoadModuleNames splits. An empty selection saves an empty string.
             SettingsPage.SERPackageSelectedModuleNames = string.Join(";", this.ModuleList.CheckedItems.Cast<object>().Select(m => m.ToString()));
+        }
+
+        private void ModuleList_ItemCheck(object sender, ItemCheckEventArgs e)
+        {
+            ThreadHelper.ThrowIfNotOnUIThread(nameof(ModuleList_ItemCheck));
+            // ItemCheck fires before the state changes, so the new value is taken from the event.
+            SettingsPage.SERPackageSelectedModuleNames = string.Join(";", Enumerable.Range(0, ModuleList.Items.Count)
+                .Where(i => i == e.Index ? e.NewValue != CheckState.Unchecked : ModuleList.GetItemChecked(i))
+                .Select(i => ModuleList.Items[i].ToString()));
         }
 
         /// <summary>
