@@ -13,6 +13,7 @@ namespace SYMENIA.VSIX.PropertyPages.Controls
         {
             InitializeComponent();
             SettingsPage = settingsPage;
+            ModuleList.ItemCheck += ModuleList_ItemCheck;
         }
 
         /// <summary>
@@ -106,6 +107,7 @@ namespace SYMENIA.VSIX.PropertyPages.Controls
             if (IncludeAllModules.Checked)
             {
                 SettingsPage.SERPushItemsIncludeExcludeModules = IncludeExcludeModule.IncludeAll;
+                SettingsPage.SERPushSelectedModuleNames = string.Empty;
             }
             else if (IncludeModules.Checked)
             {
@@ -126,6 +128,15 @@ namespace SYMENIA.VSIX.PropertyPages.Controls
             ThreadHelper.ThrowIfNotOnUIThread();
             SettingsPage.SERPushSelectedModuleNames =
                 string.Join(";", ModuleList.CheckedItems.Cast<object>().Select(m => m.ToString()));
+        }
+
+        private void ModuleList_ItemCheck(object sender, ItemCheckEventArgs e)
+        {
+            ThreadHelper.ThrowIfNotOnUIThread();
+            // ItemCheck fires before the state changes, so the new value is taken from the event.
+            SettingsPage.SERPushSelectedModuleNames = string.Join(";", Enumerable.Range(0, ModuleList.Items.Count)
+                .Where(i => i == e.Index ? e.NewValue != CheckState.Unchecked : ModuleList.GetItemChecked(i))
+                .Select(i => ModuleList.Items[i].ToString()));
         }
 
         private void WhatIfPush_CheckedChanged(object sender, EventArgs e)
