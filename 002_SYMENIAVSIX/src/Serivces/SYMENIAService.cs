@@ -128,7 +128,12 @@ namespace SYMENIA.VSIX.Serivces
             await _rootConfigurationManager.SaveRootConfiguration(root).ConfigureAwait(true);
         }
 
-        public async Task<IEnumerable<ExecutableCommandBuilderResult>> DiscoverSyncCommandsAsync(SyncTaskOptions options)
+        public Task<IEnumerable<ExecutableCommandBuilderResult>> DiscoverSyncCommandsAsync(SyncTaskOptions options)
+        {
+            return DiscoverSyncCommandsAsync(options, true);
+        }
+
+        private async Task<IEnumerable<ExecutableCommandBuilderResult>> DiscoverSyncCommandsAsync(SyncTaskOptions options, bool retryAfterLogin)
         {
             var rootConfiguration = await _rootConfigurationManager.ReadRootConfiguration(Path.Combine(_sitecoreConfigRootPath, "sitecore.json")).ConfigureAwait(true);
             var serializationConfiguration = await _serializationConfigurationManager.ReadSerializationConfiguration(
@@ -172,12 +177,12 @@ namespace SYMENIA.VSIX.Serivces
                 // discards the partial list.
                 return discoveredCommands;
             }
-            catch (NotAuthenticatedException authEx)
+            catch (NotAuthenticatedException authEx) when (retryAfterLogin)
             {
                 // try to connect to serialization service
                 await AuthenticateEnvironmentAsync(environmentConfiguration.Name).ConfigureAwait(true);
                 // try executing the command again after the authentication succeeded
-                return await DiscoverSyncCommandsAsync(options).ConfigureAwait(true);
+                return await DiscoverSyncCommandsAsync(options, false).ConfigureAwait(true);
             }
             catch (AggregateException aggregateEx)
             {
@@ -185,12 +190,12 @@ namespace SYMENIA.VSIX.Serivces
                 // before the exception is rethrown unchanged.
                 if (aggregateEx.InnerExceptions
                     .Where(e => e is NotAuthenticatedException)
-                    .Any())
+                    .Any() && retryAfterLogin)
                 {
                     // try to connect to serialization service
                     await AuthenticateEnvironmentAsync(environmentConfiguration.Name).ConfigureAwait(true);
                     // try executing the command again after the authentication succeeded
-                    return await DiscoverSyncCommandsAsync(options).ConfigureAwait(true);
+                    return await DiscoverSyncCommandsAsync(options, false).ConfigureAwait(true);
                 }
                 throw;
 
@@ -519,13 +524,16 @@ namespace SYMENIA.VSIX.Serivces
                 if (_backgroundWatchTaskCanceller != null)
                 {
                     _backgroundWatchTaskCanceller.Cancel();
-                    // Waits at most 2 seconds. If the task is still running, the Dispose call
-                    // below throws, because a running Task cannot be disposed.
+                    // Waits at most 2 seconds. If the task is still running, it is not disposed
+                    // below, because a running Task cannot be disposed.
                     _backgroundWatchTask.Wait(2000);
 
                     lock (_backgroundWatchTaskLock)
                     {
-                        _backgroundWatchTask?.Dispose();
+                        if (_backgroundWatchTask != null && _backgroundWatchTask.IsCompleted)
+                        {
+                            _backgroundWatchTask.Dispose();
+                        }
                         _backgroundWatchTaskCanceller?.Dispose();
 
                         _backgroundWatchTaskCanceller = null;
