@@ -57,9 +57,9 @@ public class SitecoreRootEditorPane : ModuleExplorerEditorPaneBase<SitecoreRootE
 
     public override Int32 Close()
     {
-        // Close always reverts the root model, discarding unsaved edits.
+        // Close reverts the root model, when one is loaded, discarding unsaved edits.
         ThreadHelper.ThrowIfNotOnUIThread(nameof(Close));
-        ((ISVSConfigMapper<SYMENIAConfiguration>)Model).RevertModel();
+        ((ISVSConfigMapper<SYMENIAConfiguration>)Model)?.RevertModel();
         return base.Close();
     }
 
