@@ -90,7 +90,6 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
                         if (sicService is null)
                         {
                             // normal when VS is initializing, as VSPackage is not yet loaded
-                            this._cacheLoadComplete.Release();
                             return null;
                         }
 
@@ -163,7 +162,10 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
             await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
 
             // Just need to create the root of the tree to trigger the loading
-            _ = this.GetRootViewModel();
+            if (this.GetRootViewModel() is null)
+            {
+                return;
+            }
 
             // The semaphore starts at zero with a maximum of one, so this wait blocks until the
             // first load releases it; releasing again right after lets every later caller pass
@@ -343,15 +345,15 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
                     }
 
                     // One watch per module, on its serialization folder; the callback finds the
-                    // include whose parent folder contains the changed path and refreshes the
+                    // include whose folder contains the changed path and refreshes the
                     // matching item.
                     if (module.Includes.Any())
                     {
                         this._fileCache.WatchSerializedFileDirectory(GetModuleSerializationPath(sicConfig, module), folderPath =>
                         {
-                            // Matched on the parent directory of the include path,
-                            // case-insensitively; the first include that matches wins.
-                            ModuleExplorerIncludeViewModel include = module.Includes.Where(i => folderPath.StartsWith(Path.GetDirectoryName(i.PhysicalPath), StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
+                            // Matched on the include path,
+                            // case-insensitively; the longest include path that matches wins.
+                            ModuleExplorerIncludeViewModel include = module.Includes.Where(i => folderPath.StartsWith(i.PhysicalPath, StringComparison.InvariantCultureIgnoreCase)).OrderByDescending(i => i.PhysicalPath.Length).FirstOrDefault();
                             ModuleExplorerSerializedItemsViewModel serItemsCache = include?.ChildContainers.OfType<ModuleExplorerSerializedItemsViewModel>().FirstOrDefault();
                             if (serItemsCache is not null)
                             {
@@ -416,7 +418,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
                 foreach (VSIXModuleConfig module in sicConfig.PPRootConfiguration.Modules)
                 {
                     // if it's still in the config, remove from the list
-                    modulesInConfigButNotCache.Remove(module.ParsedFilePath.ToUpperInvariant());
+                    modulesInConfigButNotCache.Remove(module.ParsedFilePath.Replace('/', '\\').ToUpperInvariant());
 
                     // make sure ViewModel exists, even if it's an orphan
                     ModuleExplorerModuleViewModel moduleViewModel = this.GetOrCreateModuleViewModel(this._modulesViewModel, module);
