@@ -113,9 +113,15 @@ public abstract class ModuleExplorerManagePluginsViewModel : AutoBindingObject, 
 
                 // Remove on a null match does nothing, so a newly checked plugin is only added.
                 CurrentPlugins.Remove(existingPlugin);
-                // Unchecking a plugin never removes its existing entry from CurrentPlugins.
+                // Unchecked plugins have their existing entries removed after this loop.
                 CurrentPlugins.Add($"{checkedPlugin.PluginName}" + " v." + _currentVersion);
             }
+        }
+
+        foreach (var uncheckedPlugin in SelectedPlugins.Where(p => !p.Checked))
+        {
+            CurrentPlugins.RemoveAll(p =>
+                p.StartsWith($"{uncheckedPlugin.PluginName} v.", System.StringComparison.InvariantCultureIgnoreCase));
         }
     }
 
