@@ -223,6 +223,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
             // In the JSON mapping below, each key overwrites only the matching property. Includes
             // are built through the factory, which sets this module as their owner.
             PhysicalPath = moduleConfig.ParsedFilePath;
+            References.ToList().ForEach(r => r.Checked = false);
 
             try
             {
@@ -576,6 +577,13 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
                 // An empty namespace from the dialog adds nothing.
                 if(!string.IsNullOrEmpty(viewModel.NewReferenceNamespace))
                 {
+                    ModuleReferenceCheckListItem existingItem = References.FirstOrDefault(r => r.ModuleName == viewModel.NewReferenceNamespace);
+                    if (existingItem != null)
+                    {
+                        existingItem.Checked = true;
+                        this.IsDirty = true;
+                        return;
+                    }
                     ModuleReferenceCheckListItem newItem = AutoPropertyProxy.Allocate<ModuleReferenceCheckListItem>(o =>
                     {
                         o.ModuleName = viewModel.NewReferenceNamespace;
