@@ -120,7 +120,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
 
             // When the file is not valid JSON the previous values stay on display and only
             // InvalidJSONFormat is set; IsDirty keeps its old value.
-            var fullyParsedObject = sicConfigObject.PPRootConfiguration.FullyParsedObject;
+            var fullyParsedObject = sicConfigObject.PPRootConfiguration?.FullyParsedObject;
             if (fullyParsedObject == null)
             {
                 InvalidJSONFormat = true;
@@ -143,7 +143,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
 
             var pluginsValues = fullyParsedObject["plugins"] as JArray;
             Plugins.Clear();
-            foreach (var item in pluginsValues)
+            foreach (var item in pluginsValues ?? new JArray())
             {
                 var value = (string)item;
                 Plugins.Add(value.Replace("@", " v."));
