@@ -204,7 +204,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
             {
                 // A bad format is reported and flagged rather than thrown, so the editor still
                 // opens with whatever rules were mapped.
-                _vsixService.HandleError(ex,
+                _vsixService?.HandleError(ex,
                     $"Error mapping include {OwnerInclude.Name} in {OwnerModule.ModuleNamespace}.");
                 InvalidJSONFormat = true;
             }
