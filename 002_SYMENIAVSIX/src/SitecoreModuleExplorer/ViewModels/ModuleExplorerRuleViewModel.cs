@@ -174,7 +174,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
 
         public static ModuleExplorerRuleViewModel Create()
         {
-            return AutoPropertyProxy.Allocate<ModuleExplorerRuleViewModel>(new object[] { null, null });
+            return AutoPropertyProxy.Allocate<ModuleExplorerRuleViewModel>(new object[] { null, null, null });
         }
     }
 }
