@@ -45,8 +45,8 @@ public abstract class NewTagViewModel : AutoBindingObject, INewElementClient, IC
 
     private void DoAccept()
     {
-        // IsInvalid is only set after a name change, so Accept with the name never edited closes
-        // the dialog.
+        // The name is validated again here, so Accept with the name never edited is also checked.
+        Validate();
         if (!IsInvalid)
         {
             RaiseCloseWindow();
@@ -55,6 +55,6 @@ public abstract class NewTagViewModel : AutoBindingObject, INewElementClient, IC
 
     private void Validate()
     {
-        IsInvalid = !Regex.IsMatch(NewTagName, AllowedTagNamePattern);
+        IsInvalid = !Regex.IsMatch(NewTagName ?? string.Empty, AllowedTagNamePattern);
     }
 }
