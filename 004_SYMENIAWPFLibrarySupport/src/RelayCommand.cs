@@ -21,8 +21,8 @@ namespace SYMENIA.WPFLibrary.Support
         private readonly Action<object> _executeParameter;
         private readonly Func<object, bool> _canExecuteParameter;
         /// <summary>
-        /// Commands built with the RelayCommand(RelayCommand) constructor set only this and leave
-        /// every delegate null.
+        /// Commands built with the RelayCommand(RelayCommand) constructor set this and an
+        /// execute delegate that forwards to it.
         /// </summary>
         private RelayCommand doAccept;
 
@@ -75,6 +75,7 @@ namespace SYMENIA.WPFLibrary.Support
         public RelayCommand(RelayCommand doAccept)
         {
             this.doAccept = doAccept;
+            _executeParameter = parameter => doAccept.Execute(parameter);
         }
 
         #endregion // Constructors
