@@ -71,8 +71,8 @@ using Sitecore.DevEx.Telemetry.Client.Abstractions;
         options.Include,
         options.Exclude);
 
-      // An existing file is deleted only when Overwrite is set. Otherwise the package is opened
-      // over the existing path.
+      // An existing file is deleted only when Overwrite is set; without it, Validate has already
+      // stopped the run.
       var outputFile = new FileInfo(options.Output);
       if (outputFile.Exists && options.Overwrite)
       {
