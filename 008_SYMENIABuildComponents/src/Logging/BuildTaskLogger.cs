@@ -89,7 +89,7 @@ namespace SYMENIA.BuildComponents.Logging
 
                         switch (entry.LogLevel)
                         {
-                            // Critical and None fall through without a case and are dropped.
+                            // None falls through without a case and is dropped.
                             case LogLevel.Debug:
                             case LogLevel.Trace:
                                 _taskLoggingHelper.LogMessage(MessageImportance.Low, entry.Message);
@@ -102,6 +102,7 @@ namespace SYMENIA.BuildComponents.Logging
                                 _taskLoggingHelper.LogWarning(entry.Message);
                                 break;
                             case LogLevel.Error:
+                            case LogLevel.Critical:
                                 _taskLoggingHelper.LogMessage(MessageImportance.High, entry.Message);
                                 // Errors are also logged as a high-importance message, so they
                                 // appear twice in the build output.
