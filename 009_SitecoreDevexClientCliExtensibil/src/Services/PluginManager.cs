@@ -71,8 +71,17 @@ namespace Sitecore.Devex.Client.Cli.Extensibility.Services
       // counting as the same entry.
       string existingPlugin = rootConfig.Plugins.Where(p => p.StartsWith($"{pluginName}@", StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
 
-      // The version and name are replaced with what was installed; if nothing matched, the version
-      // becomes null and the entry ends in "@".
+      // A request that resolved to no package with the requested name is reported and not recorded.
+      if (installedPackageInfo == null)
+      {
+        _logger.LogConsole(
+            LogLevel.Error,
+            $"Failed to install version {pluginVersion} of plugin {pluginName}.", ConsoleColor.Red);
+
+        return;
+      }
+
+      // The version and name are replaced with what was installed.
       pluginVersion = installedPackageInfo?.Version;
       if (!string.IsNullOrEmpty(installedPackageInfo?.Name))
       {
@@ -138,7 +147,7 @@ namespace Sitecore.Devex.Client.Cli.Extensibility.Services
           ? $"Successfully updated to version {pluginVersion} of plugin {pluginName}."
           : $"Successfully installed version {pluginVersion} of plugin {pluginName}.", ConsoleColor.DarkGreen);
 
-      // Subscribers get a spec marked true; it is null when no installed package matched the name.
+      // Subscribers get a spec marked true.
       OnPluginAdded(new PluginAddedEventArgs()
       {
         PluginInfo = new PluginInfo(installedPackageInfo?.PackageSpec, true)
