@@ -62,8 +62,16 @@ namespace Sitecore.DevEx.Telemetry.Cache
             if (_fileManager.Exist(_cacheFilePath))
             {
                 var contents = _fileManager.ReadAllText(_cacheFilePath);
-                // Malformed JSON makes this throw, so the constructor fails.
-                _cache = JsonSerializer.Deserialize<ConcurrentDictionary<string, string>>(contents);
+                // Malformed JSON or a null document leaves the cache empty.
+                try
+                {
+                    _cache = JsonSerializer.Deserialize<ConcurrentDictionary<string, string>>(contents)
+                        ?? new ConcurrentDictionary<string, string>();
+                }
+                catch (JsonException)
+                {
+                    _cache = new ConcurrentDictionary<string, string>();
+                }
             }
         }
 
