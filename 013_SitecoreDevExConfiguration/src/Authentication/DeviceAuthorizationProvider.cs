@@ -95,7 +95,10 @@ namespace Sitecore.DevEx.Configuration.Authentication
             }
 
             var startingToken = EndpointConfiguration.RefreshToken;
-            await _semaphoreSlim.WaitAsync(120000).ConfigureAwait(false);
+            if (!await _semaphoreSlim.WaitAsync(120000).ConfigureAwait(false))
+            {
+                throw new TimeoutException("Timed out waiting for another token refresh to complete.");
+            }
             try
             {
                 // In the case another thread already refreshed the token, don't do another refresh ... just proceed
