@@ -591,7 +591,12 @@ namespace SYMENIA.VSIX.Services
         }
 
 
-        public async Task<IEnumerable<ExecutableCommandBuilderResult>> DiscoverSyncCommandsAsync(SyncTaskOptions options)
+        public Task<IEnumerable<ExecutableCommandBuilderResult>> DiscoverSyncCommandsAsync(SyncTaskOptions options)
+        {
+            return DiscoverSyncCommandsAsync(options, true);
+        }
+
+        private async Task<IEnumerable<ExecutableCommandBuilderResult>> DiscoverSyncCommandsAsync(SyncTaskOptions options, bool retryAfterLogin)
         {
             var rootConfiguration = await ReadRootConfigurationAsync().ConfigureAwait(true);
             var serializationConfiguration = await _serializationConfigurationManager.ReadSerializationConfiguration(
@@ -636,12 +641,12 @@ namespace SYMENIA.VSIX.Services
                 // discards the partial list.
                 return discoveredCommands;
             }
-            catch (NotAuthenticatedException authEx)
+            catch (NotAuthenticatedException authEx) when (retryAfterLogin)
             {
                 // try to connect to serialization service
                 await AuthenticateEnvironmentAsync(environmentConfiguration.Name).ConfigureAwait(true);
                 // try executing the command again after the authentication succeeded
-                return await DiscoverSyncCommandsAsync(options).ConfigureAwait(true);
+                return await DiscoverSyncCommandsAsync(options, false).ConfigureAwait(true);
             }
             catch (AggregateException aggregateEx)
             {
@@ -649,12 +654,12 @@ namespace SYMENIA.VSIX.Services
                 // before the exception is rethrown unchanged.
                 if (aggregateEx.InnerExceptions
                     .Where(e => e is NotAuthenticatedException)
-                    .Any())
+                    .Any() && retryAfterLogin)
                 {
                     // try to connect to serialization service
                     await AuthenticateEnvironmentAsync(environmentConfiguration.Name).ConfigureAwait(true);
                     // try executing the command again after the authentication succeeded
-                    return await DiscoverSyncCommandsAsync(options).ConfigureAwait(true);
+                    return await DiscoverSyncCommandsAsync(options, false).ConfigureAwait(true);
                 }
                 throw;
 
@@ -995,14 +1000,17 @@ namespace SYMENIA.VSIX.Services
                 }
 
                 // Cancellation is only a request; the wait gives the watch at most
-                // TimeoutInSeconds (2 s, so 2000 ms) to finish, and the result is ignored so a
-                // slow watch does not block the caller past that.
+                // TimeoutInSeconds (2 s, so 2000 ms) to finish, and a watch still running then is
+                // not disposed, because a running Task cannot be disposed.
                 _backgroundWatchTaskCancellation.Cancel();
                 _ = _backgroundWatchTask.Wait(TimeoutInSeconds * 1000);
 
                 lock (_backgroundWatchTaskLock)
                 {
-                    _backgroundWatchTask?.Dispose();
+                    if (_backgroundWatchTask != null && _backgroundWatchTask.IsCompleted)
+                    {
+                        _backgroundWatchTask.Dispose();
+                    }
                     _backgroundWatchTaskCancellation?.Dispose();
                     _backgroundWatchTaskCancellation = null;
                     _backgroundWatchTask = null;
