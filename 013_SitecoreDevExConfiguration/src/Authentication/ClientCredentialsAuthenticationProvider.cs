@@ -125,9 +125,11 @@ namespace Sitecore.DevEx.Configuration.Authentication
             // The token is captured before waiting so that a refresh finished by another caller
             // while this one waited can be noticed.
             var startingToken = EndpointConfiguration.AccessToken;
-            // Waits up to 120000 ms, which is two minutes. If the wait times out, the code still
-            // runs and still releases the semaphore.
-            await _semaphoreSlim.WaitAsync(120000).ConfigureAwait(false);
+            // Waits up to 120000 ms, which is two minutes, for another refresh to finish.
+            if (!await _semaphoreSlim.WaitAsync(120000).ConfigureAwait(false))
+            {
+                throw new TimeoutException("Timed out waiting for another token refresh to complete.");
+            }
             try
             {
                 // In the case another thread already refreshed the token, don't do another refresh ... just proceed
