@@ -184,7 +184,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
             }
             catch (Exception e)
             {
-                _vsixService.HandleError(e, $"Error mapping include {includeObject["name"]} in {OwnerModule.ModuleNamespace}.");
+                _vsixService?.HandleError(e, $"Error mapping include {includeObject["name"]} in {OwnerModule.ModuleNamespace}.");
                 // A mapping failure is reported and flagged instead of thrown, so the rest of the
                 // module can still load.
                 InvalidJSONFormat = true;

@@ -249,7 +249,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
             {
                 // A mapping failure is reported and flagged as invalid JSON. Fields mapped before
                 // the failing key keep their new values.
-                _vsixService.HandleError(ex, "Error mapping module " + moduleConfig.ModuleNamespace + ".");
+                _vsixService?.HandleError(ex, "Error mapping module " + moduleConfig.ModuleNamespace + ".");
                 InvalidJSONFormat = true;
             }
             // The view now mirrors the file, or as much of it as mapped, so it counts as clean

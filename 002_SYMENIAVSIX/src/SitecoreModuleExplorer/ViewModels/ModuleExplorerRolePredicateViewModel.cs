@@ -54,7 +54,7 @@ public abstract class ModuleExplorerRolePredicateViewModel : BasePredicateModule
 
     protected override void HandleMapException(JObject mappableObject, System.Exception ex)
     {
-        _vsixService.HandleError(ex,
+        _vsixService?.HandleError(ex,
             $@"Error mapping role {mappableObject["domain"]}/{mappableObject["pattern"]} in {OwnerModule.ModuleNamespace}.");
     }
 

@@ -122,7 +122,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
             }
             catch (System.Exception e)
             {
-                _vsixService.HandleError(e, $"Error mapping rule {ruleObject["path"]} in {OwnerModule.ModuleNamespace}.");
+                _vsixService?.HandleError(e, $"Error mapping rule {ruleObject["path"]} in {OwnerModule.ModuleNamespace}.");
                 // A failed mapping is reported and flagged rather than thrown; the key and dirty
                 // reset below still run.
                 InvalidJSONFormat = true;

@@ -78,7 +78,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels.Users
         }
         protected override void HandleMapException(JObject mappableObject, Exception ex)
         {
-            _vsixService.HandleError(
+            _vsixService?.HandleError(
                 ex,
                 $"Error mapping user {mappableObject["domain"]}/{mappableObject["pattern"]} in {OwnerModule.ModuleNamespace}.");
         }
