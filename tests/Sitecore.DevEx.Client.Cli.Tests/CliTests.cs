@@ -37,6 +37,9 @@ namespace Sitecore.DevEx.Client.Cli.Tests
 
             var edited = "{ \"plugins\": [], \"settings\": { \"telemetryEnabled\": false } }";
             File.WriteAllText(Path.Combine(dir, "sitecore.json"), edited);
+            // A cache file cut short by an interrupted write is read as empty.
+            Directory.CreateDirectory(Path.Combine(dir, ".sitecore", ".cache"));
+            File.WriteAllText(Path.Combine(dir, ".sitecore", ".cache", "dictionary.json"), "{\"browserId\":");
             (exitCode, output) = CliRun.Run(dir, "init");
 
             Assert.Equal(0, exitCode);
