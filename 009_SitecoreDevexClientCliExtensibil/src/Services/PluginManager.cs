@@ -82,8 +82,8 @@ namespace Sitecore.Devex.Client.Cli.Extensibility.Services
       }
 
       // The version and name are replaced with what was installed.
-      pluginVersion = installedPackageInfo?.Version;
-      if (!string.IsNullOrEmpty(installedPackageInfo?.Name))
+      pluginVersion = installedPackageInfo.Version;
+      if (!string.IsNullOrEmpty(installedPackageInfo.Name))
       {
         pluginName = installedPackageInfo.Name;
       }
@@ -128,7 +128,7 @@ namespace Sitecore.Devex.Client.Cli.Extensibility.Services
       }
 
       // A package that resolved but was not extracted is reported and not recorded.
-      if (installedPackageInfo != null && installedPackageInfo.IsExtracted == false)
+      if (installedPackageInfo.IsExtracted == false)
       {
         _logger.LogConsole(
             LogLevel.Error,
