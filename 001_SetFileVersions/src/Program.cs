@@ -23,12 +23,12 @@ namespace SetFileVersions
 
         private static void SetSYMENIAProjectVersion(string versionNumber, string filePath)
         {
-            var manifestXmlReader = XmlReader.Create(filePath);
-            var projectXDocument = XDocument.Load(manifestXmlReader);
+            var projectXmlReader = XmlReader.Create(filePath);
+            var projectXDocument = XDocument.Load(projectXmlReader);
 
             // The manager shares the reader's name table; the "ns" prefix is required because
             // XPath 1.0 has no default namespace, so unprefixed names would match nothing.
-            var nsm = new XmlNamespaceManager(manifestXmlReader.NameTable);
+            var nsm = new XmlNamespaceManager(projectXmlReader.NameTable);
             nsm.AddNamespace("ns", "http://schemas.microsoft.com/developer/msbuild/2003");
 
             // Only the first PackageReference's Version child element is changed; if none exists,
@@ -41,7 +41,7 @@ namespace SetFileVersions
             File.SetAttributes(filePath, FileAttributes.Normal);
             // The reader still holds the file open; it must be closed before Save can overwrite
             // the same path, or the save fails with a sharing error.
-            manifestXmlReader.Close();
+            projectXmlReader.Close();
             projectXDocument.Save(filePath);
 
             Console.WriteLine($"Updated required build component version version in {filePath}");
@@ -49,17 +49,17 @@ namespace SetFileVersions
 
         private static void SetNuSpecVersionNumber(string versionNumber, string filePath)
         {
-            var manifestXmlReader = XmlReader.Create(filePath);
-            var nuspecXDocument = XDocument.Load(manifestXmlReader);
+            var nuspecXmlReader = XmlReader.Create(filePath);
+            var nuspecXDocument = XDocument.Load(nuspecXmlReader);
 
-            var nsm = new XmlNamespaceManager(manifestXmlReader.NameTable);
+            var nsm = new XmlNamespaceManager(nuspecXmlReader.NameTable);
             nsm.AddNamespace("ns", "http://schemas.microsoft.com/packaging/2011/08/nuspec.xsd");
 
             var targetElement = nuspecXDocument.XPathSelectElement("/ns:package/ns:metadata/ns:version", nsm);
             targetElement.Value = versionNumber;
 
             File.SetAttributes(filePath, FileAttributes.Normal);
-            manifestXmlReader.Close();
+            nuspecXmlReader.Close();
             nuspecXDocument.Save(filePath);
 
             Console.WriteLine($"Updated nuspec version in {filePath}");
