@@ -215,7 +215,7 @@ namespace SYMENIA.WPFLibrary.Support
             setterIL.Emit(OpCodes.Ret);
         }
 
-        private static void BuildConstructors(Type typeToWrap, TypeBuilder type)
+        private static void BuildConstructors(Type typeToWrap, TypeBuilder newTypeBuilder)
         {
             // Only public constructors are mirrored, each passing its arguments straight to the
             // base constructor, so Allocate with parameters must match one of them.
@@ -224,7 +224,7 @@ namespace SYMENIA.WPFLibrary.Support
                 Type[] argumentTypes = constructor.GetParameters().Select(pi => pi.ParameterType).ToArray();
                 string[] argumentNames = constructor.GetParameters().Select(pi => pi.Name).ToArray();
 
-                ConstructorBuilder constructorBuilder = type.DefineConstructor(
+                ConstructorBuilder constructorBuilder = newTypeBuilder.DefineConstructor(
                     MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig,
                     CallingConventions.Standard,
                     argumentTypes

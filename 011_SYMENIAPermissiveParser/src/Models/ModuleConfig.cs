@@ -53,9 +53,9 @@ namespace SYMENIA.PermissiveParser.Models
                         // and add it to the reference list when done.
                         configReferences.ProcessValue(o => references.Add(o.ToString()));
                     })
-                    .ProcessArrayElements("tags", configReferences =>
+                    .ProcessArrayElements("tags", configTags =>
                     {
-                        configReferences.ProcessValue(obj => tags.Add(obj.ToString()));
+                        configTags.ProcessValue(obj => tags.Add(obj.ToString()));
                     });
             });
 
