@@ -11,13 +11,13 @@ namespace Sitecore.DevEx.Client.Tasks
     {
         public abstract void Validate();
 
-        protected void Require(string nameof)
+        protected void Require(string propertyName)
         {
-            var property = GetType().GetProperty(nameof);
+            var property = GetType().GetProperty(propertyName);
 
             if (property is null)
             {
-                throw new InvalidOperationException($"Can't validate {nameof} because property didn't exist.");
+                throw new InvalidOperationException($"Can't validate {propertyName} because property didn't exist.");
             }
 
             var value = property.GetValue(this);
@@ -27,34 +27,34 @@ namespace Sitecore.DevEx.Client.Tasks
             {
                 if (string.IsNullOrWhiteSpace((string)value))
                 {
-                    throw new TaskValidationException($"Option {nameof} is required.");
+                    throw new TaskValidationException($"Option {propertyName} is required.");
                 }
             }
             else if (value == null)
             {
-                throw new TaskValidationException($"Option {nameof} is required.");
+                throw new TaskValidationException($"Option {propertyName} is required.");
             }
         }
 
-        protected void Default(string nameof, object value)
+        protected void Default(string propertyName, object value)
         {
-            var property = GetType().GetProperty(nameof);
+            var property = GetType().GetProperty(propertyName);
 
             if (property is null)
             {
-                throw new InvalidOperationException($"Can't default {nameof} because property didn't exist.");
+                throw new InvalidOperationException($"Can't default {propertyName} because property didn't exist.");
             }
 
-            var setValue = property.GetValue(this);
+            var currentValue = property.GetValue(this);
             // Default also replaces a whitespace-only string, not just null.
             if (property.PropertyType == typeof(string))
             {
-                if (string.IsNullOrWhiteSpace((string)setValue))
+                if (string.IsNullOrWhiteSpace((string)currentValue))
                 {
                     property.SetValue(this, value);
                 }
             }
-            else if (setValue == null)
+            else if (currentValue == null)
             {
                 property.SetValue(this, value);
             }

@@ -54,14 +54,14 @@ namespace Sitecore.DevEx.Client.Tasks
             }
         }
 
-        protected new void Require(string nameof)
+        protected new void Require(string propertyName)
         {
-            base.Require(nameof);
+            base.Require(propertyName);
         }
 
-        protected new void Default(string nameof, object value)
+        protected new void Default(string propertyName, object value)
         {
-            base.Default(nameof, value);
+            base.Default(propertyName, value);
         }
     }
 }
