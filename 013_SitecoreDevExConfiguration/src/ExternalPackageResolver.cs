@@ -117,9 +117,7 @@ namespace Sitecore.DevEx.Configuration
 
       //collect paths
 
-      var npmPackages = npmPackageSpecs.Select(package => Path.Combine(npmPackageDirectory, "node_modules", GetPackageFolder(package)));
-
-      return npmPackages;
+      return npmPackageSpecs.Select(package => Path.Combine(npmPackageDirectory, "node_modules", GetPackageFolder(package)));
     }
 
     private static string QuoteArgument(string argument)

@@ -61,18 +61,18 @@ namespace Sitecore.DevEx.Configuration
       // The full path is kept so the user file and PhysicalPath are resolved against an absolute
       // folder, not the working directory at call time.
       rootConfigurationPath = Path.GetFullPath(rootConfigurationPath);
-      FileInfo fileInfo1 = new FileInfo(rootConfigurationPath);
-      if (!fileInfo1.Exists)
-        return (RootConfiguration) null;
-      using (FileStream file = fileInfo1.OpenRead())
+      FileInfo rootConfigFileInfo = new FileInfo(rootConfigurationPath);
+      if (!rootConfigFileInfo.Exists)
+        return null;
+      using (FileStream file = rootConfigFileInfo.OpenRead())
       {
         // The root file stays open while the user file is read; a missing user file is not an
         // error.
         FileInfo userConfigFileInfo = FilesystemConfigurationManager.GetUserConfigFileInfo(rootConfigurationPath);
         if (!userConfigFileInfo.Exists)
-          return await this.ReadRootConfiguration((Stream) file, (Stream) null, rootConfigurationPath);
+          return await this.ReadRootConfiguration(file, null, rootConfigurationPath);
         using (FileStream userFile = userConfigFileInfo.OpenRead())
-          return await this.ReadRootConfiguration((Stream) file, (Stream) userFile, rootConfigurationPath);
+          return await this.ReadRootConfiguration(file, userFile, rootConfigurationPath);
       }
     }
 
@@ -108,7 +108,7 @@ namespace Sitecore.DevEx.Configuration
       FileInfo userConfigFileInfo = FilesystemConfigurationManager.GetUserConfigFileInfo(rootConfigurationFile);
       // With no user file, an empty dictionary is returned rather than null.
       if (!userConfigFileInfo.Exists)
-        return (IDictionary<string, EnvironmentConfiguration>) new Dictionary<string, EnvironmentConfiguration>();
+        return new Dictionary<string, EnvironmentConfiguration>();
       FileStream userFile = userConfigFileInfo.OpenRead();
       try
       {
@@ -132,7 +132,7 @@ namespace Sitecore.DevEx.Configuration
       // The user file is written only when Environments is non-null; otherwise an existing
       // user.json is left untouched.
       MemoryStream userContent = configurationToSave.Environments != null ? new MemoryStream() : null;
-      await this.SaveRootConfiguration(configurationToSave, (Stream) rootContent, (Stream) userContent);
+      await this.SaveRootConfiguration(configurationToSave, rootContent, userContent);
       await FilesystemConfigurationManager.WriteFile(new FileInfo(configurationToSave.PhysicalPath), rootContent.ToArray());
       if (userContent != null)
         await FilesystemConfigurationManager.WriteFile(FilesystemConfigurationManager.GetUserConfigFileInfo(configurationToSave.PhysicalPath), userContent.ToArray());
@@ -168,7 +168,7 @@ namespace Sitecore.DevEx.Configuration
     {
       // Each dictionary key is copied into the endpoint's Name before validation, so the key is
       // the name that is stored.
-      foreach (KeyValuePair<string, EnvironmentConfiguration> endpoint in (IEnumerable<KeyValuePair<string, EnvironmentConfiguration>>) endpoints)
+      foreach (KeyValuePair<string, EnvironmentConfiguration> endpoint in endpoints)
       {
         endpoint.Value.Name = endpoint.Key;
         endpoint.Value.Validate();
@@ -239,7 +239,7 @@ namespace Sitecore.DevEx.Configuration
     {
       using (StreamWriter writer = new StreamWriter(outputStream))
       {
-        await writer.WriteAsync(JsonConvert.SerializeObject((object) outputObject, serializerSettings));
+        await writer.WriteAsync(JsonConvert.SerializeObject(outputObject, serializerSettings));
         await writer.FlushAsync();
       }
     }
@@ -253,18 +253,18 @@ namespace Sitecore.DevEx.Configuration
       {
         try
         {
-          T o = JsonConvert.DeserializeObject<T>(await file.ReadToEndAsync(), serializerSettings);
+          T configuration = JsonConvert.DeserializeObject<T>(await file.ReadToEndAsync(), serializerSettings);
           // JSON that holds only "null" or nothing deserializes to null and is reported as an
           // empty file.
-          if ((object) o != null)
-            return o;
+          if (configuration != null)
+            return configuration;
           throw new InvalidConfigurationException("File " + FilesystemConfigurationManager.GetFileName(file) + " is empty");
         }
         catch (JsonException ex)
         {
           // Parse errors are rewrapped with the file name; the name is empty when the stream is
           // not a FileStream.
-          throw new InvalidConfigurationException(ex.Message + Environment.NewLine + " in " + FilesystemConfigurationManager.GetFileName(file), (Exception) ex);
+          throw new InvalidConfigurationException(ex.Message + Environment.NewLine + " in " + FilesystemConfigurationManager.GetFileName(file), ex);
         }
       }
     }
@@ -300,14 +300,14 @@ namespace Sitecore.DevEx.Configuration
       // are not saved and old setting names get no warning.
       if (rootConfigurationPath != null)
       {
-        converters.Add((JsonConverter) new FilesystemConfigurationManager.EndpointConfigurationConverter(this._factory, (Action<EnvironmentConfiguration>) (changed =>
+        converters.Add(new FilesystemConfigurationManager.EndpointConfigurationConverter(this._factory, changed =>
         {
           // Blocks on the async save, since the callback is synchronous; it runs for any
           // configuration read with these settings.
           this.SaveEndpointConfiguration(changed, rootConfigurationPath).Wait();
           return;
-        })));
-        converters.Add((JsonConverter) new FilesystemConfigurationManager.RootConfigurationFileConverter(this._loggerFactory));
+        }));
+        converters.Add(new FilesystemConfigurationManager.RootConfigurationFileConverter(this._loggerFactory));
       }
       FilesystemConfigurationManager.AddRange(settings, converters);
       return settings;
@@ -335,12 +335,12 @@ namespace Sitecore.DevEx.Configuration
       DirectoryInfo currentPath)
     {
       if (!currentPath.Exists)
-        return (string) null;
-      string str = Path.Combine(currentPath.FullName, rootConfigurationFileName);
-      if (System.IO.File.Exists(str))
-        return str;
+        return null;
+      string candidatePath = Path.Combine(currentPath.FullName, rootConfigurationFileName);
+      if (System.IO.File.Exists(candidatePath))
+        return candidatePath;
       DirectoryInfo parent = currentPath.Parent;
-      return parent == null ? (string) null : FilesystemConfigurationManager.ResolveRootConfigurationFile(rootConfigurationFileName, parent);
+      return parent == null ? null : FilesystemConfigurationManager.ResolveRootConfigurationFile(rootConfigurationFileName, parent);
     }
 
     public IRootConfigurationManager SetConfigurationManagerSettings(
@@ -391,7 +391,7 @@ namespace Sitecore.DevEx.Configuration
         if (hasExistingValue)
           return existingValue;
         EnvironmentConfiguration target = new EnvironmentConfiguration(this._factory, this._tokenChangedFunc);
-        serializer.Populate(reader, (object) target);
+        serializer.Populate(reader, target);
         return target;
       }
     }
@@ -435,7 +435,7 @@ namespace Sitecore.DevEx.Configuration
         // population.
         JObject jobject = JObject.Load(reader);
         RootConfigurationFile target = new RootConfigurationFile();
-        serializer.Populate(jobject.CreateReader(), (object) target);
+        serializer.Populate(jobject.CreateReader(), target);
         // Replaces whatever Populate put into Settings with the result that has old names handled.
         target.Settings = this.ResolveSettings(jobject, serializer);
         return target;
@@ -448,17 +448,17 @@ namespace Sitecore.DevEx.Configuration
         // An absent "settings" node yields null Settings, not a default instance.
         JObject jobject = rootConfigurationJObject["settings"]?.ToObject<JObject>();
         if (jobject == null)
-          return (Models.Settings) null;
+          return null;
         foreach (KeyValuePair<string, string> settingsFields in this._settingsFieldsMap)
         {
-          string key1 = settingsFields.Key;
-          string key2 = settingsFields.Value;
+          string deprecatedName = settingsFields.Key;
+          string replacementName = settingsFields.Value;
           // The old name is dropped and warned about only when both names appear; an old name used
           // alone is left as is.
-          if (jobject.ContainsKey(key1) && jobject.ContainsKey(key2))
+          if (jobject.ContainsKey(deprecatedName) && jobject.ContainsKey(replacementName))
           {
-            this._logger.LogWarning(string.Format("The property \"{0}\" in sitecore.json file was deprecated. Please, use \"{1}\" instead.", (object) key1, (object) key2), new object[0]);
-            jobject.Remove(key1);
+            this._logger.LogWarning(string.Format("The property \"{0}\" in sitecore.json file was deprecated. Please, use \"{1}\" instead.", deprecatedName, replacementName), new object[0]);
+            jobject.Remove(deprecatedName);
           }
         }
         return serializer.Deserialize<Models.Settings>(jobject.CreateReader());

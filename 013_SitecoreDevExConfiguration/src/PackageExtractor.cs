@@ -17,21 +17,21 @@ namespace Sitecore.DevEx.Configuration
     [System.Diagnostics.CodeAnalysis.SuppressMessage("Blocker Vulnerability", "S3875:\"operator==\" should not be overloaded on reference types", Justification = "NuGet packages identity")]
     public class PackageExtractor : IPackageExtractor
     {
-        private readonly IPackagePathResolverFactory _packagePathResolver;
+        private readonly IPackagePathResolverFactory _packagePathResolverFactory;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="PackageExtractor"/> class.
         /// </summary>
-        /// <param name="packagePathResolver">Factory of NuGet package path resolvers.</param>
-        public PackageExtractor(IPackagePathResolverFactory packagePathResolver)
+        /// <param name="packagePathResolverFactory">Factory of NuGet package path resolvers.</param>
+        public PackageExtractor(IPackagePathResolverFactory packagePathResolverFactory)
         {
-            _packagePathResolver = packagePathResolver;
+            _packagePathResolverFactory = packagePathResolverFactory;
         }
 
         /// <inheritdoc />
         public async Task<PackageInfo> ExtractPackage(DownloadResourceResult downloadResult, SourcePackageDependencyInfo packageToInstall, string nuGetPackageDirectory)
         {
-            PackagePathResolver packagePathResolver = _packagePathResolver.GetPackagePathResolver(nuGetPackageDirectory);
+            PackagePathResolver packagePathResolver = _packagePathResolverFactory.GetPackagePathResolver(nuGetPackageDirectory);
             // Extraction keeps the default v3 layout and drops XML doc files; no signing policy
             // and no logging are applied.
             var extractionContext = new PackageExtractionContext(PackageSaveMode.Defaultv3, XmlDocFileSaveMode.None, (ClientPolicyContext)null, NullLogger.Instance);

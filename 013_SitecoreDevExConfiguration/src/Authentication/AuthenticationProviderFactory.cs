@@ -9,10 +9,10 @@ namespace Sitecore.DevEx.Configuration.Authentication
     public class AuthenticationProviderFactory: IAuthenticationProviderFactory
     {
         
-        private readonly IServiceProvider _serviceCollection;
-        public AuthenticationProviderFactory(IServiceProvider serviceCollection)
+        private readonly IServiceProvider _serviceProvider;
+        public AuthenticationProviderFactory(IServiceProvider serviceProvider)
         {
-            _serviceCollection = serviceCollection;
+            _serviceProvider = serviceProvider;
         }
         public IAuthenticationProvider GetAuthenticationProvider(AuthenticationProviderType type, EnvironmentConfiguration configuration)
         {
@@ -21,11 +21,11 @@ namespace Sitecore.DevEx.Configuration.Authentication
             switch (type)
             {
                 case AuthenticationProviderType.ClientCredentials:
-                    var cCProvider = _serviceCollection.GetService<ClientCredentialsAuthenticationProvider>();
-                    cCProvider.EndpointConfiguration = configuration;
-                    return cCProvider;
+                    var clientCredentialsProvider = _serviceProvider.GetService<ClientCredentialsAuthenticationProvider>();
+                    clientCredentialsProvider.EndpointConfiguration = configuration;
+                    return clientCredentialsProvider;
                 case AuthenticationProviderType.DeviceAuthorization:
-                    var deviceProvider = _serviceCollection.GetService<DeviceAuthorizationProvider>();
+                    var deviceProvider = _serviceProvider.GetService<DeviceAuthorizationProvider>();
                     deviceProvider.EndpointConfiguration = configuration;
                     return deviceProvider;
                 default:

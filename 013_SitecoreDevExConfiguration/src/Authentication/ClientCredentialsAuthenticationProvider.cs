@@ -48,11 +48,11 @@ namespace Sitecore.DevEx.Configuration.Authentication
         public ClientCredentialsAuthenticationProvider(
             ILogger<ClientCredentialsAuthenticationProvider> logger,
             IDiscoveryClientFactory discoveryClientFactory,
-            ITokenClientFactory httpClientFactory,
+            ITokenClientFactory tokenClientFactory,
             IUriHostValidationService uriHostValidationService) : base(logger, uriHostValidationService)
         {
             _discoveryClientFactory = discoveryClientFactory;
-            _tokenClientFactory = httpClientFactory;
+            _tokenClientFactory = tokenClientFactory;
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
         }
 

@@ -108,7 +108,7 @@ namespace Sitecore.DevEx.Configuration.Authentication
                 }
 
                 var discovery = await GetDiscoveryCacheAsync();
-                var refreshToken = new RefreshTokenRequest
+                var refreshTokenRequest = new RefreshTokenRequest
                 {
                     Address = discovery.TokenEndpoint,
                     ClientId = EndpointConfiguration.ClientId,
@@ -120,11 +120,11 @@ namespace Sitecore.DevEx.Configuration.Authentication
                 {
                     foreach (var param in _endpointConfiguration.RefreshTokenParameters)
                     {
-                        refreshToken.Parameters.Add(param);
+                        refreshTokenRequest.Parameters.Add(param);
                     }
                 }
 
-                var response = await RequestRefreshTokenAsync(refreshToken);
+                var response = await RequestRefreshTokenAsync(refreshTokenRequest);
 
                 if (response.IsError)
                 {
