@@ -69,11 +69,11 @@ namespace Sitecore.DevEx.Extensibility.ResourcePackage.Tasks
             {
                 foreach (var databaseSubtree in moduleConfiguration.Items.Includes)
                 {
-                    if (!databaseSubtreeDictionary.TryGetValue(databaseSubtree.Database, out var serializationPss))
+                    if (!databaseSubtreeDictionary.TryGetValue(databaseSubtree.Database, out var databaseSubtrees))
                     {
-                        databaseSubtreeDictionary[databaseSubtree.Database] = serializationPss = new List<FilesystemTreeSpec>();
+                        databaseSubtreeDictionary[databaseSubtree.Database] = databaseSubtrees = new List<FilesystemTreeSpec>();
                     }
-                    serializationPss.Add(databaseSubtree);
+                    databaseSubtrees.Add(databaseSubtree);
                 }
             }
             return databaseSubtreeDictionary;

@@ -49,7 +49,7 @@ namespace Sitecore.DevEx.Extensibility.ResourcePackage.Tasks
                 var outerStopwatch = Stopwatch.StartNew();
                 using (var package = _itemPackageFactory.GetItemPackage(options, databaseName))
                 {
-                    var treeSyncOperations = _treeSyncOperationFactory.CreateBetweenFilesAndResourcePackage(
+                    var treeSyncOperation = _treeSyncOperationFactory.CreateBetweenFilesAndResourcePackage(
                         package,
                         databaseName,
                         dbSubtrees,
@@ -58,7 +58,7 @@ namespace Sitecore.DevEx.Extensibility.ResourcePackage.Tasks
                     // A pull from the serialized files into the package; the first tuple item is
                     // the number of nodes processed.
                     var result = await _treeSyncOperationExecutor.ExecuteTreeSyncOperation(
-                            treeSyncOperations,
+                            treeSyncOperation,
                             false,
                             false,
                             SyncDirection.Pull,
