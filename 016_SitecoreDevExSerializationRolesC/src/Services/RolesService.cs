@@ -84,12 +84,12 @@ namespace Sitecore.DevEx.Serialization.Roles.Client.Services
         {
             var providers = PrepareProviders(rootConfiguration, moduleConfigurationCollection, endpoint, syncDirection);
 
-            var i = 0;
+            var committedCount = 0;
             foreach (var syncRoleResult in syncedRolesResults)
             {
-                i += await providers.Item2.CommitSynchronizationAsync(syncRoleResult.Commands, syncRoleResult.SourceIdentifier);
+                committedCount += await providers.Item2.CommitSynchronizationAsync(syncRoleResult.Commands, syncRoleResult.SourceIdentifier);
             }
-            return i;
+            return committedCount;
         }
 
         /// <summary>
@@ -106,12 +106,12 @@ namespace Sitecore.DevEx.Serialization.Roles.Client.Services
         {
             var providers = PrepareProviders(rootConfiguration, moduleConfigurationCollection, itemPackage, packageMode, endpoint);
 
-            var i = 0;
+            var committedCount = 0;
             foreach (var syncRoleResult in syncedRolesResults)
             {
-                i += await providers.Item2.CommitSynchronizationAsync(syncRoleResult.Commands, syncRoleResult.SourceIdentifier);
+                committedCount += await providers.Item2.CommitSynchronizationAsync(syncRoleResult.Commands, syncRoleResult.SourceIdentifier);
             }
-            return i;
+            return committedCount;
         }
 
         /// <summary>
