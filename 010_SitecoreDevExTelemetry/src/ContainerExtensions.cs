@@ -46,10 +46,10 @@ namespace Sitecore.DevEx.Telemetry
 
             // The channel and settings are captured by this factory, which runs once when the
             // client is first resolved.
-            serviceCollection.AddSingleton<ITelemetryClient>(client =>
+            serviceCollection.AddSingleton<ITelemetryClient>(provider =>
                 new SitecoreCdpTelemetryClient(
-                    client.GetRequiredService<IHttpClientFactory>(),
-                    client.GetRequiredService<IDictionaryCache>(),
+                    provider.GetRequiredService<IHttpClientFactory>(),
+                    provider.GetRequiredService<IDictionaryCache>(),
                     cdpSettings,
                     channel
             ));
@@ -69,9 +69,9 @@ namespace Sitecore.DevEx.Telemetry
         {
             // Registering this after the CDP client overrides it, because the last singleton
             // registration for ITelemetryClient wins on resolution.
-            serviceCollection.AddSingleton<ITelemetryClient>(client =>
+            serviceCollection.AddSingleton<ITelemetryClient>(provider =>
                 new LoggerTelemetryClient(
-                    client.GetRequiredService<ILoggerFactory>(),
+                    provider.GetRequiredService<ILoggerFactory>(),
                     logLevel
             ));
 

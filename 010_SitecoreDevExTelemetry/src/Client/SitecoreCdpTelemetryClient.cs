@@ -137,7 +137,7 @@ namespace Sitecore.DevEx.Telemetry.Client
             string result = string.Empty;
             try
             {
-                var brwsrIdRequest = new HttpRequestMessage(
+                var browserIdRequest = new HttpRequestMessage(
                     HttpMethod.Get,
                     $"{_cdpSettings.BrowserIdCdpUrl}?client_key={_cdpSettings.ClientKey}&message={{}}"
                 );
@@ -150,13 +150,13 @@ namespace Sitecore.DevEx.Telemetry.Client
                 // The attempt time is stored before sending, so a timed-out or failed request
                 // still starts the retry window.
                 _dictionaryCache.CreateEntry(_lastRequestTimeKey, DateTime.Now.Ticks.ToString());
-                var response = await httpClient.SendAsync(brwsrIdRequest, cancellationToken);
-                var brwsrIdJsonResponse = await response.Content.ReadFromJsonAsync<CdpResponseModel>(null, cancellationToken);
+                var response = await httpClient.SendAsync(browserIdRequest, cancellationToken);
+                var browserIdResponse = await response.Content.ReadFromJsonAsync<CdpResponseModel>(null, cancellationToken);
 
-                if (brwsrIdJsonResponse != null && !string.IsNullOrWhiteSpace(brwsrIdJsonResponse.BrowserId))
+                if (browserIdResponse != null && !string.IsNullOrWhiteSpace(browserIdResponse.BrowserId))
                 {
-                    _dictionaryCache.CreateEntry(_browserIdKey, brwsrIdJsonResponse.BrowserId);
-                    result = brwsrIdJsonResponse.BrowserId;
+                    _dictionaryCache.CreateEntry(_browserIdKey, browserIdResponse.BrowserId);
+                    result = browserIdResponse.BrowserId;
                 }
 
                 return result;
