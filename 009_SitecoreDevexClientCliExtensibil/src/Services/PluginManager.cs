@@ -60,11 +60,11 @@ namespace Sitecore.Devex.Client.Cli.Extensibility.Services
       // cache path:
       var cachePath = Path.Combine(Path.GetDirectoryName(rootConfig.PhysicalPath), ".sitecore", "package-cache", "nuget");
 
-      var pluginsPaths = await _externalPackageResolver
+      var installedPackages = await _externalPackageResolver
           .InstallNuGetPackages(new[] { pluginInfo.NugetPackageSpec }, cachePath)
           .ConfigureAwait(false);
 
-      var packageInfos = pluginsPaths as PackageInfo[] ?? pluginsPaths.ToArray();
+      var packageInfos = installedPackages as PackageInfo[] ?? installedPackages.ToArray();
 
       PackageInfo installedPackageInfo = packageInfos.FirstOrDefault(x => x.Name.Equals(pluginName, StringComparison.OrdinalIgnoreCase));
       // Matching on "name@" keeps a plugin whose name only starts with another name's text from
@@ -168,7 +168,7 @@ namespace Sitecore.Devex.Client.Cli.Extensibility.Services
 
       foreach (var plugin in rootConfig.Plugins)
       {
-        var pluginVersion = plugin.Replace("@", " v.");
+        var pluginDisplayName = plugin.Replace("@", " v.");
 
         if (_failedPluginService.IsFailed(plugin))
         {
@@ -177,7 +177,7 @@ namespace Sitecore.Devex.Client.Cli.Extensibility.Services
         }
         else
         {
-          _logger.LogConsoleInformation($"[Installed] {pluginVersion}", ConsoleColor.Green);
+          _logger.LogConsoleInformation($"[Installed] {pluginDisplayName}", ConsoleColor.Green);
         }
       }
     }

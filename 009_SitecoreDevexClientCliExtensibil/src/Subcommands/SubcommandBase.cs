@@ -116,9 +116,9 @@ namespace Sitecore.Devex.Client.Cli.Extensibility.Subcommands
 
       var seen = new HashSet<string>();
 
-      foreach (var exception1 in exceptions)
+      foreach (var currentException in exceptions)
       {
-        switch (exception1)
+        switch (currentException)
         {
           case DuplicatedPackageException _:
 
@@ -132,21 +132,21 @@ namespace Sitecore.Devex.Client.Cli.Extensibility.Subcommands
           {
             // Messages already shown are skipped, so repeated failures such as parallel request
             // errors print once.
-            LogErrorMessageOnce(logger, seen, exception1);
+            LogErrorMessageOnce(logger, seen, currentException);
             break;
           }
 
           case OperationCanceledException _:
           {
             logger.LogConsole(LogLevel.Warning, "Execution was cancelled. This occurs when the task is killed or requests timeout.");
-            logger.LogConsoleVerbose(exception1.Message + Environment.NewLine + exception1.StackTrace, ConsoleColor.DarkGray);
+            logger.LogConsoleVerbose(currentException.Message + Environment.NewLine + currentException.StackTrace, ConsoleColor.DarkGray);
 
             break;
           }
 
           case HttpRequestException _:
           {
-            LogErrorMessageOnce(logger, seen, exception1);
+            LogErrorMessageOnce(logger, seen, currentException);
             break;
           }
 
@@ -186,18 +186,18 @@ namespace Sitecore.Devex.Client.Cli.Extensibility.Subcommands
 
     private static void LogInnerExceptionMessages(Exception exception, ILogger logger)
     {
-      var outerException = exception;
+      var innerException = exception;
       var level = 1;
-      while (outerException.InnerException != null)
+      while (innerException.InnerException != null)
       {
-        outerException = outerException.InnerException;
+        innerException = innerException.InnerException;
         // The depth is shown as repeated '>' marks: the first inner exception gets ">", the next
         // ">>".
-        logger.LogConsoleVerbose(new string('>', level) + " [" + outerException.GetType().Name + "] " + outerException.Message);
+        logger.LogConsoleVerbose(new string('>', level) + " [" + innerException.GetType().Name + "] " + innerException.Message);
 
-        if (outerException.StackTrace != null)
+        if (innerException.StackTrace != null)
         {
-          logger.LogTrace(outerException.StackTrace);
+          logger.LogTrace(innerException.StackTrace);
         }
 
         level++;
