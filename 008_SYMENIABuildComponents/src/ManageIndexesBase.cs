@@ -25,14 +25,13 @@ namespace SYMENIA.BuildComponents
             // empty Indexes gives an empty list rather than null.
             var indexes = new List<string>((Indexes?.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries) ?? Array.Empty<string>()));
 
-            var indexSchemaArgs = new IndexSchemaArgs
+            return new IndexSchemaArgs
             {
                 Config = sicRootPath,
                 EnvironmentName = Environment,
                 Indexes = indexes,
                 Verbose = Verbose
             };
-            return indexSchemaArgs;
         }
     }
 }

@@ -25,7 +25,7 @@ namespace SYMENIA.BuildComponents
 
         public override bool Execute()
         {
-            PublishTask publishTasks = null;
+            PublishTask publishTask = null;
 
             // Both lists split on ';' with empties dropped; null or blank input gives an empty
             // list, which the path check below relies on.
@@ -39,7 +39,7 @@ namespace SYMENIA.BuildComponents
                     {
                         // Resolved in the setup callback so the execute callback finds it
                         // assigned.
-                        publishTasks = Services.Container.GetRequiredService<PublishTask>();
+                        publishTask = Services.Container.GetRequiredService<PublishTask>();
                     },
                     async (sicRootPath, cancellationToken) =>
                     {
@@ -52,7 +52,7 @@ namespace SYMENIA.BuildComponents
                             {
                                 // Paths are published one after another; a failure on one path
                                 // throws out of the loop, so later paths are not published.
-                                await publishTasks
+                                await publishTask
                                         .Execute(new PublishTaskOptions
                                         {
                                             Config = sicRootPath,
@@ -68,7 +68,7 @@ namespace SYMENIA.BuildComponents
                         }
                         else
                         {
-                            await publishTasks
+                            await publishTask
                                 .Execute(new PublishTaskOptions
                                 {
                                     Config = sicRootPath,

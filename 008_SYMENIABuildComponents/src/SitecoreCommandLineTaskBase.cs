@@ -158,8 +158,8 @@ namespace SYMENIA.BuildComponents
 
             // Tells the shared logger to write to this task's log before any client task is
             // resolved, since loggers come from the same factory.
-            var msBuildLogger = Services.Container.GetService<ILoggerFactory>() as BuildTaskLoggerFactory;
-            var buildTaskLogger = msBuildLogger.SetTaskLoggingHelper(Log);
+            var buildTaskLoggerFactory = Services.Container.GetService<ILoggerFactory>() as BuildTaskLoggerFactory;
+            var buildTaskLogger = buildTaskLoggerFactory.SetTaskLoggingHelper(Log);
 
             allocateClientTask.Invoke();
 

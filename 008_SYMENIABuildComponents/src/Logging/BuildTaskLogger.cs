@@ -29,7 +29,7 @@ namespace SYMENIA.BuildComponents.Logging
         /// <summary>
         /// Matches a line such as "  in C:\x.yml(≈12:4)" and captures the file, line and column.
         /// </summary>
-        private Regex _fileTelemetryMatch = new Regex(@"^  in (.*)\(≈(\d*):(\d*)\)$", RegexOptions.Compiled | RegexOptions.CultureInvariant);
+        private Regex _filePositionPattern = new Regex(@"^  in (.*)\(≈(\d*):(\d*)\)$", RegexOptions.Compiled | RegexOptions.CultureInvariant);
 
         private AutoResetEvent _newJournalEntry = new AutoResetEvent(false);
         private object _journalQueueLock = new object();
@@ -136,7 +136,7 @@ namespace SYMENIA.BuildComponents.Logging
                     line = reader.ReadLine();
                     if (!string.IsNullOrEmpty(line))
                     {
-                        var match = _fileTelemetryMatch.Match(line);
+                        var match = _filePositionPattern.Match(line);
                         if (match.Success)
                         {
                             fileName = match.Groups[1].Value;
