@@ -65,7 +65,7 @@ namespace Sitecore.DevEx.Serialization.Client.Configuration
     {
       List<SerializationModuleConfiguration> dependencies = new List<SerializationModuleConfiguration>();
       // Tracks references that matched nothing; like the matching, it ignores case.
-      HashSet<string> previousReferences = new HashSet<string>(moduleConfiguration.References, StringComparer.OrdinalIgnoreCase);
+      HashSet<string> unmatchedReferences = new HashSet<string>(moduleConfiguration.References, StringComparer.OrdinalIgnoreCase);
 
       foreach (SerializationModuleConfiguration dependency in allModuleConfigurations)
       {
@@ -79,7 +79,7 @@ namespace Sitecore.DevEx.Serialization.Client.Configuration
             {
               dependencies.Add(dependency);
             }
-            previousReferences.Remove(reference);
+            unmatchedReferences.Remove(reference);
           }
         }
       }
@@ -87,9 +87,9 @@ namespace Sitecore.DevEx.Serialization.Client.Configuration
       // Overwrites References on the shared configuration object with the matched namespaces.
       // Unmatched patterns are dropped, and a second pass sees only concrete names.
       moduleConfiguration.References = [.. dependencies.Select(dep => dep.Namespace)];
-      if(previousReferences.Count > 0)
+      if(unmatchedReferences.Count > 0)
       {
-        _logger.LogWarning("[" + moduleConfiguration.Namespace + "]: References expression(s) " + string.Join(", ", previousReferences) + " did not match any modules part of this operation.");
+        _logger.LogWarning("[" + moduleConfiguration.Namespace + "]: References expression(s) " + string.Join(", ", unmatchedReferences) + " did not match any modules part of this operation.");
       }
 
       return new ConfigItem(moduleConfiguration, dependencies);

@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
+using Sitecore.DevEx.Configuration.Models;
 using Sitecore.DevEx.Serialization.Client.Datasources.Filesystem.Configuration;
 using Sitecore.DevEx.Serialization.Models;
 
@@ -56,7 +57,7 @@ namespace Sitecore.DevEx.Serialization.Client.Datasources.Filesystem
 
       relative = string.Join("/", relative.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)
         .Select(segment => new string(segment.Select(c => _invalidCharacters.Contains(c) ? '_' : c).ToArray())));
-      int max = subtree.MaxRelativePathLength > 0 ? subtree.MaxRelativePathLength : 120;
+      int max = subtree.MaxRelativePathLength > 0 ? subtree.MaxRelativePathLength : SerializationRootConfiguration.MaxRelativeItemPathLengthDefault;
       if (relative.Length > max)
       {
         using (var sha = SHA1.Create())

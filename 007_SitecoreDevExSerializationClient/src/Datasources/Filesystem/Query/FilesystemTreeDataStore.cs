@@ -76,21 +76,21 @@ namespace Sitecore.DevEx.Serialization.Client.Datasources.Filesystem.Query
       var spec = (FilesystemTreeSpec)subtree;
       var written = await WriteFile(item, spec, existing as IFilesystemItemData).ConfigureAwait(false);
       var moved = existing != null && existing.Path != item.Path;
-      List<IFilesystemItemData> descendants;
+      List<IFilesystemItemData> children;
       lock (_items)
       {
         var items = _items.TryGetValue(subtree, out var list) ? list : _items[subtree] = new List<IFilesystemItemData>();
-        descendants = moved ? items.Where(i => TreeSpec.Depth(existing.Path, i.Path) == 1).ToList() : new List<IFilesystemItemData>();
+        children = moved ? items.Where(i => TreeSpec.Depth(existing.Path, i.Path) == 1).ToList() : new List<IFilesystemItemData>();
         items.RemoveAll(i => i.Id == item.Id);
         items.Add(written);
       }
 
       // The files of a moved or renamed item's children follow it, and theirs follow them.
-      foreach (var descendant in descendants)
+      foreach (var child in children)
       {
-        var copy = ItemData.CopyOf<ItemData>(descendant);
-        copy.Path = ItemPath.FromPathString(item.Path.ToPathString() + descendant.Path.ToPathString().Substring(existing.Path.ToPathString().Length));
-        await WriteItem(copy, descendant, subtree, cancellationToken).ConfigureAwait(false);
+        var copy = ItemData.CopyOf<ItemData>(child);
+        copy.Path = ItemPath.FromPathString(item.Path.ToPathString() + child.Path.ToPathString().Substring(existing.Path.ToPathString().Length));
+        await WriteItem(copy, child, subtree, cancellationToken).ConfigureAwait(false);
       }
 
       if (existing is IFilesystemItemData old && moved)
