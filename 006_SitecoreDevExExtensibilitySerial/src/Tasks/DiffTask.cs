@@ -113,15 +113,15 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
             }
 
             // Create filter
-            var moduleConfiguration = await _serializationConfigurationManager
+            var moduleConfigurations = await _serializationConfigurationManager
                 .ReadSerializationConfiguration(rootConfiguration, new ModuleGlobResolver(_loggerFactory.CreateLogger<ModuleGlobResolver>(), _externalPackageResolver));
 
             // The filter applies the modules' field rules, so fields the configuration excludes
             // are not reported as differences.
-            var filter = new ConfigurationFieldFilter(moduleConfiguration, rootConfiguration.Serialization);
+            var filter = new ConfigurationFieldFilter(moduleConfigurations, rootConfiguration.Serialization);
 
             // manual tree operation
-            var operations = new TreeSyncOperationCollection(new[]
+            return new TreeSyncOperationCollection(new[]
             {
                 _treeSyncOperationFactory.CreateBetweenSitecoreInstances(
                     endpoints.Source,
@@ -137,8 +137,6 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
                     fieldFilter: filter
                 )
             });
-
-            return operations;
         }
 
         /// <summary>

@@ -54,12 +54,12 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
       // physical path it gives can come from a rule other than the one that matched.
       var pathProvider = new FilesystemPathProvider(configs
           .SelectMany(module => module.Items.Includes)
-          .Where(module => module.Database.Equals(options.Database, StringComparison.OrdinalIgnoreCase))
+          .Where(treeSpec => treeSpec.Database.Equals(options.Database, StringComparison.OrdinalIgnoreCase))
         , _loggerFactory);
 
       // Rules for the requested database that did not include the path, each kept with its
       // buffered log, so their reasons can be shown once no rule is found to include it.
-      var matchingTreeSpecs = new List<(SerializationModuleConfiguration, TreeSpec, BufferingLogger)>();
+      var nonMatchingTreeSpecs = new List<(SerializationModuleConfiguration, TreeSpec, BufferingLogger)>();
 
       foreach (var config in configs)
       {
@@ -107,14 +107,14 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
 
             // Only rules for the requested database are kept; rules for other databases are
             // dropped without comment.
-            matchingTreeSpecs.Add((config, treeSpec, bufferingLogger));
+            nonMatchingTreeSpecs.Add((config, treeSpec, bufferingLogger));
           }
         }
       }
 
       // Replays each non-matching rule's buffered messages under its module namespace and rule
       // path, so the output shows why each rule did not apply.
-      foreach (var (config, treeSpec, logger) in matchingTreeSpecs)
+      foreach (var (config, treeSpec, logger) in nonMatchingTreeSpecs)
         using (_logger.BeginScope(config.Namespace))
         using (_logger.BeginScope(treeSpec.Path.ToPathString()))
           logger.Flush();

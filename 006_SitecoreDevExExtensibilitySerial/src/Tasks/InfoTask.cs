@@ -51,21 +51,20 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
       options.Validate();
 
       var rootConfig = await this._rootConfigurationManager.ResolveRootConfiguration(options.Config);
-      var moduleConfiguration = await this._serializationConfigurationManager.ReadSerializationConfiguration(
+      var moduleConfigurations = await this._serializationConfigurationManager.ReadSerializationConfiguration(
         rootConfig,
         new ModuleGlobResolver(this._loggerFactory.CreateLogger<ModuleGlobResolver>(), this._externalPackageResolver),
         options.Include,
         options.Exclude
         );
 
-      // 120 is treated as the default limit. It is printed only when a different value is
-      // configured or Trace logging is on.
-      if (rootConfig.Serialization.DefaultMaxRelativeItemPathLength != 120 || this._logger.IsEnabled(LogLevel.Trace))
+      // The limit is printed only when it differs from the default or Trace logging is on.
+      if (rootConfig.Serialization.DefaultMaxRelativeItemPathLength != SerializationRootConfiguration.MaxRelativeItemPathLengthDefault || this._logger.IsEnabled(LogLevel.Trace))
       {
         this._logger.LogConsoleInformation($"Maximum subtree-relative item path allowed: {rootConfig.Serialization.DefaultMaxRelativeItemPathLength}");
       }
 
-      this.PrintModuleConfiguration(rootConfig, moduleConfiguration);
+      this.PrintModuleConfiguration(rootConfig, moduleConfigurations);
 
       // The root-level excluded fields are listed after all the modules. They are skipped entirely
       // when there are none.
@@ -216,9 +215,9 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
             this._logger.LogConsoleVerbose($"        {rule.Path}: {rule.AllowedPushOperations}", ConsoleColor.DarkCyan);
           }
 
-          if ((rule is FilesystemTreeSpecRule fsRule) && !string.IsNullOrWhiteSpace(fsRule.Alias))
+          if (!string.IsNullOrWhiteSpace(rule.Alias))
           {
-            this._logger.LogConsoleVerbose($"        {rule.Path}: aliased to {fsRule.Alias}", ConsoleColor.DarkCyan);
+            this._logger.LogConsoleVerbose($"        {rule.Path}: aliased to {rule.Alias}", ConsoleColor.DarkCyan);
           }
         }
       }
@@ -269,9 +268,9 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
         this._logger.LogConsoleVerbose("  Roles:", ConsoleColor.Gray);
         foreach (var role in roles)
         {
-          var message = "    ";
-          this._logger.LogConsoleVerbose(message + "domain :" + role.Domain, ConsoleColor.Cyan);
-          this._logger.LogConsoleVerbose(message + "pattern:" + role.Pattern, ConsoleColor.Cyan);
+          var indent = "    ";
+          this._logger.LogConsoleVerbose(indent + "domain :" + role.Domain, ConsoleColor.Cyan);
+          this._logger.LogConsoleVerbose(indent + "pattern:" + role.Pattern, ConsoleColor.Cyan);
           this._logger.LogConsoleInformation(string.Empty);
         }
       }

@@ -97,7 +97,7 @@ using Sitecore.DevEx.Telemetry.Client.Abstractions;
         // total.
         foreach (var treeSyncOperation in treeSyncOperations)
         {
-          var processedNodesCount = await treeSyncOperationExecutor.ExecuteTreeSyncOperation(
+          var operationResult = await treeSyncOperationExecutor.ExecuteTreeSyncOperation(
                  treeSyncOperation,
                  false,
                  false,
@@ -105,7 +105,7 @@ using Sitecore.DevEx.Telemetry.Client.Abstractions;
                  SyncDirection.PushToPackage,
                  options.CancellationToken).ConfigureAwait(false);
 
-          nodesProcessed += processedNodesCount.Item1;
+          nodesProcessed += operationResult.Item1;
         }
 
         var syncedRoleCount = await this._rolesService.SyncRolesWithItemPackageAsync(

@@ -166,9 +166,7 @@ namespace Sitecore.DevEx.Extensibility.Serialization.Tasks
                 _logger.LogConsoleVerbose($"> {stopwatch.ElapsedMilliseconds / (double)Math.Max(1, nodeCount):F1}ms/node overall", ConsoleColor.Gray);
                 _logger.LogConsoleVerbose($"> {stopwatch.ElapsedMilliseconds / (double)Math.Max(1, commandCount):F1}ms/command overall", ConsoleColor.Gray);
 
-                var operationResults = (nodeCount, commandCount, processedItemsIds);
-
-                return operationResults;
+                return (nodeCount, commandCount, processedItemsIds);
             }
         }
 
