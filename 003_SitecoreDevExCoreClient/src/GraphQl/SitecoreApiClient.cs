@@ -66,8 +66,7 @@ namespace Sitecore.DevEx.Core.Client.GraphQl
       GraphQLResponse response = await RunQuery(servicePath, request, cancellationToken: cancellationToken).ConfigureAwait(false);
       try
       {
-        // The "as" cast returns null rather than throwing when the converted object is not a T.
-        return _serializer.ConvertToObject<T>(responseDataTokenToSelect, response.Data) as T;
+        return _serializer.ConvertToObject<T>(responseDataTokenToSelect, response.Data);
       }
       catch (Exception ex)
       {
