@@ -161,7 +161,7 @@ namespace SYMENIA.VSIX.EditorSupport
                         {
                             // The value we need to give to SetSite using native single inheritance and COM vtables is a pointer to the IOleServiceProvider interface
                             Microsoft.VisualStudio.OLE.Interop.IServiceProvider site = (Microsoft.VisualStudio.OLE.Interop.IServiceProvider)this._serviceProvider.GetService(typeof(Microsoft.VisualStudio.OLE.Interop.IServiceProvider));
-                            objectWithSite.SetSite((object)site);
+                            objectWithSite.SetSite(site);
                         }
                     }
                 }

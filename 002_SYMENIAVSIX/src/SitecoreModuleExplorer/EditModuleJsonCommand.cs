@@ -19,7 +19,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
         /// <summary>
         /// Command ID.
         /// </summary>
-        public const int CommandId = 512;
+        public const int CommandId = VSIXPackageIds.cmdidEditModuleJsonFile;
 
         /// <summary>
         /// Command menu group (command set GUID).
@@ -93,8 +93,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
             // thread.
             ThreadHelper.JoinableTaskFactory.Run(async () =>
             {
-                var viewModel = await sicCache.GetModuleByFilenameAsync(selectedFilePath).ConfigureAwait(false);
-                moduleViewModel = viewModel;
+                moduleViewModel = await sicCache.GetModuleByFilenameAsync(selectedFilePath).ConfigureAwait(false);
             });
             // The file belongs to no module of the configuration.
             if (moduleViewModel == null)

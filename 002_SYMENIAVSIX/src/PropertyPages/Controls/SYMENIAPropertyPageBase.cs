@@ -36,9 +36,7 @@ namespace SYMENIA.VSIX.PropertyPages.Controls
             return ThreadHelper.JoinableTaskFactory.Run(async () =>
             {
                 var service = SVSVSIXPackage.Container.GetRequiredService<Contracts.ISVSService>();
-                var configurationLoaded = await service.GetConfigurationAsync(false).ConfigureAwait(true);
-
-                return configurationLoaded;
+                return await service.GetConfigurationAsync(false).ConfigureAwait(true);
             });
         }
 

@@ -18,7 +18,7 @@ internal class AddIncludeMenuCommand : BaseMenuCommandHandler<ModuleExplorerModu
 
     protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
-    protected override int CmdId => 0x10c;
+    protected override int CmdId => VSIXPackageIds.cmdidAddInclude;
 
     /// <summary>
     /// The selected module is both the command's owner and its parameter.

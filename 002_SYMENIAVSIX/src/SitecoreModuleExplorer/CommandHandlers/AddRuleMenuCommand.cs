@@ -17,7 +17,7 @@ internal class AddRuleMenuCommand : BaseMenuCommandHandler<object>
 
     protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
-    protected override int CmdId => 0x10e;
+    protected override int CmdId => VSIXPackageIds.cmdidAddRule;
 
     protected override void DoMenuCommand(object sender, EventArgs args)
     {

@@ -137,8 +137,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
             // If "modules" is missing or not an array, moduleGlobs is null and this loop throws.
             foreach (var item in moduleGlobs)
             {
-                var value = (string)item;
-                ModuleGlobs.Add(value);
+                ModuleGlobs.Add((string)item);
             }
 
             var pluginsValues = fullyParsedObject["plugins"] as JArray;

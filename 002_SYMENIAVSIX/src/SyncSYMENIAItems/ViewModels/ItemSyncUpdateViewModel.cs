@@ -73,19 +73,19 @@ namespace SYMENIA.VSIX.SyncSYMENIAItems.ViewModels
         switch (itemCommand)
         {
           case UpdateFieldCommand updateFieldCommand:
-            commandToAdd = AutoPropertyProxy.Allocate<UpdateFieldCommandViewModel>(itemCommand as UpdateFieldCommand);
+            commandToAdd = AutoPropertyProxy.Allocate<UpdateFieldCommandViewModel>(updateFieldCommand);
             break;
           case AddVersionCommand addVersionCommand:
-            commandToAdd = AutoPropertyProxy.Allocate<AddVersionCommandViewModel>(itemCommand as AddVersionCommand);
+            commandToAdd = AutoPropertyProxy.Allocate<AddVersionCommandViewModel>(addVersionCommand);
             break;
           case RemoveVersionCommand removeVersionCommand:
-            commandToAdd = AutoPropertyProxy.Allocate<RemoveVersionCommandViewModel>(itemCommand as RemoveVersionCommand);
+            commandToAdd = AutoPropertyProxy.Allocate<RemoveVersionCommandViewModel>(removeVersionCommand);
             break;
           case ResetFieldCommand resetFieldCommand:
-            commandToAdd = AutoPropertyProxy.Allocate<ResetFieldCommandViewModel>(itemCommand as ResetFieldCommand);
+            commandToAdd = AutoPropertyProxy.Allocate<ResetFieldCommandViewModel>(resetFieldCommand);
             break;
           case ChangeTemplateCommand changeTemplateCommand:
-            commandToAdd = AutoPropertyProxy.Allocate<ChangeTemplateCommandViewModel>(itemCommand as ChangeTemplateCommand);
+            commandToAdd = AutoPropertyProxy.Allocate<ChangeTemplateCommandViewModel>(changeTemplateCommand);
             break;
         }
 

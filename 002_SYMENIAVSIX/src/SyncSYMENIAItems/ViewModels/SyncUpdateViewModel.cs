@@ -32,7 +32,7 @@ namespace SYMENIA.VSIX.SyncSYMENIAItems.ViewModels
         /// Chains through the command constructor so UpdatedItemCommands is never null, even
         /// without a command.
         /// </summary>
-        public SyncUpdateViewModel() : this((UpdateCommand)null) { }
+        public SyncUpdateViewModel() : this(null) { }
 
         public SyncUpdateViewModel(UpdateCommand updateCommand) : base(updateCommand)
         {
@@ -64,23 +64,23 @@ namespace SYMENIA.VSIX.SyncSYMENIAItems.ViewModels
                 IItemCommandViewModel model = null;
                 if (cmd is UpdateFieldCommand)
                 {
-                    model = AutoPropertyProxy.Allocate<UpdateFieldCommandViewModel>(new object[] { cmd as UpdateFieldCommand });
+                    model = AutoPropertyProxy.Allocate<UpdateFieldCommandViewModel>(new object[] { cmd });
                 }
                 else if (cmd is AddVersionCommand)
                 {
-                    model = AutoPropertyProxy.Allocate<AddVersionCommandViewModel>(new object[] { cmd as AddVersionCommand });
+                    model = AutoPropertyProxy.Allocate<AddVersionCommandViewModel>(new object[] { cmd });
                 }
                 else if (cmd is RemoveVersionCommand)
                 {
-                    model = AutoPropertyProxy.Allocate<RemoveVersionCommandViewModel>(new object[] { cmd as RemoveVersionCommand });
+                    model = AutoPropertyProxy.Allocate<RemoveVersionCommandViewModel>(new object[] { cmd });
                 }
                 else if (cmd is ResetFieldCommand)
                 {
-                    model = AutoPropertyProxy.Allocate<ResetFieldCommandViewModel>(new object[] { cmd as ResetFieldCommand });
+                    model = AutoPropertyProxy.Allocate<ResetFieldCommandViewModel>(new object[] { cmd });
                 }
                 else if (cmd is ChangeTemplateCommand)
                 {
-                    model = AutoPropertyProxy.Allocate<ChangeTemplateCommandViewModel>(new object[] { cmd as ChangeTemplateCommand });
+                    model = AutoPropertyProxy.Allocate<ChangeTemplateCommandViewModel>(new object[] { cmd });
                 }
 
                 if (model != null)

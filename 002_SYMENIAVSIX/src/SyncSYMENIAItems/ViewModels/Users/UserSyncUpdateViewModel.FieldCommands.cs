@@ -126,7 +126,7 @@ public abstract partial class UserSyncUpdateViewModel : UserSyncOperationBase
             UpdatedFieldCommands.Add(new UserFieldCommand
             {
                 FieldName = deletedProp.Name,
-                OldValue = deletedProp.Content?.ToString()
+                OldValue = deletedProp.Content
             });
         }
 
@@ -140,14 +140,14 @@ public abstract partial class UserSyncUpdateViewModel : UserSyncOperationBase
 
             if (existedProp != null)
             {
-                existedProp.NewValue = addedProp.Content?.ToString();
+                existedProp.NewValue = addedProp.Content;
             }
             else
             {
                 UpdatedFieldCommands.Add(new UserFieldCommand
                 {
                     FieldName = addedProp.Name,
-                    NewValue = addedProp.Content?.ToString()
+                    NewValue = addedProp.Content
                 });
             }
         }
