@@ -146,8 +146,8 @@ namespace SYMENIA.VSIX.Authentication
         {
 
             // The CLI runs in the configuration root so it finds sitecore.json there.
-            var config = SVSVSIXPackage.Container.GetService<ISVSService>();
-            var currentSettings = new ProcessStartInfo()
+            var service = SVSVSIXPackage.Container.GetService<ISVSService>();
+            var startInfo = new ProcessStartInfo()
             {
                 Arguments = args,
                 CreateNoWindow = true,
@@ -157,11 +157,11 @@ namespace SYMENIA.VSIX.Authentication
                 RedirectStandardError = true,
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
-                WorkingDirectory = config.SitecoreConfigurationRootPath,
+                WorkingDirectory = service.SitecoreConfigurationRootPath,
                 UseShellExecute = false
             };
 
-            using (var process = new Process() { StartInfo = currentSettings })
+            using (var process = new Process() { StartInfo = startInfo })
             {
                 try
                 {
@@ -187,14 +187,14 @@ namespace SYMENIA.VSIX.Authentication
                     process.BeginErrorReadLine();
                     process.BeginOutputReadLine();
 
-                    var timeout = DateTime.Now;
+                    var startTime = DateTime.Now;
                     // Polls every 100 ms and kills the process after about 15 seconds, so an
                     // interactive login waiting for input does not hang.
                     while (!process.HasExited)
                     {
                         Thread.Sleep(100);
 
-                        if (DateTime.Now.Subtract(timeout).TotalSeconds > 15)
+                        if (DateTime.Now.Subtract(startTime).TotalSeconds > 15)
                         {
                             process.Kill();
                         }

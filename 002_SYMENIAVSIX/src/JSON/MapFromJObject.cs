@@ -198,12 +198,12 @@ namespace SYMENIA.VSIX.JSON
                     // For instance, if you have an administrative tab open that is looking at that array, that UI Tab will be destroyed when you reload any
                     // external file (module or master file)
 
-                    for (int ii = 0; ii != jarray.Count; ii++)
+                    for (int index = 0; index != jarray.Count; index++)
                     {
-                        var jaro = jarray[ii] as JObject;
+                        var elementObject = jarray[index] as JObject;
                         // Non-object array entries are skipped but still use up an index, so
                         // ObjectOrder can have gaps.
-                        if (jaro is not null)
+                        if (elementObject is not null)
                         {
                             var found = false;
 
@@ -211,10 +211,10 @@ namespace SYMENIA.VSIX.JSON
                             // matches are not checked.
                             foreach (var item in mappableObjectArray.OfType<ISVSConfigMapper<JObject>>())
                             {
-                                if (item.IsObjectFor(jaro))
+                                if (item.IsObjectFor(elementObject))
                                 {
                                     objectsToFree.Remove(item);
-                                    item.MapSICConfigObject(jaro);
+                                    item.MapSICConfigObject(elementObject);
 
                                     if (item is IOrderedObject orderedObject)
                                     {
@@ -223,7 +223,7 @@ namespace SYMENIA.VSIX.JSON
                                         requiresSorting = true;
                                         // The order is the element's index in the JSON array, for
                                         // example the third element gets 2.
-                                        orderedObject.ObjectOrder = ii;
+                                        orderedObject.ObjectOrder = index;
                                     }
 
                                     found = true;
@@ -234,12 +234,12 @@ namespace SYMENIA.VSIX.JSON
                             if (!found)
                             {
                                 var newObject = allocate();
-                                newObject.MapSICConfigObject(jaro);
+                                newObject.MapSICConfigObject(elementObject);
 
                                 if (newObject is IOrderedObject orderedObject)
                                 {
                                     requiresSorting = true;
-                                    orderedObject.ObjectOrder = ii;
+                                    orderedObject.ObjectOrder = index;
                                 }
 
                                 mappableObjectArray.Add(newObject);

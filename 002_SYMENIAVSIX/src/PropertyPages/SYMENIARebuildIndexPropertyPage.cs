@@ -19,7 +19,7 @@ namespace SYMENIA.VSIX.PropertyPages
         /// <summary>
         /// Backs EnableIndexManagement; persisted under the "RebuildIndex" project property.
         /// </summary>
-        private bool _populateSchema;
+        private bool _rebuildIndex;
         private string _environmentName;
         private bool _verboseOutput;
         /// <summary>
@@ -48,13 +48,13 @@ namespace SYMENIA.VSIX.PropertyPages
         public override bool EnableIndexManagement
         {
             get
-            { return _populateSchema; }
+            { return _rebuildIndex; }
             set
             {
                 // Every setter marks the page dirty so Visual Studio enables Apply; the UI-thread
                 // check guards the shell calls that follows.
                 ThreadHelper.ThrowIfNotOnUIThread();
-                _populateSchema = value;
+                _rebuildIndex = value;
                 IsDirty = true;
             }
         }
@@ -122,7 +122,7 @@ namespace SYMENIA.VSIX.PropertyPages
 
             // Write changed property values to project file
             SetConfigProperty("RebuildIndex", _PersistStorageType.PST_PROJECT_FILE,
-                _populateSchema.ToString(System.Threading.Thread.CurrentThread.CurrentCulture));
+                _rebuildIndex.ToString(System.Threading.Thread.CurrentThread.CurrentCulture));
             // A null environment name is written as is; BindProperties turns a missing value back
             // into an empty string.
             SetConfigProperty("RebuildIndexEnvironment", _PersistStorageType.PST_PROJECT_FILE, _environmentName);
@@ -146,12 +146,12 @@ namespace SYMENIA.VSIX.PropertyPages
             ThreadHelper.ThrowIfNotOnUIThread();
             // Defaults apply when a property is absent: TryParse leaves false on a missing or
             // unparsable value such as "yes".
-            _populateSchema = false;
+            _rebuildIndex = false;
             _verboseOutput = false;
             _indexes = String.Empty;
 
             // Load property settings from project file
-            bool.TryParse(GetConfigProperty("RebuildIndex", _PersistStorageType.PST_PROJECT_FILE), out _populateSchema);
+            bool.TryParse(GetConfigProperty("RebuildIndex", _PersistStorageType.PST_PROJECT_FILE), out _rebuildIndex);
             bool.TryParse(GetConfigProperty("RebuildIndexVerbose", _PersistStorageType.PST_PROJECT_FILE), out _verboseOutput);
             _environmentName = GetConfigProperty("RebuildIndexEnvironment", _PersistStorageType.PST_PROJECT_FILE) ?? string.Empty;
             // Unlike the environment name this may stay null, which the control reads as "all

@@ -268,12 +268,12 @@ namespace SYMENIA.VSIX.Services
             if (options.Direction == SyncDirection.Push)
             {
                 var environment = GetEnvironmentByName(rootConfiguration, options.EnvironmentName);
-                var userDataStore = new UserDataSourceFactory(_loggerFactory, _apiClientFactory, environment, new UserSerializationFormatterFactory());
-                var dataStore = userDataStore.CreateUserDataStore();
+                var userDataSourceFactory = new UserDataSourceFactory(_loggerFactory, _apiClientFactory, environment, new UserSerializationFormatterFactory());
+                var dataStore = userDataSourceFactory.CreateUserDataStore();
 
-                foreach (var roleSyncGroup in userSyncGroups)
+                foreach (var userSyncGroup in userSyncGroups)
                 {
-                    foreach (var (user, operation, updatedUser) in roleSyncGroup.Select(r => (r.UserData, r.Operation, r.UpdatedUserData)))
+                    foreach (var (user, operation, updatedUser) in userSyncGroup.Select(r => (r.UserData, r.Operation, r.UpdatedUserData)))
                     {
                         // Each user is synced under a predicate covering only that user's name.
                         var predicate = new SingleUserPredicate(user.UserName);
@@ -302,14 +302,14 @@ namespace SYMENIA.VSIX.Services
             }
             else
             {
-                foreach (var roleSyncGroup in userSyncGroups)
+                foreach (var userSyncGroup in userSyncGroups)
                 {
                     // User files go under the module folder, the default serialization path and
                     // "_users".
-                    var primaryFolder = Path.GetDirectoryName(roleSyncGroup.Key.ModuleConfiguration.SourceIdentifier);
+                    var primaryFolder = Path.GetDirectoryName(userSyncGroup.Key.ModuleConfiguration.SourceIdentifier);
                     var usersRootFolder = GetUsersFolderPath(rootConfiguration, primaryFolder);
 
-                    foreach (var (user, operation, updatedUser) in roleSyncGroup.Select(u => (u.UserData, u.Operation, u.UpdatedUserData)))
+                    foreach (var (user, operation, updatedUser) in userSyncGroup.Select(u => (u.UserData, u.Operation, u.UpdatedUserData)))
                     {
                         var path = GetPathForUser(usersRootFolder, user);
                         var folder = Path.GetDirectoryName(path);

@@ -359,7 +359,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
                             {
                                 foreach (ModuleExplorerItemViewModel item in serItemsCache.Items)
                                 {
-                                    this.CloseChangedItem(folderPath, item);
+                                    this.RefreshChangedItem(folderPath, item);
                                 }
                             }
                         });
@@ -375,7 +375,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
             return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(module.PhysicalPath), module.SerializationPath ?? sicConfig.RootConfiguration.Serialization.DefaultModuleRelativeSerializationPath);
         }
 
-        private void CloseChangedItem(string folderPath, ModuleExplorerItemViewModel item)
+        private void RefreshChangedItem(string folderPath, ModuleExplorerItemViewModel item)
         {
             // The comparison is to the raw folder path, so it only matches when the caller passes
             // an upper-cased path.
@@ -391,7 +391,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
                     // unrelated branches are not walked.
                     if (folderPath.StartsWith(child.FolderPath, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        this.CloseChangedItem(folderPath, child);
+                        this.RefreshChangedItem(folderPath, child);
                     }
                 }
             }
@@ -412,13 +412,13 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
 
                 // Begins with every cached path; each module still in the configuration is removed
                 // below, so what is left is modules that have gone.
-                HashSet<string> modulesInConfigButNotCache = new HashSet<string>(this._modulesByPath.Keys);
+                HashSet<string> modulesInCacheButNotConfig = new HashSet<string>(this._modulesByPath.Keys);
                 List<string> knownModulesInConfig = sicConfig.PPRootConfiguration.Modules.Select(m => m.ModuleNamespace).ToList();
 
                 foreach (VSIXModuleConfig module in sicConfig.PPRootConfiguration.Modules)
                 {
                     // if it's still in the config, remove from the list
-                    modulesInConfigButNotCache.Remove(module.ParsedFilePath.Replace('/', '\\').ToUpperInvariant());
+                    modulesInCacheButNotConfig.Remove(module.ParsedFilePath.Replace('/', '\\').ToUpperInvariant());
 
                     // make sure ViewModel exists, even if it's an orphan
                     ModuleExplorerModuleViewModel moduleViewModel = this.GetOrCreateModuleViewModel(this._modulesViewModel, module);
@@ -429,7 +429,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
                 }
 
                 // remove cache entires for modules not in current config
-                foreach (string pathToRemove in modulesInConfigButNotCache)
+                foreach (string pathToRemove in modulesInCacheButNotConfig)
                 {
                     // Keys come from the dictionary's own key set, and nothing else removes
                     // entries before this point, so the indexer finds each one.

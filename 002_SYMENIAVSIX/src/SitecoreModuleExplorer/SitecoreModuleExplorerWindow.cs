@@ -131,7 +131,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
         {
             //Create commands
             OleMenuCommandService commandService = (OleMenuCommandService)((IServiceProvider)container.GetService<SVSVSIXPackage>()).GetService<IMenuCommandService>();
-            Guid menuIDs = VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
+            Guid menuGroupGuid = VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
             this.AttachCommand<NewEnvironmentMenuCommand>(commandService, _container, _model);
             this.AttachCommand<RemoveEnvironmentMenuCommand>(commandService, _container, _model);
@@ -155,7 +155,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer
             this.AttachCommand<CommandHandlers.Users.RemoveUserMenuCommand>(commandService, _container, _model);
 
             menuCommandServiceProvider.OleMenuCommandService = commandService;
-            menuCommandServiceProvider.MenuGroupGuid = menuIDs;
+            menuCommandServiceProvider.MenuGroupGuid = menuGroupGuid;
             menuCommandServiceProvider.MenuGroupId = VSIXPackageIds.ModuleExplorerMenu;
         }
 

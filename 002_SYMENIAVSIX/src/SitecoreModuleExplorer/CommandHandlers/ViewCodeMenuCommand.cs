@@ -14,7 +14,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
 
         protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
-        protected override int CmdId => 262;
+        protected override int CmdId => VSIXPackageIds.cmdidViewCode;
 
         protected override void DoMenuCommand(object sender, EventArgs args)
         {
@@ -30,8 +30,8 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers
                 if (moduleRoot == null)
                     return;
 
-                var root = moduleRoot.BrowsableSICElements.OfType<ModuleExplorerEnvironmentsViewModel>().FirstOrDefault();
-                root?.OpenEditor.Execute(null);
+                var environmentsNode = moduleRoot.BrowsableSICElements.OfType<ModuleExplorerEnvironmentsViewModel>().FirstOrDefault();
+                environmentsNode?.OpenEditor.Execute(null);
             }
 
             if (_model.SelectedItem is ModuleExplorerModuleViewModel)

@@ -28,11 +28,10 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.Editors
 						// owning module.
 						string includeName = Path.GetFileNameWithoutExtension(pszFilename);
 						var modelProvider = SVSVSIXPackage.Container.GetService<ISVSConfigViewModelCache>();
-						string moduleDirectory = Path.GetDirectoryName(pszFilename);
+						string moduleFilePath = Path.GetDirectoryName(pszFilename);
 						// ConfigureAwait(false) may resume off the UI thread, hence the switch
 						// before DataContext.
-						ModuleExplorerModuleViewModel ownerModule = await modelProvider.GetModuleByFilenameAsync(moduleDirectory).ConfigureAwait(false);
-						OwnerModule = ownerModule;
+						OwnerModule = await modelProvider.GetModuleByFilenameAsync(moduleFilePath).ConfigureAwait(false);
 						// Model stays null when no include has this name.
 						Model = OwnerModule.Includes.Where(i => i.Name == includeName).FirstOrDefault();
 						await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();

@@ -79,11 +79,11 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.Editors
                 {
                     try
                     {
-                        string suspectedEnvironmentSetupFilePath = System.IO.Path.GetDirectoryName(pszFilename);
+                        string moduleFilePath = System.IO.Path.GetDirectoryName(pszFilename);
 
                         // ConfigureAwait(false) resumes off the UI thread; a null service from
                         // GetService ends up in the inner catch.
-                        OwnerModule = await SVSVSIXPackage.Container.GetService<Contracts.ISVSConfigViewModelCache>().GetModuleByFilenameAsync(suspectedEnvironmentSetupFilePath).ConfigureAwait(false);
+                        OwnerModule = await SVSVSIXPackage.Container.GetService<Contracts.ISVSConfigViewModelCache>().GetModuleByFilenameAsync(moduleFilePath).ConfigureAwait(false);
 
                         // The match is an exact, case-sensitive path comparison; when no role
                         // matches, Model and DataContext end up null.

@@ -32,9 +32,9 @@ public class RulesEditorPane : ModuleExplorerModulePartObjectPaneBase<RulesEdito
                     // "C:\m\A.module.json\Home.x.svsrules", the module is looked up by
                     // "C:\m\A.module.json" and name is the include name "Home.x".
                     var name = Uri.UnescapeDataString(Path.GetFileNameWithoutExtension(pszFilename));
-                    var fileName = Path.GetDirectoryName(pszFilename);
+                    var moduleFilePath = Path.GetDirectoryName(pszFilename);
                     this.OwnerModule = await SVSVSIXPackage.Container.GetService<ISVSConfigViewModelCache>()
-                        .GetModuleByFilenameAsync(fileName).ConfigureAwait(false);
+                        .GetModuleByFilenameAsync(moduleFilePath).ConfigureAwait(false);
                     // Model stays null if no include has that name or the include has no rule
                     // container.
                     this.Model = this.OwnerModule.Includes.Where(i => i.Name == name)

@@ -206,10 +206,10 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
         {
             ThreadHelper.ThrowIfNotOnUIThread();
 
-            var environmentViewModel = this.Owner.BrowsableSICElements.OfType<ModuleExplorerEnvironmentsViewModel>().FirstOrDefault();
+            var environmentsViewModel = this.Owner.BrowsableSICElements.OfType<ModuleExplorerEnvironmentsViewModel>().FirstOrDefault();
             // Removes the view model from the tree first, then drops the entry from the root
             // configuration by its stored name, then writes the whole root configuration back.
-            environmentViewModel?.Environments.Remove(this);
+            environmentsViewModel?.Environments.Remove(this);
 
             // Uses OriginalObject.Name, not EnvironmentName, so unsaved renames do not affect
             // which entry is removed.

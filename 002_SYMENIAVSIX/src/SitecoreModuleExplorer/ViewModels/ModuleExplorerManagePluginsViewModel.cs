@@ -139,10 +139,10 @@ public abstract class ModuleExplorerManagePluginsViewModel : AutoBindingObject, 
 
     private void DoUpdateOldVersions()
     {
-        foreach (var selectedVersion in SelectedPlugins)
+        foreach (var plugin in SelectedPlugins)
         {
             // Clearing the flag only marks the entries; the stored versions change on Accept.
-            selectedVersion.OldVersion = false;
+            plugin.OldVersion = false;
         }
     }
 }

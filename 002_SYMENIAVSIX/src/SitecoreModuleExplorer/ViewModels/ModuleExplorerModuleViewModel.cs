@@ -231,7 +231,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
                     .MapString("description", val => Description = val)
                     .MapString("namespace", val => ModuleNamespace = val)
                     .MapArray("references", ele => CreateOrUpdateModuleReference((string)ele))
-                    .MapObject("items", config1 => config1
+                    .MapObject("items", itemsConfig => itemsConfig
                         .MapString("path", val => SerializationPath = val)
                         .Map("includes",Includes, () =>
                             {
@@ -364,7 +364,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
                     .Map("references", References,
                         ele => ele.Checked ? new JValue(ele.ModuleName) : null
                     )
-                    .Map("items", config1 => config1
+                    .Map("items", itemsConfig => itemsConfig
                         .Map("path", SerializationPath)
                         .Map("includes", Includes)
                     )

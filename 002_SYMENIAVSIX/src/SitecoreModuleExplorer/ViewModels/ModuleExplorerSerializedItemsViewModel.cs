@@ -51,8 +51,8 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.ViewModels
                 // Only .yml files become items, while the placeholder check in
                 // InitializeClosedItemsFolder counts every file, so a folder with only other files
                 // expands to an empty list.
-                var allDirectories = Directory.GetFiles(FolderPath, "*.yml");
-                foreach (var filePath in allDirectories)
+                var itemFiles = Directory.GetFiles(FolderPath, "*.yml");
+                foreach (var filePath in itemFiles)
                 {
                     var item = AutoPropertyProxy.Allocate<ModuleExplorerItemViewModel>(o => o.Name = Path.GetFileNameWithoutExtension(filePath), filePath);
                     item.FromPackage = FromPackage;

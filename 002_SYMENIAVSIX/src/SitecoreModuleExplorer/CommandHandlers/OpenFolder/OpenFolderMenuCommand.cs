@@ -13,7 +13,7 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers.OpenFolder
 
         protected override Guid MenuGuid => VSIXPackageIds.guidSitecoreModuleExplorerShortcutMenuCmdSet;
 
-        protected override int CmdId => 261;
+        protected override int CmdId => VSIXPackageIds.cmdidOpenFolder;
 
         public OpenFolderMenuCommand(IDirectoryPathService directoryPathService, IServiceProvider container, IVSIXService vsixService) : base(container, vsixService)
         {
@@ -50,14 +50,14 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers.OpenFolder
                     return _directoryPathService.GetDirectoryName(includeDefinition.PhysicalPath);
                 case ModuleExplorerRootViewModel root:
                     return _directoryPathService.GetDirectoryName(root.PhysicalPath);
-                case ModuleExplorerItemViewModel rootItem:
-                    return rootItem.FolderPath;
+                case ModuleExplorerItemViewModel item:
+                    return item.FolderPath;
                 case ModuleExplorerSerializedItemsViewModel serializedItems:
                     return serializedItems.FolderPath;
-                case ModuleExplorerRoleContainerViewModel _roleContainer:
-                    return _roleContainer.RoleFolderPath;
-                case ModuleExplorerRolePredicateViewModel _roleContainer:
-                    return _roleContainer.RoleFolderPath;
+                case ModuleExplorerRoleContainerViewModel roleContainer:
+                    return roleContainer.RoleFolderPath;
+                case ModuleExplorerRolePredicateViewModel rolePredicate:
+                    return rolePredicate.RoleFolderPath;
                 case ModuleExplorerUserPredicateViewModel user:
                     return user.UserFolderPath;
                 case ModuleExplorerRoleViewModel role:

@@ -23,25 +23,23 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.CommandHandlers.Users
             // Must run on the UI thread because it shows a modal message box.
             ThreadHelper.ThrowIfNotOnUIThread(nameof(DoMenuCommand));
 
-            var selectedModule = _model.SelectedItem as ModuleExplorerUserPredicateViewModel;
+            var selectedUser = _model.SelectedItem as ModuleExplorerUserPredicateViewModel;
 
-            if (selectedModule == null)
+            if (selectedUser == null)
                 return;
 
             // The entry is shown as "Domain\Pattern", the same form as in the module file.
-            var attachResult = _vsixService
-                .YesNoQuestionMessageBox(Resources.AreYouSureYouWantToDelete, new[] { $"{selectedModule.Domain}\\{selectedModule.Pattern}" });
+            var dialogResult = _vsixService
+                .YesNoQuestionMessageBox(Resources.AreYouSureYouWantToDelete, new[] { $"{selectedUser.Domain}\\{selectedUser.Pattern}" });
 
             // Any answer other than Yes, including closing the box, leaves the module unchanged.
-            if(attachResult != VSConstants.MessageBoxResult.IDYES)
+            if(dialogResult != VSConstants.MessageBoxResult.IDYES)
                 return;
 
             // Remove before saving, so the saved module no longer holds the entry.
-            selectedModule.OwnerModule.RemoveUser.Execute(_model.SelectedItem);
+            selectedUser.OwnerModule.RemoveUser.Execute(_model.SelectedItem);
 
-            var module = selectedModule.OwnerModule;
-
-            SaveModule(module);
+            SaveModule(selectedUser.OwnerModule);
         }
     }
 }

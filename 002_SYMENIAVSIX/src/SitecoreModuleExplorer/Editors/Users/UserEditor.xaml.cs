@@ -79,12 +79,12 @@ namespace SYMENIA.VSIX.SitecoreModuleExplorer.Editors.Users
                 {
                     try
                     {
-                        string suspectedEnvironmentSetupFilePath = System.IO.Path.GetDirectoryName(pszFilename);
+                        string moduleFilePath = System.IO.Path.GetDirectoryName(pszFilename);
 
                         // GetRequiredService throws if the cache is not registered, and that is
                         // logged by the inner catch. After ConfigureAwait(false) this runs off the
                         // UI thread.
-                        OwnerModule = await SVSVSIXPackage.Container.GetRequiredService<Contracts.ISVSConfigViewModelCache>().GetModuleByFilenameAsync(suspectedEnvironmentSetupFilePath).ConfigureAwait(false);
+                        OwnerModule = await SVSVSIXPackage.Container.GetRequiredService<Contracts.ISVSConfigViewModelCache>().GetModuleByFilenameAsync(moduleFilePath).ConfigureAwait(false);
 
                         // DocumentName has to equal pszFilename exactly; with no match the pane
                         // binds to a null model.

@@ -57,12 +57,12 @@ namespace Sitecore.JalvaZa.VSIX_Shared.SitecoreModuleExplorer.ViewModels.Predica
       return pattern.Replace("*", "%asterix%");
     }
 
-    protected void MapSitecoreObjectToViewModel(IPredicateItem packageRole)
+    protected void MapSitecoreObjectToViewModel(IPredicateItem packagePredicate)
     {
       // A view model filled from a live role predicate is shown read-only.
       this.ModelReadOnly = true;
-      this.Domain = packageRole.Domain;
-      this.Pattern = packageRole.Pattern;
+      this.Domain = packagePredicate.Domain;
+      this.Pattern = packagePredicate.Pattern;
     }
 
     /// <summary>
@@ -76,7 +76,7 @@ namespace Sitecore.JalvaZa.VSIX_Shared.SitecoreModuleExplorer.ViewModels.Predica
       this.OriginalObject = mappableObject;
       try
       {
-        MapFromJObject.Process(mappableObject, (MapFromJObjectConfig config) => config.MapString("domain", (Action<string>) (val => this.Domain = val)).MapString("pattern", (Action<string>) (val => this.Pattern = val)));
+        MapFromJObject.Process(mappableObject, (MapFromJObjectConfig config) => config.MapString("domain", val => this.Domain = val).MapString("pattern", val => this.Pattern = val));
       }
       catch (Exception ex)
       {
@@ -140,7 +140,7 @@ namespace Sitecore.JalvaZa.VSIX_Shared.SitecoreModuleExplorer.ViewModels.Predica
       CloseWindowEventSourceEventArgs e = new CloseWindowEventSourceEventArgs();
       // Closing through Accept always reports a positive dialog result.
       e.DialogResult = new bool?(true);
-      windowEventSourceEventHandler((object) this, e);
+      windowEventSourceEventHandler(this, e);
     }
   }
 }
