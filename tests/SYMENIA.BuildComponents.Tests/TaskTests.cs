@@ -66,7 +66,7 @@ namespace SYMENIA.BuildComponents.Tests
         public void ProjectBuild_RunsEveryJob_AndFailsOnAWrongEnvironment()
         {
             var project = new TestProject(_server.Url);
-            var targets = Path.Combine(DotnetRun.Repository, "008_SYMENIABuildComponents", "bin", DotnetRun.Configuration, "netstandard2.0", "SYMENIA.BuildComponents.targets");
+            var targets = Path.Combine(DotnetRun.Repository, "SYMENIA.BuildComponents", "bin", DotnetRun.Configuration, "netstandard2.0", "SYMENIA.BuildComponents.targets");
             File.WriteAllText(Path.Combine(project.Dir, "Site.proj"), $@"<Project>
   <PropertyGroup>
     <OutputPath>out</OutputPath>
@@ -105,13 +105,13 @@ namespace SYMENIA.BuildComponents.Tests
         {
             var project = new TestProject(_server.Url);
             var feed = Path.Combine(project.Dir, "feed");
-            var (exitCode, output) = DotnetRun.Run(project.Dir, "pack", Path.Combine(DotnetRun.Repository, "008_SYMENIABuildComponents"), "--no-build", "-c", DotnetRun.Configuration, "-o", feed);
+            var (exitCode, output) = DotnetRun.Run(project.Dir, "pack", Path.Combine(DotnetRun.Repository, "SYMENIA.BuildComponents"), "--no-build", "-c", DotnetRun.Configuration, "-o", feed);
             Assert.True(exitCode == 0, output);
             File.WriteAllText(Path.Combine(project.Dir, "NuGet.Config"), $@"<configuration>
   <config><add key=""globalPackagesFolder"" value=""{Path.Combine(project.Dir, "packages")}"" /></config>
   <packageSources><clear /><add key=""feed"" value=""{feed}"" /></packageSources>
 </configuration>");
-            var template = File.ReadAllText(Path.Combine(DotnetRun.Repository, "002_SYMENIAVSIX", "ProjectTemplates", "SYMENIAProject", "SYMENIAProject.symeniaproj"));
+            var template = File.ReadAllText(Path.Combine(DotnetRun.Repository, "SYMENIA.VSIX", "ProjectTemplates", "SYMENIAProject", "SYMENIAProject.symeniaproj"));
             File.WriteAllText(Path.Combine(project.Dir, "Site.symeniaproj"), template.Replace("$guid1$", Guid.NewGuid().ToString("B")).Replace("$safeprojectname$", "Site"));
 
             (exitCode, output) = DotnetRun.Run(project.Dir, "msbuild", "-restore", "Site.symeniaproj", "-nr:false", "-v:n",

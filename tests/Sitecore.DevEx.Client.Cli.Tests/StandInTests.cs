@@ -43,7 +43,7 @@ namespace Sitecore.DevEx.Client.Cli.Tests
         public void Tool_InstalledFromAFolderFeed_LogsInAsDotnetSitecore()
         {
             var dir = CliRun.Project();
-            var project = Path.Combine(DotnetRun.Repository, "017_SitecoreDevExClientCli");
+            var project = Path.Combine(DotnetRun.Repository, "Sitecore.DevEx.Client.Cli");
             Assert.Equal(0, DotnetRun.Run(dir, "pack", project, "--no-build", "-c", DotnetRun.Configuration, "-o", CliRun.Feed).ExitCode);
             Assert.Equal(0, DotnetRun.Run(dir, "new", "tool-manifest").ExitCode);
             var (exitCode, output) = DotnetRun.Run(dir, "tool", "install", "--local", "Sitecore.DevEx.Client.Cli", "--version", "1.0.0");
