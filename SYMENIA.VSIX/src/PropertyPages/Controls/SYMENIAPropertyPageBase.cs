@@ -1,5 +1,7 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
+using System.Windows.Forms;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.VisualStudio.Shell;
@@ -25,6 +27,18 @@ namespace SYMENIA.VSIX.PropertyPages.Controls
         public SYMENIAPropertyPageBase()
         {
             Enabled = false;
+        }
+
+        /// <summary>
+        /// The ticked names joined with ';' as they are once the change that raised ItemCheck is
+        /// applied. ItemCheck fires before the state changes, so the new value is taken from the
+        /// event.
+        /// </summary>
+        protected static string CheckedNamesAfter(CheckedListBox list, ItemCheckEventArgs e)
+        {
+            return string.Join(";", Enumerable.Range(0, list.Items.Count)
+                .Where(i => i == e.Index ? e.NewValue != CheckState.Unchecked : list.GetItemChecked(i))
+                .Select(i => list.Items[i].ToString()));
         }
 
         /// <summary>

@@ -103,10 +103,7 @@ namespace SYMENIA.VSIX.PropertyPages.Controls
         private void ModuleList_ItemCheck(object sender, ItemCheckEventArgs e)
         {
             ThreadHelper.ThrowIfNotOnUIThread(nameof(ModuleList_ItemCheck));
-            // ItemCheck fires before the state changes, so the new value is taken from the event.
-            SettingsPage.SERPackageSelectedModuleNames = string.Join(";", Enumerable.Range(0, ModuleList.Items.Count)
-                .Where(i => i == e.Index ? e.NewValue != CheckState.Unchecked : ModuleList.GetItemChecked(i))
-                .Select(i => ModuleList.Items[i].ToString()));
+            SettingsPage.SERPackageSelectedModuleNames = CheckedNamesAfter(ModuleList, e);
         }
 
         /// <summary>

@@ -133,10 +133,7 @@ namespace SYMENIA.VSIX.PropertyPages.Controls
         private void ModuleList_ItemCheck(object sender, ItemCheckEventArgs e)
         {
             ThreadHelper.ThrowIfNotOnUIThread();
-            // ItemCheck fires before the state changes, so the new value is taken from the event.
-            SettingsPage.SERPushSelectedModuleNames = string.Join(";", Enumerable.Range(0, ModuleList.Items.Count)
-                .Where(i => i == e.Index ? e.NewValue != CheckState.Unchecked : ModuleList.GetItemChecked(i))
-                .Select(i => ModuleList.Items[i].ToString()));
+            SettingsPage.SERPushSelectedModuleNames = CheckedNamesAfter(ModuleList, e);
         }
 
         private void WhatIfPush_CheckedChanged(object sender, EventArgs e)
