@@ -127,9 +127,14 @@ namespace SYMENIA.BuildComponents
                     CommandTimeoutSeconds = 100;
                 }
 
-                // The wait result is ignored, so ExitCode is read even if the process is still
-                // running past the timeout.
-                clientProcess.WaitForExit(CommandTimeoutSeconds * 1000);
+                // A process still running past the timeout is killed, and the command fails.
+                var exited = clientProcess.WaitForExit(CommandTimeoutSeconds * 1000);
+                if (!exited)
+                {
+                    clientProcess.Kill();
+                    Log.LogError("Command timed out after " + CommandTimeoutSeconds + " seconds: dotnet " + commandParameters);
+                }
+
                 // Short pause so the async output and error handlers can deliver their last lines
                 // before errorData is read.
                 Thread.Sleep(100);
@@ -140,7 +145,7 @@ namespace SYMENIA.BuildComponents
                     Log.LogError(errorData.ToString());
                 }
 
-                if (clientProcess.ExitCode != 0)
+                if (!exited || clientProcess.ExitCode != 0)
                 {
                     return false;
                 }
